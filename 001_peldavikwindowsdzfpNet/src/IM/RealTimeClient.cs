@@ -1,0 +1,536 @@
+using NLog;
+using Quobject.EngineIoClientDotNet.ComponentEmitter;
+using Quobject.SocketIoClientDotNet.Client;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using peldavik.windows.dzfp.Common.Helpers;
+
+namespace peldavik.windows.dzfp.Net.IM
+{
+    // 处理消息发送接收的回调
+    public delegate void MessageReceivedHandler(string message, IAck ack = null);
+
+    /// <summary>
+    /// The ack passed to Execute may be null.
+    /// </summary>
+    public interface IMessageHandler
+    {
+        void Execute(object message, IAck ack);
+    }
+
+    #region [消息监听器]
+    /// <summary>
+    /// Registered on socket events. It turns the raw argument array into one OnCommand call.
+    /// </summary>
+    public class MessageListener : IListener
+    {
+        private static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+        private RealtimeClient client;
+        public MessageListener(RealtimeClient client)
+        {
+            this.client = client;
+        }
+        /// <summary>
+        /// Argument shapes: one argument means payload only, with no ack. Two means payload, then
+        /// ack. Three or more means the payload is the second argument and the ack the third. An
+        /// ack slot that is not an IAck is passed on as null.
+        /// </summary>
+        private void DispatchMessage(params object[] args)
+        {
+            try
+            {
+                // Call has already rejected empty arrays, so args[0] exists here.
+                if (args.Length < 2)
+                {
+                    client.OnCommand(args[0].ToString());
+                    return;
+                }
+                logger.Info("ACK传过来参数个数为" + args.Length);
+                if (args.Length == 2)
+                {
+                    IAck ack = null;
+                    if (args[1] is IAck)
+                    {
+                        ack = (IAck)args[1];
+                    }
+                    client.OnCommand(args[0].ToString(), ack);
+                }
+                else
+                {
+                    IAck ack = null;
+                    if (args[2] is IAck)
+                    {
+                        ack = (IAck)args[2];
+                    }
+                    client.OnCommand(args[1].ToString(), ack);
+                }
+            }
+            catch (Exception e)
+            {
+                // Handlers run through BeginInvoke, so their exceptions never reach this catch.
+                // Only failures such as ToString on a null argument end up here.
+                logger.Error("接收到SokcetIO框架信息出错" + e.Message + Environment.NewLine + e.StackTrace);
+            }
+        }
+
+        public void Call(params object[] args)
+        {
+            
+            // Null or empty argument arrays are dropped without logging.
+            if (args == null || args.Length < 1) return;
+
+            try
+            {
+                DispatchMessage(args);
+            }
+            catch (Exception e)
+            {
+                logger.Error(e);
+            }
+        }
+
+        /// <summary>
+        /// Any caller that compares these listeners gets NotSupportedException.
+        /// </summary>
+        public int CompareTo(IListener other)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Any caller that asks for an id gets NotSupportedException.
+        /// </summary>
+        public int GetId()
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    #endregion
+
+    #region [异步消息通信框架]
+    /// <summary>
+    /// SocketIO的消息监听类
+    /// 引用自Socket.IO C#/.Net客户端开源项目 https://github.com/Quobject/SocketIoClientDotNet.git
+    /// </summary>
+    public class RealtimeClient
+    {
+        private static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// RealtimeClient单实例
+        /// </summary>
+        public static RealtimeClient Instance { get { return Nested.instance; } }
+
+
+        /// <summary>
+        /// A second, independent client. It shares no socket, handler or IsConnected state with
+        /// Instance.
+        /// </summary>
+        public static RealtimeClient OutPutInstance { get { return Nested.OutPutinstance; } }
+
+
+        /// <summary>
+        /// Both instances are initialized together, no later than the first access to either one.
+        /// </summary>
+        class Nested
+        {
+            internal static readonly RealtimeClient instance = new RealtimeClient();
+            internal static readonly RealtimeClient OutPutinstance = new RealtimeClient();
+        }
+
+        /// <summary>
+        /// Private constructor, so only Instance and OutPutInstance can exist.
+        /// </summary>
+        private RealtimeClient()
+        {
+        }
+
+        /// <summary>
+        /// 与MQ消息服务器连接时
+        /// </summary>
+        public delegate void OnConnectedEvent();
+        /// <summary>
+        /// 处理消息连接时的事件
+        /// </summary>
+        public event OnConnectedEvent OnConnected;
+        /// <summary>
+        ///  与MQ消息服务器重连时
+        /// </summary>
+        public delegate void OnReConnectedEvent();
+        /// <summary>
+        /// 处理消息重连时的事件
+        /// </summary>
+        public event OnReConnectedEvent OnReConnected;
+
+        /// <summary>
+        /// 已经监听的指令消息列表
+        /// </summary>
+       private List<MessageReceivedHandler> OnCommandReceivedList = new List<MessageReceivedHandler>();
+
+       /// <summary>
+       /// 处理指令消息的事件
+       /// </summary>
+       public event MessageReceivedHandler _OnCommandReceived;
+
+       public event MessageReceivedHandler OnCommandReceived
+       {
+           add
+           {
+               // A handler is accepted only while none is attached, and later subscriptions are
+               // ignored without notice. OnCommand uses BeginInvoke, which throws
+               // ArgumentException on a delegate with more than one target, so the event must hold
+               // at most one handler. Subscribing to _OnCommandReceived directly bypasses this
+               // check and the list.
+               if (this._OnCommandReceived == null || this._OnCommandReceived.GetInvocationList().Count() == 0) {
+                   this._OnCommandReceived += value;
+                   OnCommandReceivedList.Add(value);
+               }
+           }
+           remove
+           {
+               this._OnCommandReceived -= value;
+               OnCommandReceivedList.Remove(value);
+           }
+       }
+
+       /// <summary>
+       /// Detaches every handler added through OnCommandReceived. After this, a new handler can be
+       /// attached.
+       /// </summary>
+       public void RemoveAllCommandReceivedEvents()
+       {
+           foreach (var command in OnCommandReceivedList)
+               _OnCommandReceived -= command;
+           OnCommandReceivedList.Clear();
+       }
+
+        /// <summary>
+        /// 消息通信的核心类
+        /// </summary>
+        public Quobject.SocketIoClientDotNet.Client.Socket InstantSocket { get; set; }
+
+        /// <summary>
+        /// Closes the previous main socket first, so only one InstantSocket is open at a time.
+        /// Sockets in OutPutSocketsList are left alone.
+        /// </summary>
+        public void Connect(global::peldavik.windows.dzfp.Common.Models.EnvironmentConfig config, string token,string nsrsbh,string skpbh="")
+        {
+
+            if (InstantSocket != null)
+            {
+                InstantSocket.Close();
+                InstantSocket = null;
+            }
+
+            var ClientVersion = com.peldavik.fp.BreakLib.Client.SharedContext.Instance.ClientVersion;
+
+            var op = new Quobject.SocketIoClientDotNet.Client.IO.Options();
+
+            op.Path = config.Path;
+
+            //手动连接，方便重连
+            op.AutoConnect = false;
+            //websocket连接
+            op.Transports = new List<string> { Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME };
+            op.QueryString = String.Format("token={0}&nsrsbh={1}&skpbh={2}&version={3}",token,nsrsbh,skpbh, ProgramHelper.GetPublishedVersion()?.ToString());
+            // Up to 10 reconnect attempts with a 3000 ms timeout. ReconnectionDelay is not set
+            // here, unlike in OutPutConnect, so the library default applies.
+            op.ReconnectionAttempts = 10;
+            op.Timeout = 3000;
+            op.Reconnection = true;
+            logger.Info("开始创建实时通道");
+            if (config.BaseUrl.ToLower().StartsWith("https"))
+            {
+                logger.Trace("[HTTPS] 设置安全性连接.");
+                op.Secure = true;
+            }
+            //创建普通消息
+            InstantSocket = Quobject.SocketIoClientDotNet.Client.IO.Socket(config.BaseUrl, op);
+
+            #region 消息通信事件监听
+            /// <summary>
+            /// 连接成功
+            /// </summary>
+            InstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT, () =>
+            {
+                var message = InstantSocket;
+                IsConnected = true;
+
+                logger.Trace(String.Format("{0}[EVENT_CONNECT] 消息通道已经连接成功", config.BaseUrl));
+
+                // OnConnected runs on a new thread so subscribers do not hold up the socket
+                // callback. Subscribers therefore run off the socket thread.
+                var th = new Thread(() =>
+                {
+                    if (OnConnected != null)
+                        OnConnected();
+                });
+                th.Start();
+            });
+
+
+            /// <summary>
+            ///  连接断开
+            /// </summary>
+            InstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_DISCONNECT, () =>
+            {
+                // IsConnected is true only after connect or reconnect. Disconnect, reconnecting,
+                // attempt, connect-error and error all clear it.
+                IsConnected = false;
+                logger.Trace(String.Format("{0}[EVENT_DISCONNECT] 消息通道已经断开！", config.BaseUrl));
+            });
+
+            /// <summary>
+            ///  连接再次成功时
+            /// </summary>
+            InstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECT, (attemptNumber) =>
+            {
+                IsConnected = true;
+                logger.Trace(String.Format("{0}[EVENT_RECONNECT] 消息通道再次连接成功！", config.BaseUrl));
+
+                // OnReConnected also runs on its own thread, for the same reason as OnConnected.
+                var th = new Thread(() =>
+                {
+                    if (OnReConnected != null)
+                        OnReConnected();
+                });
+                th.Start();
+            });
+
+            /// <summary>
+            ///  连接重连中
+            /// </summary>
+            InstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECTING, (attemptNumber) =>
+            {
+                IsConnected = false;
+                logger.Info("[EVENT_RECONNECTING] 消息通道正在重新连接...");
+            });
+            /// <summary>
+            ///  连接重连试图时
+            /// </summary>
+            InstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECT_ATTEMPT, (attemptNumber) =>
+            {
+                IsConnected = false;
+                logger.Trace("[EVENT_RECONNECT_ATTEMPT] 消息通道尝试重新连接");
+            });
+
+            /// <summary>
+            ///  处理失败时
+            /// </summary>
+            InstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT_ERROR, (data) =>
+            {
+                IsConnected = false;
+                logger.Trace(String.Format("[EVENT_CONNECT_ERROR] 消息通道连接失败: {0}", data));
+            });
+            /// <summary>
+            ///  处理出错时OnErrorHappen
+            /// </summary>
+            InstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_ERROR, (data) =>
+            {
+                IsConnected = false;
+                logger.Trace(String.Format("{1} [EVENT_ERROR] 消息通道连接失败: {0}", data,config.BaseUrl));
+            });
+
+            /// <summary>
+            /// 处理MQ过来的消息
+            /// </summary>
+            InstantSocket.On("vat-message", new MessageListener(this));
+            // Both events go through the same OnCommand path, and each gets its own listener.
+            InstantSocket.On("output-message", new MessageListener(this));
+            #endregion
+
+            // AutoConnect is false, so every handler above is registered before the connection
+            // opens.
+            InstantSocket.Connect();
+        }
+
+        /// <summary>
+        /// 多销项时，构造多个socket，用来区分发送消息
+        /// </summary>
+        public List<Quobject.SocketIoClientDotNet.Client.Socket> OutPutSocketsList { get; set; } = new List<Quobject.SocketIoClientDotNet.Client.Socket>();
+
+        /// <summary>
+        /// 关闭重新建立连接时需要关闭之前构造的Socket
+        /// </summary>
+        public void StopAllSocket() {
+
+            // Closes and forgets only the output sockets. InstantSocket stays open.
+            foreach (var socket in OutPutSocketsList)
+            {
+                if (socket != null)
+                    socket.Close();
+            }
+            OutPutSocketsList.Clear();
+        }
+        
+
+        //使用税控设备的销项类型，与防伪税控系统客户端类似，每个税号可能对应多个销项设备（销项类型单开测试）
+        public void OutPutConnect(global::peldavik.windows.dzfp.Common.Models.EnvironmentConfig config, string token, string nsrsbh,  string skpbh = "")
+        {
+            // Each call adds one more socket and closes none. Call StopAllSocket before connecting
+            // again, or old sockets keep delivering output-message.
+            var ClientVersion = com.peldavik.fp.BreakLib.Client.SharedContext.Instance.ClientVersion;
+
+            var op = new Quobject.SocketIoClientDotNet.Client.IO.Options();
+
+            op.Path = config.Path;
+
+            //手动连接，方便重连
+            op.AutoConnect = false;
+            //websocket连接
+            op.Transports = new List<string> { Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME };
+            op.QueryString = String.Format("token={0}&nsrsbh={1}&skpbh={2}&version={3}", token, nsrsbh, skpbh, ProgramHelper.GetPublishedVersion()?.ToString());
+            // 2000 ms between attempts, at most 10 attempts.
+            op.ReconnectionDelay = 2000;
+            op.ReconnectionAttempts = 10;
+            op.Timeout = 3000;
+            op.Reconnection = true;
+
+            logger.Info("开始创建实时通道");
+            if (config.BaseUrl.ToLower().StartsWith("https"))
+            {
+                logger.Trace("[HTTPS] 设置安全性连接.");
+                op.Secure = true;
+            }
+            // This socket is kept out of InstantSocket, so Send never uses it.
+            var OutPutInstantSocket = Quobject.SocketIoClientDotNet.Client.IO.Socket(config.BaseUrl, op);
+
+            // Kept here so StopAllSocket can close it later.
+            OutPutSocketsList.Add(OutPutInstantSocket);
+
+            #region 消息通信事件监听
+            /// <summary>
+            /// 连接成功
+            /// </summary>
+            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT, () =>
+            {
+                var message = InstantSocket;
+                // Output-socket events only log. IsConnected, OnConnected and OnReConnected
+                // reflect InstantSocket alone.
+                logger.Trace(String.Format("{0}[EVENT_CONNECT] 消息通道已经连接成功{1}", config.BaseUrl, skpbh));
+            });
+
+
+            /// <summary>
+            ///  连接断开
+            /// </summary>
+            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_DISCONNECT, () =>
+            {
+                logger.Trace(String.Format("{0}[EVENT_DISCONNECT] 消息通道已经断开！", config.BaseUrl));
+            });
+
+            /// <summary>
+            ///  连接再次成功时
+            /// </summary>
+            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECT, (attemptNumber) =>
+            {
+                logger.Trace(String.Format("{0}[EVENT_RECONNECT] 消息通道再次连接成功！", config.BaseUrl));
+            });
+
+            /// <summary>
+            ///  连接重连中
+            /// </summary>
+            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECTING, (attemptNumber) =>
+            {
+                logger.Info("[EVENT_RECONNECTING] 消息通道正在重新连接...");
+
+            });
+            /// <summary>
+            ///  连接重连试图时
+            /// </summary>
+            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECT_ATTEMPT, (attemptNumber) =>
+            {
+                logger.Trace("[EVENT_RECONNECT_ATTEMPT] 消息通道尝试重新连接");
+            });
+
+            /// <summary>
+            ///  处理失败时
+            /// </summary>
+            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT_ERROR, (data) =>
+            {
+                logger.Trace(String.Format("销项[EVENT_CONNECT_ERROR] 消息通道连接失败: {0}", data));
+            });
+            /// <summary>
+            ///  处理出错时OnErrorHappen
+            /// </summary>
+            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_ERROR, (data) =>
+            {
+                logger.Trace(String.Format("销项 {1} [EVENT_ERROR] 消息通道连接失败: {0}", data, config.BaseUrl));
+            });
+
+            /// <summary>
+            /// 处理MQ过来的消息
+            /// </summary>
+            OutPutInstantSocket.On("output-message", new MessageListener(this));
+            #endregion
+
+            OutPutInstantSocket.Connect();
+        }
+
+        /// <summary>
+        /// 连接标识
+        /// </summary>
+        public bool IsConnected { get; set; }
+
+        /// <summary>
+        /// 断开
+        /// </summary>
+        public void Disconnect()
+        {
+            // Closes without setting InstantSocket to null. IsConnected is updated by the
+            // EVENT_DISCONNECT handler, not here.
+            if (InstantSocket != null)
+                InstantSocket.Close();
+        }
+
+        /// <summary>
+        /// 发送消息到MQ服务器
+        /// </summary>
+        /// <param name="eventName"></param>
+        /// <param name="jsonMsg"></param>
+        public void Send(string eventName, string jsonMsg)
+        {
+            // If the manager is not OPEN, the message is dropped without notice. If Connect has
+            // never run, InstantSocket is null and this throws.
+            if (InstantSocket.Io().ReadyState == Quobject.SocketIoClientDotNet.Client.Manager.ReadyStateEnum.OPEN)
+                InstantSocket.Emit(eventName, jsonMsg);
+        }
+
+        /// <summary>
+        /// 处理指令消息方法
+        /// </summary>
+        /// <param name="cmdMsg"></param>
+        public void OnCommand(string cmdMsg,IAck ack=null)
+        {
+            
+
+            logger.Info(String.Format("_OnCommandReceived:{0}", _OnCommandReceived?.Method));
+            if (this._OnCommandReceived!= null)
+            {
+                // The handler runs on a thread-pool thread and this call returns at once.
+                // Answering the ack is the handler's job.
+                _OnCommandReceived.BeginInvoke(cmdMsg, ack, this.EndAsyncEvent, this);
+            }
+        }
+        private void EndAsyncEvent(IAsyncResult iar)
+        {
+            // A delegate's BeginInvoke returns a Remoting AsyncResult, so this cast holds for
+            // results from OnCommand.
+            var ar = (System.Runtime.Remoting.Messaging.AsyncResult)iar;
+            var invokedMethod = (MessageReceivedHandler)ar.AsyncDelegate;
+            try
+            {
+                // EndInvoke rethrows any handler exception. Only its stack trace is logged.
+                invokedMethod.EndInvoke(iar);
+            }
+            catch(Exception ex)
+            {
+                logger.Error(ex.StackTrace);
+            }
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,234 @@
+using Quobject.EngineIoClientDotNet.ComponentEmitter;
+using Quobject.SocketIoClientDotNet.Client;
+using Quobject.SocketIoClientDotNet.Client.IO;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace peldavik.windows.dzfp.Net.IM
+{
+    using com.peldavik.fp.BreakLib.Client;
+    using NLog;
+    using System.Diagnostics;
+    using System.Runtime.Remoting.Messaging;
+
+    /// <summary>
+    /// Singleton wrapper around one Socket.IO connection. It forwards commands to a single handler
+    /// on a thread-pool thread.
+    /// </summary>
+    public class RealtimeClient
+    {
+        private static readonly Logger logger = NLog.LogManager.GetCurrentClassLogger();
+        /// <summary>
+        /// Static and never reset, so after the first connect a later Connect call returns without
+        /// waiting.
+        /// </summary>
+        public static ManualResetEvent resetEvent = new ManualResetEvent(false);
+        public event OnConnectedEvent OnConnected;
+
+        public bool IsServiceChecked { get; set; }
+        public event OnReConnectedEvent OnReConnected;
+        private List<MessageReceivedHandler> OnCommandReceivedList = new List<MessageReceivedHandler>();
+        public event MessageReceivedHandler OnCommandReceived
+        {
+            add
+            {
+                // Only one subscriber is kept; adding a second while one is attached is silently
+                // ignored.
+                if (this._OnCommandReceived == null || this._OnCommandReceived.GetInvocationList().Count() == 0)
+                {
+                    this._OnCommandReceived += value;
+                    OnCommandReceivedList.Add(value);
+                }
+            }
+            remove
+            {
+                this._OnCommandReceived -= value;
+                OnCommandReceivedList.Remove(value);
+            }
+        }
+
+
+        /// <summary>
+        /// Detaches every handler added through OnCommandReceived so a new one can take over.
+        /// </summary>
+        public void RemoveAllCommandReceivedEvents()
+        {
+            foreach (var d in OnCommandReceivedList)
+            {
+                this._OnCommandReceived -= d;
+            }
+            OnCommandReceivedList.Clear();
+        }
+
+        public event MessageReceivedHandler _OnCommandReceived;
+        public delegate void OnConnectedEvent();
+        public delegate void OnReConnectedEvent();
+
+        public Socket InstantSocket { get; set; }
+
+
+        /// <summary>
+        /// Blocks up to 20 s for the first connect and throws if it does not happen. Reconnection
+        /// then retries every 2 s with no practical limit.
+        /// </summary>
+        public void Connect(EnvironmentConfig config, string querystring, string messageType, bool isCacheQueue)
+        {
+            string version = SharedContext.Instance.ClientVersion;
+
+            Quobject.SocketIoClientDotNet.Client.IO.Options op = new Quobject.SocketIoClientDotNet.Client.IO.Options();
+            op.Path = config.Path;
+            op.AutoConnect = false;
+            // WebSocket only; a failure at that transport means no connection.
+            op.Transports = new List<string> { Quobject.EngineIoClientDotNet.Client.Transport.WebSocket.NAME };
+
+            op.QueryString = querystring;
+            logger.Info("连接参数字符串:" + op.QueryString);
+            op.ReconnectionDelay = 2000;
+            op.ReconnectionAttempts = int.MaxValue - 10;
+            op.Timeout = 3000;
+            op.Reconnection = true;
+            logger.Info("开始创建实时通道");
+            if (config.BaseUrl.ToLower().StartsWith("https"))
+            {
+                logger.Trace("[HTTPS] 设置安全性连接.");
+                op.Secure = true;
+            }
+
+            this.InstantSocket = Quobject.SocketIoClientDotNet.Client.IO.Socket(config.BaseUrl, op);
+            this.InstantSocket.On(Socket.EVENT_CONNECT, () =>
+            {
+                logger.Trace(config.BaseUrl + "销项[EVENT_CONNECT] 消息通道已经连接成功" + querystring);
+                // Signalled before the service check, so Connect returns even when the socket is
+                // closed straight away.
+                resetEvent.Set();
+                // When the service is not marked checked, the channel is dropped as soon as it
+                // opens, also after a reconnect.
+                if (!IsServiceChecked)
+                {
+                    logger.Info("服务已经停止，开始自动断开socketio");
+                    this.InstantSocket.Disconnect();
+                    this.InstantSocket.Close();
+                }
+            });
+
+            this.InstantSocket.On(Socket.EVENT_DISCONNECT, (msg) =>
+            {
+                logger.Trace(config.BaseUrl + string.Format("销项[EVENT_DISCONNECT] 消息通道已经断开！,{0}。", msg));
+            });
+
+            this.InstantSocket.On(Socket.EVENT_RECONNECT, (attemptNumber) =>
+            {
+                logger.Trace(config.BaseUrl + "销项[EVENT_RECONNECT] 消息通道再次连接成功！");
+                if (!IsServiceChecked)
+                {
+                    logger.Info("服务已经停止，开始自动断开socketio");
+                    this.InstantSocket.Disconnect();
+                    this.InstantSocket.Close();
+                }
+            });
+            this.InstantSocket.On(Socket.EVENT_RECONNECTING, (attemptNumber) =>
+            {
+                logger.Info("[EVENT_RECONNECTING] 消息通道正在重新连接...");
+            });
+
+
+            this.InstantSocket.On(Socket.EVENT_RECONNECT_ATTEMPT, (attemptNumber) =>
+            {
+                logger.Trace("[EVENT_RECONNECT_ATTEMPT] 消息通道尝试重新连接");
+
+            });
+            this.InstantSocket.On(Socket.EVENT_CONNECT_ERROR, data =>
+            {
+                
+                logger.Trace(string.Format("销项{0}[EVENT_CONNECT_ERROR] 消息通道连接失败: {1}", config.BaseUrl, data));
+            });
+            this.InstantSocket.On(Socket.EVENT_ERROR, data =>
+            {
+                
+                logger.Trace(string.Format("销项 {1} [EVENT_ERROR] 消息通道连接失败: {0}", data, config.BaseUrl));
+            });
+            var l = new MessageListener(this, isCacheQueue);
+            this.InstantSocket.On(messageType, l);
+
+            this.InstantSocket.Connect();
+
+            // The 20000 ms wait covers several 3000 ms connect timeouts plus 2000 ms retry delays.
+            if (!resetEvent.WaitOne(20000))
+            {
+                
+                throw new Exception("SocketIO队列连接失败");
+            }
+        }
+        public bool IsConnected { get; set; }
+
+
+        public void Disconnect()
+        {
+            if (InstantSocket != null)
+            {
+                InstantSocket.Close();
+            }
+        }
+
+        /// <summary>
+        /// A message sent while the connection is not open is dropped without an error.
+        /// </summary>
+        public void Send(string eventName, string jsonMsg)
+        {
+            if (InstantSocket.Io().ReadyState == Manager.ReadyStateEnum.OPEN)
+            {
+                InstantSocket.Emit(eventName, jsonMsg);
+            }
+        }
+
+        public void OnCommand(string cmdMsg, IAck ack = null)
+        {
+            logger.Info(string.Format("_OnCommandReceived:{0}", _OnCommandReceived?.Method));
+            // BeginInvoke on a multicast delegate throws; this works because the add accessor
+            // keeps at most one handler.
+            this._OnCommandReceived?.BeginInvoke(cmdMsg, ack, new AsyncCallback(EndAsyncEvent), this);
+        }
+
+
+        /// <summary>
+        /// EndInvoke must run to rethrow, and then log, exceptions from the handler, which would
+        /// otherwise be lost on the pool thread.
+        /// </summary>
+        private void EndAsyncEvent(IAsyncResult iar)
+        {
+            var ar = (AsyncResult)iar;
+            var invokedMethod = (MessageReceivedHandler)ar.AsyncDelegate;
+            try
+            {
+                invokedMethod.EndInvoke(iar);
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex.StackTrace);
+                // Handle any exceptions that were thrown by the invoked method
+            }
+        }
+        /// <summary>
+        /// The static constructor stops beforefieldinit, so the instance is created lazily on first
+        /// access and in a thread-safe way.
+        /// </summary>
+        class Nested
+        {
+            static Nested()
+            {
+            }
+
+            internal static readonly RealtimeClient instance =
+                new RealtimeClient();
+        }
+        public static RealtimeClient Instance
+        {
+            get
+            {
+                return Nested.instance;
+            }
+        }
+    }
+}

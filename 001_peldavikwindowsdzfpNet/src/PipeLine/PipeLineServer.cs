@@ -1,0 +1,102 @@
+using System;
+using System.IO.Pipes;
+using System.Text;
+
+namespace peldavik.windows.dzfp.Net.PipeLine
+{
+    /// <summary>
+    /// Listens on one named pipe in message mode and raises ReceivedMsg with each message decoded
+    /// in the configured encoding.
+    /// </summary>
+    public class PipeLineServer
+    {
+        public delegate void Receivedmsg(string s);
+
+        public event Receivedmsg ReceivedMsg;
+
+        private static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// Static, so every instance shares one pipe, and SendMsg writes to the pipe opened by the
+        /// latest StartService call.
+        /// </summary>
+        private static NamedPipeServerStream _pipe;
+        private string PipeName = "PipeSample";
+        private int PipeInBufferSize = 4096;
+        private int PipeOutBufferSize = 65535;
+
+        private System.Text.Encoding encoding = System.Text.Encoding.UTF8;
+
+        public PipeLineServer(string pipename, int inBuffersize, int outBuffersize, System.Text.Encoding encoding)
+        {
+            PipeName = pipename;
+            PipeInBufferSize = inBuffersize;
+            PipeOutBufferSize = outBuffersize;
+            this.encoding = encoding;
+        }
+
+        public void StartService()
+        {
+
+            // The maximum of one server instance means only one client can be attached to this
+            // pipe name at a time.
+            _pipe = new NamedPipeServerStream(PipeName,
+                                                PipeDirection.InOut,
+                                                1,
+                                                PipeTransmissionMode.Message,
+                                                PipeOptions.WriteThrough | PipeOptions.Asynchronous,
+                                                PipeInBufferSize,
+                                                PipeOutBufferSize);
+            // Blocks the calling thread until a client connects, then never returns, because
+            // ReadMsg loops forever.
+            _pipe.WaitForConnection();
+            logger.Info("已与client建立连接");
+            ReadMsg(_pipe);
+        }
+
+        public void ReadMsg(NamedPipeServerStream pipeServer)
+        {
+            while (true)
+            {
+                var Buffer = new byte[PipeInBufferSize];
+
+                // Each read returns at most PipeInBufferSize bytes, so a longer message arrives as
+                // several events, and multi-byte characters may be split between them.
+                int count = pipeServer.Read(Buffer, 0, PipeInBufferSize); // waits for context
+
+                if (count > 0)
+                {
+                    var revMsg = encoding.GetString(Buffer, 0, count);
+                    // Raised on the reading thread. A null event with no subscribers throws here
+                    // and ends the loop.
+                    ReceivedMsg(revMsg);
+                }
+
+            }
+        }
+
+        public void SendMsg(string message)
+        {
+            // When no client is connected, the message is silently dropped.
+            if (_pipe.IsConnected)
+            {
+                try
+                {
+                    var sendBuffer = encoding.GetBytes(message);
+
+                    _pipe.Write(sendBuffer, 0, sendBuffer.Length);
+
+                    _pipe.Flush();
+
+                    // Blocks until the client has read every byte that was written.
+                    _pipe.WaitForPipeDrain();
+
+                }
+                catch (Exception ex)
+                {
+                    logger.Error("SendMsg Message: " + ex.Message + Environment.NewLine + "StackTrace: " + ex.StackTrace + Environment.NewLine + "InnerException: " + ex.InnerException);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,163 @@
+using System;
+using Hxzt;
+using YYTCSvr;
+using EVNOLIOSvr;
+using peldavik.windows.dzfp.Contract.Models;
+
+namespace peldavik.windows.dzfp.TaxDevice
+{
+    /// <summary>
+    /// Adapter over YYTCSvr.YYTaxCard; the field is never assigned in this class, so every device
+    /// call depends on it being set elsewhere first.
+    /// </summary>
+    public class HXServerKey : AbstractTaxDevice
+    {
+        private YYTCSvr.YYTaxCard yytaxCard;
+
+        public override void InitSetting(TaxCardSetting setting)
+        {
+        }
+
+        /// <summary>
+        /// Returns null when t is not a YYTCSvr.Fpxx, including null input; Convert.ToDateTime
+        /// throws if kprq cannot be parsed as a date.
+        /// </summary>
+        public override Fpxx ConvertToFpxx<T>(T t)
+        {
+            var iFpxx = t as YYTCSvr.Fpxx;
+            if (iFpxx == null)
+            {
+                return null;
+            }
+            return new Fpxx()
+            {
+                FPDM = iFpxx.fpdm,
+                FPHM = iFpxx.fphm,
+                FPMW = iFpxx.mw,
+                BZ = iFpxx.bz,
+                JQBH = iFpxx.jqbh,
+                JYM = iFpxx.jym,
+                KPRQ = Convert.ToDateTime(iFpxx.kprq)
+            };
+        }
+
+        public override CurrentFPDMHM GetCurFpInfo(FPLX fplx)
+        {
+            InvCodeNum invCodeNum = new InvCodeNum();
+            // Electronic, ordinary and special types each have their own device query, and the
+            // PTZZS and ZYZZS variants share the ordinary and special queries.
+            if (FPLX.DZFPY == fplx)
+            {
+                invCodeNum = yytaxCard.GetCurFpInfoDZ();
+            }
+            else if (FPLX.PTFPY == fplx || FPLX.PTZZS == fplx)
+            {
+                invCodeNum = yytaxCard.GetCurFpInfoPT();
+            }
+            else if (FPLX.ZYFPY == fplx || FPLX.ZYZZS == fplx)
+            {
+                invCodeNum = yytaxCard.GetCurFpInfoZY();
+            }
+            else
+            {
+                // Unsupported types give empty code and number instead of an exception; the
+                // CurrentFPDMHM setters leave empty strings unpadded.
+                invCodeNum.InvNum = string.Empty;
+                invCodeNum.InvTypeCode = string.Empty;
+            }
+            return this.YYTCSvrInvcodeConvert(invCodeNum);
+        }
+
+        private CurrentFPDMHM YYTCSvrInvcodeConvert(InvCodeNum invCodeNum)
+        {
+            return new CurrentFPDMHM()
+            {
+                InvNum = invCodeNum.InvNum,
+                InvTypeCode = invCodeNum.InvTypeCode,
+                EndNum = invCodeNum.EndNum
+            };
+        }
+
+        public override Fpxx OpenInvoice(string xml, FPLX fplx)
+        {
+            YYTCSvr.Fpxx iFpxx = new YYTCSvr.Fpxx();
+            try
+            {
+                // Only DZFPY, PTFPY and ZYFPY can be issued; PTZZS and ZYZZS fall to the default
+                // and throw, even though GetCurFpInfo accepts them.
+                switch (fplx)
+                {
+                    case FPLX.DZFPY:
+                        iFpxx = yytaxCard.InvoiceDZ(xml);
+                        break;
+
+                    case FPLX.PTFPY:
+                        iFpxx = yytaxCard.InvoicePT(xml, false);
+                        break;
+
+                    case FPLX.ZYFPY:
+                        iFpxx = yytaxCard.InvoiceZY(xml, false);
+                        break;
+
+                    default:
+                        throw new Exception("暂不支持此票种开票：" + fplx.ToString());
+                }
+            }
+            catch (YYTCSvr.DataBaseException ex)
+            {
+                var exception = new Hxzt.DatabaseException(ex.Message);
+                var fpxx = ConvertToFpxx(ex.Fp);
+                exception.Fpxx = fpxx;
+                throw exception;
+            }
+            return this.ConvertToFpxx(iFpxx);
+        }
+
+        public override void PrintInvioce(FPLX fplx, string fpdm, string fphm)
+        {
+            // Printing supports only ordinary and special invoices; electronic invoices throw
+            // here.
+            switch (fplx)
+            {
+                case FPLX.PTFPY:
+                    yytaxCard.PrintPTFP(fpdm, fphm);
+                    break;
+
+                case FPLX.ZYFPY:
+                    yytaxCard.PrintZYFP(fpdm, fphm);
+                    break;
+
+                default:
+                    throw new Exception("暂不支持此票种开票：" + fplx.ToString());
+            }
+        }
+
+        public override string UploadXXB(string xml)
+        {
+            return yytaxCard.UploadXXB(xml);
+        }
+
+        /// <summary>
+        /// Returns the device's success flag for PTFPY, PTZZS and ZYFPY; ZYZZS always throws with
+        /// its own message, and every other type throws as unsupported.
+        /// </summary>
+        public override bool WasteInvioce(FPLX fplx, string fpdm, string fphm)
+        {
+            switch (fplx)
+            {
+                case FPLX.PTFPY:
+                case FPLX.PTZZS:
+                    return yytaxCard.WastePT(fpdm, fphm);
+
+                case FPLX.ZYFPY:
+                    return yytaxCard.WasteZY(fpdm, fphm);
+
+                case FPLX.ZYZZS:
+                    throw new Exception("成品油专用发票不能作废");
+
+                default:
+                    throw new Exception("暂不支持此票种开票：" + fplx.ToString());
+            }
+        }
+    }
+}

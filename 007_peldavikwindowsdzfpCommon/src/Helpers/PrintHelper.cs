@@ -1,0 +1,190 @@
+using NLog;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Printing;
+using peldavik.windows.dzfp.Common.Helpers;
+using peldavik.windows.dzfp.Contract.Models;
+using peldavik.windows.dzfp.Contract.Models.PrintModel;
+using peldavik.windows.dzfp.Contract.Repository;
+
+namespace peldavik.windows.dzfp.Common.Helpers
+{
+    public static class PrintHelper
+    {
+        private static NLog.Logger logger = LogManager.GetCurrentClassLogger();
+
+
+        public static string GetPrintName(this FPLX fplx, bool hasQD)
+        {
+            PrintSetting settings = AppConfigHelper.GetInstance().Setting.PrintSetting;
+            if (!hasQD)
+            {
+                switch (fplx)
+                {
+                    case FPLX.电子发票:
+                    case FPLX.卷式电子发票:
+                        return settings.PrinterName;
+                    case FPLX.电子纸质发票:
+                    case FPLX.卷式纸质发票:
+                        return settings.PrinterNameZP;
+                    case FPLX.电子机动车发票:
+                        return settings.PrinterNameJDC;
+                    case FPLX.销售单据:
+                    case FPLX.农产品纸质发票:
+                    case FPLX.汽车发票:
+                    case FPLX.机动车发票:
+                    default:
+                        {
+                            if (fplx == FPLX.ESC发票)
+                            {
+                                return settings.PrinterNameESC;
+                            }
+
+                            return settings.PrinterName;
+                        };
+                }
+            }
+            else
+            {
+                switch (fplx)
+                {
+                    case FPLX.电子发票:
+                        return settings.PrinterNamePTQD;
+                    case FPLX.电子纸质发票:
+                        return settings.PrinterNameZPQD;
+                    default:
+                        throw new Exception("不支持该类型发票的打印");
+                }
+            }
+        }
+
+
+        public static bool ExistPrintJob(string printName, out PrinterStatus errorStatus)
+        {
+            string str = "";
+            try
+            {
+
+                PrintQueue queue = GetPrintQueue(printName);
+                queue.Refresh();
+                if (queue.GetPrintJobInfoCollection().Count() > 0)
+                {
+                    str += "批量打印任务启动失败，请查看打印机队列是否存在异常";
+                    logger.Info("ExistPrintJob true");
+                    errorStatus = new PrinterStatus { Status = "7", Msg = str };
+                    return true;
+                }
+                else
+                {
+                    logger.Info("ExistPrintJob false");
+                    errorStatus = new PrinterStatus();
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Error("ExistPrintJob:" + ex.Message + Environment.NewLine + ex.StackTrace);
+                errorStatus = new PrinterStatus();
+                ;
+                return false;
+            }
+
+        }
+
+        public static bool ExistPrintProblem(string printName, out PrinterStatus ErrorMsg)
+        {
+            try
+            {
+                ErrorMsg = new PrinterStatus();
+                string str = string.Empty;
+                PrintQueue print = GetPrintQueue(printName);
+                SpotTroubleUsingQueueAttributes(ref str, print);
+                logger.Info("SpotTroubleUsingQueueAttributes:" + str);
+                ErrorMsg.Status = "4";
+                ErrorMsg.Msg = str;
+                if (string.IsNullOrEmpty(str))
+                    return false;
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                logger.Error("获取打印机状态异常，message:" + ex.Message+ Environment.NewLine + "stacktrace:" + ex.StackTrace);
+                ErrorMsg = new PrinterStatus { Msg = ex.Message, Status = "4" };
+                return false;
+            }
+        }//将值付给ErrorMsg
+
+        private static PrintQueue GetPrintQueue(string printName)
+        {
+            LocalPrintServer print = new LocalPrintServer();
+            PrintQueueCollection pqc = print.GetPrintQueues();
+            List<string> printlist = GetPrintersWinSever();
+            List<string> list = pqc.Select(a => a.FullName).ToList();
+            foreach (string item in printlist)
+            {
+                if (!list.Contains(item))
+                {
+                    PrintServer print2 = new PrintServer(item);
+                    pqc.Add(print2.GetPrintQueues(new EnumeratedPrintQueueTypes[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections }).First());
+                }
+            }
+
+            return pqc.FirstOrDefault(x => x.FullName == printName);
+        }
+
+
+        private static List<string> GetPrintersWinSever()
+        {
+            System.Drawing.Printing.PrintDocument pd = new System.Drawing.Printing.PrintDocument();
+            List<string> fPrinters = new List<string>();
+            foreach (string fPrinter in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
+            {
+                fPrinters.Add(fPrinter);
+            }
+            return fPrinters;
+        }
+        internal static void SpotTroubleUsingQueueAttributes(ref string statusReport, PrintQueue pq)
+        {
+            if ((pq.QueueStatus & PrintQueueStatus.PaperProblem) == PrintQueueStatus.PaperProblem)
+                statusReport += "打印机中的纸张导致未指定的错误情况";
+
+
+            if ((pq.QueueStatus & PrintQueueStatus.DoorOpen) == PrintQueueStatus.DoorOpen)
+                statusReport +=  "打印机上的门已打开" ;
+
+            if ((pq.QueueStatus & PrintQueueStatus.Error) == PrintQueueStatus.Error)
+                statusReport += "由于错误情况，打印机无法打印" ;
+
+            if ((pq.QueueStatus & PrintQueueStatus.NotAvailable) == PrintQueueStatus.NotAvailable)
+                statusReport += "状态信息不可用" ;
+
+            if ((pq.QueueStatus & PrintQueueStatus.Offline) == PrintQueueStatus.Offline)
+                statusReport += "打印机处于脱机状态" ;
+
+            if ((pq.QueueStatus & PrintQueueStatus.OutOfMemory) == PrintQueueStatus.OutOfMemory)
+                statusReport += "打印机无可用内存" ;
+
+            if ((pq.QueueStatus & PrintQueueStatus.PaperOut) == PrintQueueStatus.PaperOut)
+                statusReport += "打印机中没有或已用完当前打印作业所需的纸张类型" ;
+
+            if ((pq.QueueStatus & PrintQueueStatus.OutputBinFull) == PrintQueueStatus.OutputBinFull)
+                statusReport += "打印机的输出纸盒已满 " ;
+
+            if ((pq.QueueStatus & PrintQueueStatus.PaperJam) == PrintQueueStatus.PaperJam)
+                statusReport += "打印机卡纸"; ;
+
+            if ((pq.QueueStatus & PrintQueueStatus.Paused) == PrintQueueStatus.Paused)
+                statusReport += "打印队列已暂停" ;
+
+            if ((pq.QueueStatus & PrintQueueStatus.UserIntervention) == PrintQueueStatus.UserIntervention)
+                statusReport += "打印机要求通过用户操作来更正错误情况";
+        }
+
+    }
+
+
+
+
+}

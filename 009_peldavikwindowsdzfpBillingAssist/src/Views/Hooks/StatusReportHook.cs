@@ -1,0 +1,31 @@
+using com.peldavik.fp.BreakLib;
+
+namespace peldavik.windows.dzfp.BillingAssistant.Views.Hooks
+{
+	public class StatusReportHook : LifeCycleEvent
+	{
+		/// <summary>
+		/// Each notification creates a new StatusReportClient; no client instance is kept between
+		/// calls.
+		/// </summary>
+		public void OnServiceOnline(LifeCycleArgs args)
+		{
+			new StatusReportClient().NotifyOnline();
+		}
+
+		public void OnServiceWorking(LifeCycleArgs args)
+		{
+			new StatusReportClient().NotifyWorking();
+		}
+
+		public void OnServiceStoped(LifeCycleArgs args)
+		{
+			new StatusReportClient().NotifyStoped();
+		}
+
+		public void OnServiceOffline(LifeCycleArgs args)
+		{
+			new StatusReportClient().NotifyOffline();
+		}
+	}
+}

@@ -1,0 +1,65 @@
+using System;
+
+namespace EVNOLIO
+{
+    class JKSJCX
+    {
+        internal String ptlx;   //盘类型
+        internal String ptxh;   //盘序号
+        internal int lxkpsc;     //离线开票时长
+        internal double lxzsljje;  //离线总数量金额
+        internal String dzkpxe;    //单张开票限额
+        internal bool isDZY_SCQY;  //电子发票,生产企业
+        internal bool isDZY_PFQY;  //电子发票,批发企业
+        internal String endDate_DZY;//电子发票,企业有效期截止日
+        internal bool isFXKJESC;   //发行会计是否上传
+
+        internal static JKSJCX Operate(String nsrsbh, String skpbh, String skpkl, String fplxdm, bool triggerOperateFailed = true)
+        {
+            Skpc s = new Skpc("JKSJCX", "监控数据查询");
+            s.AddNode("nsrsbh", nsrsbh);
+            s.AddNode("skpbh", skpbh);
+            s.AddNode("skpkl", skpkl);
+            s.AddNode("fplxdm", fplxdm);
+            JKSJCX info = new JKSJCX();
+            try
+            {
+                s.Operate(triggerOperateFailed);
+
+                info.ptlx = s.GetValue("ptlx");
+                info.ptxh = s.GetValue("ptxh");
+
+                String temp = s.GetValue("lxkpsc");
+                // An empty or missing value leaves the default of 0, while a non-numeric value
+                // throws and ends reading early.
+                if (!String.IsNullOrEmpty(temp))
+                {
+                    info.lxkpsc = int.Parse(temp);
+                }
+                temp = s.GetValue("lxzsljje");
+                if (!String.IsNullOrEmpty(temp))
+                {
+                    info.lxzsljje = double.Parse(temp);
+                }
+                info.dzkpxe = s.GetValue("dzkpxe");
+
+                String lxkzxx = s.GetValue("lxkzxx");
+                // Offsets 132–141 of lxkzxx hold the upload flag (2 chars), the enterprise type
+                // code (2 chars) and a six-digit date. A shorter string makes Substring throw, and
+                // the empty catch then returns whatever fields were already set.
+                info.isDZY_SCQY = lxkzxx.Substring(134, 2) == "01";
+                info.isDZY_PFQY = lxkzxx.Substring(134, 2) == "02";
+                // The six digits are prefixed with "20" to give an eight-digit date, e.g. "251231"
+                // becomes "20251231".
+                info.endDate_DZY = "20" + lxkzxx.Substring(136, 6);
+
+                info.isFXKJESC = lxkzxx.Substring(132, 2) == "01";
+            }
+            catch
+            {
+            }
+            // Fields that were not reached keep their defaults: null strings, 0 and false.
+            return info;
+        }
+    }
+}
