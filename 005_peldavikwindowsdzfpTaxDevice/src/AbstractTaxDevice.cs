@@ -8,6 +8,7 @@ using peldavik.windows.dzfp.Contract.Models;
 using Hxzt;
 using NLog;
 using peldavik.windows.dzfp.Contract.Utility;
+using DeviceType = peldavik.windows.dzfp.Contract.Enums.DeviceType;
 
 namespace peldavik.windows.dzfp.TaxDevice
 {

@@ -5,6 +5,7 @@ using EVNOLIOSvr.Enum;
 using YYTK;
 using peldavik.windows.dzfp.Contract.Models;
 using peldavik.windows.dzfp.Contract.Enums;
+using FPLX = peldavik.windows.dzfp.Contract.Models.FPLX;
 
 namespace peldavik.windows.dzfp.TaxDevice
 {
@@ -46,6 +47,7 @@ namespace peldavik.windows.dzfp.TaxDevice
             };
             // Every other member uses yytaxCard, so none of them will work before InitSetting has
             // run.
+            this.SKPKL = setting.skyskl;
             yytaxCard = EVNOLIOSvr.YYTaxDevice.CreateInstance(initParam);
         }
 
@@ -96,7 +98,7 @@ namespace peldavik.windows.dzfp.TaxDevice
             else
             {
                 // Unsupported kinds return an empty code and number instead of throwing.
-                invCodeNum = new InvCodeNum() { InvNum = string.Empty, InvTypeCode = string.Empty };
+                invCodeNum = new EVNOLIOSvr.InvCodeNum() { InvNum = string.Empty, InvTypeCode = string.Empty };
             }
             return EVNOLIOSvrInvcodeConvert(invCodeNum);
         }
@@ -146,7 +148,9 @@ namespace peldavik.windows.dzfp.TaxDevice
                     default:
                         throw new Exception("暂不支持此票种开票：" + fplx.ToString());
                 }
-                return ConvertToFpxx(bwfp);
+                Fpxx info = ConvertToFpxx(bwfp);
+                info.Fplx = fplx;
+                return info;
             }
             catch (EVNOLIOSvr.DataBaseException e)
             {
@@ -154,6 +158,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                 // the converted invoice.
                 DatabaseException dbexp = new DatabaseException(e.Message);
                 Fpxx reFp = ConvertToFpxx(e.Fp);
+                reFp.Fplx = fplx;
                 dbexp.Fpxx = reFp;
                 throw dbexp;
             }
@@ -195,6 +200,8 @@ namespace peldavik.windows.dzfp.TaxDevice
 
         public override bool WasteInvioce(FPLX fplx, string fpdm, string fphm)
         {
+            try
+            {
             switch (fplx)
             {
                 case FPLX.增值税普通发票:
@@ -212,6 +219,12 @@ namespace peldavik.windows.dzfp.TaxDevice
                     throw new Exception("成品油专用发票不能作废");
                 default:
                     throw new Exception("暂不支持此票种开票：" + fplx.ToString());
+            }
+            }
+            catch (EVNOLIOSvr.DataBaseException dbex)
+            {
+                logger.Info("发票作废databaseex:" + dbex.Message);
+                return true;
             }
         }
     }

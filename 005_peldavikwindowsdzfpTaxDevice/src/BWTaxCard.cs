@@ -896,5 +896,40 @@ namespace peldavik.windows.dzfp.TaxDevice
                 return true;
             }
         }
+
+        public override string GetTaxDeviceNum()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override string GetJspbh()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override int GetKpNo()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override string GetTaxCode()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override int GetOffLineTime()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override int GetOfflineInvoiceNum()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override InvSimpleDetail GetFirstOffLineInv()
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Hxzt;
 using YYTCSvr;
 using EVNOLIOSvr;
@@ -7,15 +8,30 @@ using peldavik.windows.dzfp.Contract.Models;
 namespace peldavik.windows.dzfp.TaxDevice
 {
     /// <summary>
-    /// Adapter over YYTCSvr.YYTaxCard; the field is never assigned in this class, so every device
-    /// call depends on it being set elsewhere first.
+    /// Adapter over YYTCSvr.YYTaxCard, which InitSetting creates.
     /// </summary>
-    public class HXServerKey : AbstractTaxDevice
+    public partial class HXServerKey : AbstractTaxDevice
     {
         private YYTCSvr.YYTaxCard yytaxCard;
 
         public override void InitSetting(TaxCardSetting setting)
         {
+            this.SKPKL = setting.skyskl;
+            Dictionary<string, object> initParam = new Dictionary<string, object>()
+            {
+                {"kpzdbs", setting.kpzdbs},
+                {"password", setting.skyskl},
+                {"ipAddress", setting.bwServerIP},
+                {"port", setting.serverPort},
+                {"printerNamePT", setting.PTPrinterConfig.PrinterName},
+                {"printerNameZP", setting.ZPPrinterConfig.PrinterName},
+                {"printerLandscape", setting.bVertical},
+                {"printerLeftMarginPT", setting.PTPrinterConfig.LeftMargin},
+                {"printerTopMarginPT", setting.PTPrinterConfig.TopMargin},
+                {"printerLeftMarginZP", setting.ZPPrinterConfig.LeftMargin},
+                {"printerTopMarginZP", setting.ZPPrinterConfig.TopMargin},
+            };
+            yytaxCard = YYTCSvr.YYTaxCard.CreateInstance(initParam);
         }
 
         /// <summary>
@@ -43,7 +59,7 @@ namespace peldavik.windows.dzfp.TaxDevice
 
         public override CurrentFPDMHM GetCurFpInfo(FPLX fplx)
         {
-            InvCodeNum invCodeNum = new InvCodeNum();
+            YYTCSvr.InvCodeNum invCodeNum = new YYTCSvr.InvCodeNum();
             // Electronic, ordinary and special types each have their own device query, and the
             // PTZZS and ZYZZS variants share the ordinary and special queries.
             if (FPLX.DZFPY == fplx)
@@ -68,7 +84,7 @@ namespace peldavik.windows.dzfp.TaxDevice
             return this.YYTCSvrInvcodeConvert(invCodeNum);
         }
 
-        private CurrentFPDMHM YYTCSvrInvcodeConvert(InvCodeNum invCodeNum)
+        private CurrentFPDMHM YYTCSvrInvcodeConvert(YYTCSvr.InvCodeNum invCodeNum)
         {
             return new CurrentFPDMHM()
             {
@@ -105,12 +121,15 @@ namespace peldavik.windows.dzfp.TaxDevice
             }
             catch (YYTCSvr.DataBaseException ex)
             {
-                var exception = new Hxzt.DatabaseException(ex.Message);
+                var exception = new DatabaseException(ex.Message);
                 var fpxx = ConvertToFpxx(ex.Fp);
+                fpxx.Fplx = fplx;
                 exception.Fpxx = fpxx;
                 throw exception;
             }
-            return this.ConvertToFpxx(iFpxx);
+            Fpxx result = this.ConvertToFpxx(iFpxx);
+            result.Fplx = fplx;
+            return result;
         }
 
         public override void PrintInvioce(FPLX fplx, string fpdm, string fphm)
@@ -138,11 +157,14 @@ namespace peldavik.windows.dzfp.TaxDevice
         }
 
         /// <summary>
-        /// Returns the device's success flag for PTFPY, PTZZS and ZYFPY; ZYZZS always throws with
-        /// its own message, and every other type throws as unsupported.
+        /// Returns the device's success flag for PTFPY, PTZZS and ZYFPY, and true when the device
+        /// answers with its DataBaseException; ZYZZS always throws with its own message, and every
+        /// other type throws as unsupported.
         /// </summary>
         public override bool WasteInvioce(FPLX fplx, string fpdm, string fphm)
         {
+            try
+            {
             switch (fplx)
             {
                 case FPLX.PTFPY:
@@ -157,6 +179,12 @@ namespace peldavik.windows.dzfp.TaxDevice
 
                 default:
                     throw new Exception("暂不支持此票种开票：" + fplx.ToString());
+            }
+            }
+            catch (YYTCSvr.DataBaseException ex)
+            {
+                logger.Info("发票作废databaseex:" + ex.Message);
+                return true;
             }
         }
     }

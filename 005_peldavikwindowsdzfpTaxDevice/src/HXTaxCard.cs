@@ -336,18 +336,18 @@ using Newtonsoft.Json;
                     peldavik.windows.dzfp.Contract.Models.item item = new peldavik.windows.dzfp.Contract.Models.item
                     {
 
-                        dw = detail[i][SPXX.Spdw],
-                        ggxh = detail[i][SPXX.Spsl],
-                        se = Convert.ToDouble(string.IsNullOrEmpty(detail[i][SPXX.Sphsje]) ? "0" : detail[i][SPXX.Sphsje]),
-                        sl = Convert.ToDouble(string.IsNullOrEmpty(detail[i][SPXX.Spslv]) ? "0" : detail[i][SPXX.Spslv]),
-                        xmsl = Convert.ToDouble(string.IsNullOrEmpty(detail[i][SPXX.Spxmsl]) ? "0" : detail[i][SPXX.Spxmsl]),
-                        spbm = detail[i][SPXX.Spbbh],
-                        xmdj = Convert.ToDouble(string.IsNullOrEmpty(detail[i][SPXX.Spxmdj]) ? "0" : detail[i][SPXX.Spxmdj]),
-                        xmje = Convert.ToDouble(string.IsNullOrEmpty(detail[i][SPXX.Spxmje]) ? "0" : detail[i][SPXX.Spxmje]),
-                        kce = TryGetMXValue(detail[i], SPXX.Spkce)
+                        dw = detail[i][YYTC.SPXX.Spdw],
+                        ggxh = detail[i][YYTC.SPXX.Spsl],
+                        se = Convert.ToDouble(string.IsNullOrEmpty(detail[i][YYTC.SPXX.Sphsje]) ? "0" : detail[i][YYTC.SPXX.Sphsje]),
+                        sl = Convert.ToDouble(string.IsNullOrEmpty(detail[i][YYTC.SPXX.Spslv]) ? "0" : detail[i][YYTC.SPXX.Spslv]),
+                        xmsl = Convert.ToDouble(string.IsNullOrEmpty(detail[i][YYTC.SPXX.Spxmsl]) ? "0" : detail[i][YYTC.SPXX.Spxmsl]),
+                        spbm = detail[i][YYTC.SPXX.Spbbh],
+                        xmdj = Convert.ToDouble(string.IsNullOrEmpty(detail[i][YYTC.SPXX.Spxmdj]) ? "0" : detail[i][YYTC.SPXX.Spxmdj]),
+                        xmje = Convert.ToDouble(string.IsNullOrEmpty(detail[i][YYTC.SPXX.Spxmje]) ? "0" : detail[i][YYTC.SPXX.Spxmje]),
+                        kce = TryGetMXValue(detail[i], YYTC.SPXX.Spkce)
                     };
                     // A line is flagged as a discount line only when Spzkhs is exactly "4".
-                    if (detail[i][SPXX.Spzkhs] == "4")
+                    if (detail[i][YYTC.SPXX.Spzkhs] == "4")
                     {
                         item.iszkh = true;
                     }
@@ -429,7 +429,7 @@ using Newtonsoft.Json;
             return this.YYTCInvcodeConvert(invCodeNum);
         }
 
-        private CurrentFPDMHM YYTCInvcodeConvert(InvCodeNum invCodeNum)
+        private CurrentFPDMHM YYTCInvcodeConvert(YYTC.InvCodeNum invCodeNum)
         {
             CurrentFPDMHM _fpdmhm = new CurrentFPDMHM();
             _fpdmhm.InvNum = invCodeNum.InvNum;
@@ -620,7 +620,7 @@ using Newtonsoft.Json;
             }
             catch (YYTC.DataBaseException ex)
             {
-                peldavik.windows.dzfp.Contract.DatabaseException exception = new Contract.DatabaseException(ex.Message);
+                DatabaseException exception = new DatabaseException(ex.Message);
                 // ConvertToFpxx returns null when ex.Fp is null, and the next line would then
                 // throw NullReferenceException.
                 Fpxx fpxx = ConvertToFpxx(ex.Fp);

@@ -774,5 +774,35 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             get { return this.TaxDeviceID; }
         }
+
+        public override string GetTaxDeviceNum()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override string GetJspbh()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override int GetKpNo()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override string GetTaxCode()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override int GetOffLineTime()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override InvSimpleDetail GetFirstOffLineInv()
+        {
+            throw new NotSupportedException();
+        }
     }
 }

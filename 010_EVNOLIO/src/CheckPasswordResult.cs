@@ -1,0 +1,8 @@
+namespace EVNOLIO {
+    public enum CheckPasswordResult {
+        Sussess,
+        PasswordError,
+        Unknowncerterr,
+        Unkownerr,
+    }
+}

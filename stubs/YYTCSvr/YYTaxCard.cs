@@ -1,0 +1,176 @@
+// Stand-in for YYTCSvr.YYTaxCard: the HX device in server mode, over the stand-in device
+// (stubs/Device); an invoice the device issued or voided but could not write to the software's
+// database raises DataBaseException carrying it.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using StandIn;
+
+namespace YYTCSvr
+{
+    public class YYTaxCard
+    {
+        private readonly Device device;
+
+        private YYTaxCard()
+        {
+            device = Device.Current;
+            device.CheckPresent();
+        }
+
+        /// <summary>
+        /// Connects to the device present; the server and printer settings are not used by the stand-in.
+        /// </summary>
+        public static YYTaxCard CreateInstance(Dictionary<string, object> settings)
+        {
+            return new YYTaxCard();
+        }
+
+        public static CheckPasswordResult CheckSkpkl(string skpkl, out string msg)
+        {
+            var device = Device.Current;
+            if (!device.IsPresent)
+            {
+                msg = "没有检测到税控设备";
+                return CheckPasswordResult.Unkownerr;
+            }
+            if (skpkl != device.Skpkl)
+            {
+                msg = "税控盘口令错误";
+                return CheckPasswordResult.PasswordError;
+            }
+            msg = string.Empty;
+            return CheckPasswordResult.Sussess;
+        }
+
+        public static string GetSeed(string password)
+        {
+            if (password != Device.Current.Skpkl) throw new Exception("税控盘口令错误");
+            return Device.Current.GetSeed();
+        }
+
+        public static bool Init(string data, string password)
+        {
+            return password == Device.Current.Skpkl && Device.Current.Init(data);
+        }
+
+        public static Swjg GetSwjgInfo(string capwd)
+        {
+            var device = Device.Current;
+            device.CheckPresent();
+            return new Swjg { DM = device.SwjgDm, MC = device.SwjgMc };
+        }
+
+        #region 开票
+        private Fpxx Invoice(string fplxdm, string xml)
+        {
+            var inv = device.Issue(fplxdm, xml);
+            var fp = ToFpxx(inv);
+            if (!device.Save(inv))
+            {
+                throw new DataBaseException("发票已开具，写入数据库失败") { Fp = fp };
+            }
+            return fp;
+        }
+
+        public Fpxx InvoiceDZ(string xml) { return Invoice("026", xml); }
+        public Fpxx InvoicePT(string xml, bool preview) { return Invoice("007", xml); }
+        public Fpxx InvoiceZY(string xml, bool preview) { return Invoice("004", xml); }
+
+        private Fpxx ToFpxx(Invoice inv)
+        {
+            return new Fpxx
+            {
+                fpdm = inv.Fpdm,
+                fphm = inv.Fphm,
+                jqbh = device.Skpbh,
+                kprq = inv.Kprq.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+            };
+        }
+        #endregion
+
+        #region 打印
+        public void PrintPTFP(string fpdm, string fphm) { device.Print(fpdm, fphm); }
+        public void PrintZYFP(string fpdm, string fphm) { device.Print(fpdm, fphm); }
+        public void PrintPTQD(string fpdm, string fphm) { device.Print(fpdm, fphm); }
+        public void PrintZYQD(string fpdm, string fphm) { device.Print(fpdm, fphm); }
+        #endregion
+
+        #region 作废
+        private bool Waste(string fpdm, string fphm, string fplxdm)
+        {
+            var inv = device.Waste(fpdm, fphm, fplxdm);
+            if (!device.Save(inv))
+            {
+                throw new DataBaseException("发票已作废，写入数据库失败") { Fp = ToFpxx(inv) };
+            }
+            return true;
+        }
+
+        public bool WastePT(string fpdm, string fphm) { return Waste(fpdm, fphm, "007"); }
+        public bool WasteZY(string fpdm, string fphm) { return Waste(fpdm, fphm, "004"); }
+        #endregion
+
+        #region 上传
+        public void StartUpload() { device.StartUpload(); }
+        public void StopUpload() { device.StopUpload(); }
+        public string UploadXXB(string xml) { return device.UploadXxb(xml); }
+        public string DownloadXXB(string beginDate, string endDate, string xxbbh) { return device.DownloadXxb(xxbbh); }
+        public void CancelXXB(string xxbbh) { device.CancelXxb(xxbbh); }
+        #endregion
+
+        #region 查询
+        public Fpxx GetFpFromDevice(string fpdm, string fphm, int fplx)
+        {
+            var inv = device.Find(fpdm, fphm);
+            return inv == null ? null : ToFpxx(inv);
+        }
+
+        public DateTime GetDeviceTime() { return DateTime.Now; }
+
+        public int GetOffLineTime(string fplxdm) { return device.OfflineHours(fplxdm); }
+
+        public int GetOfflineFpNum() { return device.Offline(null).Count; }
+
+        public InvSimpleDetail GetFirstOffLineInv(string fplxdm)
+        {
+            var first = device.Offline(fplxdm).FirstOrDefault();
+            if (first == null) return new InvSimpleDetail { Index = string.Empty, TypeCode = string.Empty };
+            return new InvSimpleDetail { Index = device.Invoices.IndexOf(first).ToString("X6"), OffTime = first.Kprq, TypeCode = first.Fpdm, InvNo = uint.Parse(first.Fphm) };
+        }
+
+        public OfflineInvAmount GetOfflineInvAmout(string fplxdm)
+        {
+            var offline = device.Offline(fplxdm);
+            return new OfflineInvAmount { InvAmount = Device.Sum(offline, x => x.Hjje), InvTotalAmount = Device.Sum(offline, x => x.Jshj) };
+        }
+
+        public IEnumerable<InvVolumeApp> GetFpStock()
+        {
+            return device.Volumes.Select(v => new InvVolumeApp
+            {
+                fplxdm = v.Fplxdm,
+                fpdm = v.Fpdm,
+                qshm = v.Qshm.ToString(),
+                zzhm = (v.Qshm + v.Fpfs - 1).ToString(),
+                fpfs = v.Fpfs.ToString(),
+                syfs = v.Syfs.ToString(),
+                lgrq = v.Lgrq.ToString("yyyyMMdd"),
+                dzkpxe = v.Xe.ToString()
+            }).ToList();
+        }
+
+        private InvCodeNum GetCurFpInfo(string fplxdm)
+        {
+            var v = device.NextVolume(fplxdm);
+            if (v == null) return new InvCodeNum { InvNum = string.Empty, InvTypeCode = string.Empty };
+            return new InvCodeNum { InvTypeCode = v.Fpdm, InvNum = (v.Qshm + v.Used).ToString(), EndNum = (v.Qshm + v.Fpfs - 1).ToString() };
+        }
+
+        public InvCodeNum GetCurFpInfoDZ() { return GetCurFpInfo("026"); }
+        public InvCodeNum GetCurFpInfoPT() { return GetCurFpInfo("007"); }
+        public InvCodeNum GetCurFpInfoZY() { return GetCurFpInfo("004"); }
+        #endregion
+    }
+}

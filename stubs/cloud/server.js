@@ -1,0 +1,29 @@
+// Stand-in for the outside servers the program talks to, bound to 127.0.0.1:
+// the tax bureau's upload service (bureau.js) and the public "your IP" page FPUpload reads.
+// Usage: node server.js [port]   (port 0 or none: a free port); prints "listening <port>".
+'use strict';
+const http = require('http');
+const bureau = require('./bureau');
+
+const server = http.createServer((req, res) => {
+  const chunks = [];
+  req.on('data', (c) => chunks.push(c));
+  req.on('end', () => {
+    const path = new URL(req.url, 'http://127.0.0.1').pathname;
+    const body = Buffer.concat(chunks).toString('utf8');
+    if (req.method === 'POST' && body.includes('<tripPackage')) {
+      res.writeHead(200, { 'Content-Type': 'text/xml; charset=utf-8' });
+      res.end(bureau.handle(body));
+    } else if (req.method === 'GET' && path === '/static/customercare/yourip.asp') {
+      res.writeHead(200, { 'Content-Type': 'text/html' });
+      res.end(`<html><body>[${req.socket.remoteAddress.replace(/^::ffff:/, '')}]</body></html>`);
+    } else {
+      res.writeHead(404);
+      res.end();
+    }
+  });
+});
+
+server.listen(Number(process.argv[2] || 0), '127.0.0.1', () => {
+  console.log('listening ' + server.address().port);
+});
