@@ -64,7 +64,7 @@ namespace peldavik.windows.dzfp.Contract.Models
         /// This table is wider than RemainLimitWarnInfoItem.getTypeName because it adds 5 and 15.
         /// Codes 6, 7, 13, 14 and any other unlisted value give "未知".
         /// </summary>
-        private string getTypeName(int invoicetype)
+        internal static string getTypeName(int invoicetype)
         {
             switch (invoicetype)
             {

@@ -1,20 +1,15 @@
 // Stand-in for Hxzt.Ukey: the UKey tax software's settings.
 namespace Hxzt
 {
-    public class Ukey
+    public class Ukey : SoftConfig
     {
-        private readonly SoftConfig config;
-
-        private Ukey(string folder)
+        private Ukey(string folder) : base(folder)
         {
-            config = new SoftConfig(folder);
         }
 
         public static Ukey CreateInstance(string folder)
         {
             return new Ukey(folder);
         }
-
-        public string Directory { get { return config.Directory; } }
     }
 }

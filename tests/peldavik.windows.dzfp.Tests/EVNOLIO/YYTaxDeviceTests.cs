@@ -102,5 +102,13 @@ namespace peldavik.windows.dzfp.Tests.EvnolioDevice
             Assert.Equal(1130.5, amount.InvTotalAmount);
             Assert.Equal(1130.5, amount.InvAmount);
         }
+
+        [Fact]
+        public void CheckSkpkl_TellsAWrongPasswordByTheDevicesCode()
+        {
+            Assert.Equal(EVNOLIO.CheckPasswordResult.PasswordError, EVNOLIO.YYTaxDevice.CheckSkpkl("00000000", out string msg));
+            Assert.NotEmpty(msg);
+            Assert.Equal(EVNOLIO.CheckPasswordResult.Sussess, EVNOLIO.YYTaxDevice.CheckSkpkl("88888888", out msg));
+        }
     }
 }
