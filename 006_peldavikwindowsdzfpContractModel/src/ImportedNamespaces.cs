@@ -6,3 +6,24 @@ namespace peldavik.windows.dzfp.Contract.Utility
     {
     }
 }
+
+namespace peldavik.windows.dzfp.Contract.Json.JsonConvert
+{
+    internal static class NamespaceDoc
+    {
+    }
+}
+
+namespace peldavik.windows.dzfp.Contract.Consts
+{
+    internal static class NamespaceDoc
+    {
+    }
+}
+
+namespace peldavik.windows.dzfp.Contract.Repository
+{
+    internal static class NamespaceDoc
+    {
+    }
+}

@@ -10,7 +10,11 @@ namespace peldavik.windows.dzfp.Common
 		NONE,
 		HX,
 		UKEY,
-		BW
+		BW,
+		none = NONE,
+		None = NONE,
+		航信 = HX,
+		博纳 = BW
 	}
 
 	public enum Mode

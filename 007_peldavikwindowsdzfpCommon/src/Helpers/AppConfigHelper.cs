@@ -65,8 +65,8 @@ namespace peldavik.windows.dzfp.Common.Helpers
             // BWPrintSetting.json; every other device type uses HXPrintSetting.json, so each
             // family keeps its own file.
             get {
-                DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
-                if (deviceType == DeviceType.POWEL || deviceType == DeviceType.POWEL_UKEY)
+                Contract.Enums.DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
+                if (deviceType == Contract.Enums.DeviceType.POWEL || deviceType == Contract.Enums.DeviceType.POWEL_UKEY)
                 {
                     return _bwPrintsettingJson;
                 } else
@@ -366,7 +366,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
         /// <returns></returns>
         private static PrintSetting GetPrintSetting()
         {
-            DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
+            Contract.Enums.DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
             // The device-specific file name is chosen first, and the shared PrintSetting.json is
             // the fallback.
             string pathName = PrintsettingJson2;
@@ -659,7 +659,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 var result = invoiceSetting.CheckValid();
                 if (!string.IsNullOrEmpty(result))
                 {
-                    NoticeEventClass.ShowPopMsg("提示", result);
+                    NoticeEventClass.ShowPopMsg(result, "提示");
                     return;
                 }
             }
@@ -872,7 +872,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
         {
             string[] files;
             var tax = AbstractTaxDevice.GetTaxDevice();
-            DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
+            Contract.Enums.DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
             // Data files sit under the folder's Nsrsbh subfolder and are named after SKPBH, with a
             // version suffix.
             string file = Path.Combine(softfolder, tax.Nsrsbh, tax.SKPBH + ".dat");
@@ -881,11 +881,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
             string file_ukey = Path.Combine(softfolder, tax.Nsrsbh, tax.SKPBH + "_UKEY.dat");
             string file_v5 = Path.Combine(softfolder, tax.Nsrsbh, tax.SKPBH + "_V5.dat");
             var devicename = YYDeviceInfo.GetDeviceName();
-            if (deviceType == DeviceType.POWEL)
+            if (deviceType == Contract.Enums.DeviceType.POWEL)
             {
                 files = new string[] { file_V2, file, file_V3, file_v5 };
             }
-            else if (deviceType == DeviceType.POWEL_UKEY)
+            else if (deviceType == Contract.Enums.DeviceType.POWEL_UKEY)
             {
                 files = new string[] { file_ukey };
             }
@@ -932,9 +932,9 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 fileinfo = GetLasteModifiedFile(files);
             }
 
-            DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
+            Contract.Enums.DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
             // For a UKEY device the version is always UKey, whatever the file name is.
-            if (deviceType == DeviceType.POWEL_UKEY)
+            if (deviceType == Contract.Enums.DeviceType.POWEL_UKEY)
             {
                 dbfilename = fileinfo.FullName;
                 return BWVersion.UKey;

@@ -11,10 +11,10 @@ namespace peldavik.windows.dzfp.Common.Helpers
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
         public static bool CheckDeveiceNumer()
         {
-            List<DeviceType> devicetypes = YYDeviceInfo.EnumDevices();
+            List<Hxzt.DeviceType> devicetypes = YYDeviceInfo.EnumDevices();
             StringBuilder sb = new StringBuilder();
             sb.Append("获取到的设备类型为:");
-            foreach (DeviceType devicetype in devicetypes)
+            foreach (Hxzt.DeviceType devicetype in devicetypes)
             {
                 sb.Append(devicetype.ToString()+"  ");
             }

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using NLog;
 using peldavik.windows.dzfp.Contract.Enums;
 using peldavik.windows.dzfp.Helpers;
+using SoftFolderType = peldavik.windows.dzfp.Common.equipmentType;
 using peldavik.windows.dzfp.TaxDevice;
 
 namespace peldavik.windows.dzfp.Common.Helpers
@@ -127,7 +128,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
             var taxdevice = AbstractTaxDevice.GetTaxDevice();
             var nsrsbh = taxdevice.Nsrsbh;
             var deviceid = taxdevice.TaxDeviceID;
-            if (devicetype == DeviceType.YYKP)
+            if (devicetype == Contract.Enums.DeviceType.YYKP)
             {
                 var hxdbname = HxConfigHelper.GetHXDBname();
                 if (HxConfigHelper.GetHxSoftFolder().Version == HxVersion.V3)
@@ -141,7 +142,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 }
                 return filepath;
             }
-            if (devicetype == DeviceType.SXY)
+            if (devicetype == Contract.Enums.DeviceType.SXY)
             {
                 var hxdbname = HxConfigHelper.GetHXDBname();
                 if (HxConfigHelper.GetHxSoftFolder().Version == HxVersion.V3)
@@ -155,7 +156,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
 
                 return filepath;
             }
-            if (devicetype == DeviceType.BWKP || devicetype == DeviceType.USBKEY || devicetype == DeviceType.SCGJ)
+            if (devicetype == Contract.Enums.DeviceType.BWKP || devicetype == Contract.Enums.DeviceType.USBKEY || devicetype == Contract.Enums.DeviceType.SCGJ)
             {
                 string bwscbh;
                 AppConfigHelper.GetInstance().GetBWSoftVersionAndDBfilename(strPath, out bwscbh);

@@ -169,12 +169,12 @@ namespace peldavik.windows.dzfp.Common.Helpers
 		/// Takes the version from the restart argument first, then from the network deployment,
 		/// then from the assembly. A malformed first argument throws here.
 		/// </summary>
-		public static Version GetPublishedVersion()
+		public static System.Version GetPublishedVersion()
 		{
 			string[] commandLineArgs = Environment.GetCommandLineArgs();
 			if (commandLineArgs.Length > 1)
 			{
-				return new Version(JsonConvert.DeserializeObject<Args>(commandLineArgs[1]).Version);
+				return new System.Version(JsonConvert.DeserializeObject<Args>(commandLineArgs[1]).Version);
 			}
 			if (ApplicationDeployment.IsNetworkDeployed)
 			{

@@ -14,7 +14,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
 		/// Builds an HS256 token from the fixed sub, aud and iss claims plus the caller's pairs.
 		/// Returns "" on failure.
 		/// </summary>
-		public static string Sign(IDictionary<string, string> datas)
+		public static string Sign(IDictionary<string, string> datas = null)
 		{
 			try
 			{
