@@ -1,17 +1,22 @@
 // Stand-in for the outside servers the program talks to, bound to 127.0.0.1:
-// the tax bureau's upload service (bureau.js) and the public "your IP" page FPUpload reads.
+// the tax bureau's upload service (bureau.js), the public "your IP" page FPUpload reads, and the
+// cloud platform (platform.js: its command channel and REST paths).
 // Usage: node server.js [port]   (port 0 or none: a free port); prints "listening <port>".
 'use strict';
 const http = require('http');
 const bureau = require('./bureau');
+const platform = require('./platform');
 
 const server = http.createServer((req, res) => {
   const chunks = [];
   req.on('data', (c) => chunks.push(c));
   req.on('end', () => {
-    const path = new URL(req.url, 'http://127.0.0.1').pathname;
+    const url = new URL(req.url, 'http://127.0.0.1');
+    const path = url.pathname;
     const body = Buffer.concat(chunks).toString('utf8');
-    if (req.method === 'POST' && body.includes('<tripPackage')) {
+    if (platform.handle(req, res, path, url, body)) {
+      return;
+    } else if (req.method === 'POST' && body.includes('<tripPackage')) {
       res.writeHead(200, { 'Content-Type': 'text/xml; charset=utf-8' });
       res.end(bureau.handle(body));
     } else if (req.method === 'GET' && path === '/static/customercare/yourip.asp') {
@@ -23,6 +28,8 @@ const server = http.createServer((req, res) => {
     }
   });
 });
+
+platform.attach(server);
 
 server.listen(Number(process.argv[2] || 0), '127.0.0.1', () => {
   console.log('listening ' + server.address().port);

@@ -5,16 +5,12 @@ using peldavik.windows.dzfp.Common.Helpers;
 
 namespace peldavik.windows.dzfp.Net.IM
 {
-    public class EnvironmentConfig
+    public class EnvironmentConfig : Common.Models.EnvironmentConfig
     {
         /// <summary>
         /// Fixed configuration returned by Default.
         /// </summary>
         private static EnvironmentConfig _DEBUG_Config = new EnvironmentConfig { BaseUrl = "http://192.168.52.80/client", Path = "/bridge" };
-        public string BaseUrl { get; set; }
-
-        public string Path { get; set; }
-
         public static EnvironmentConfig Create(string baseUrl)
         {
             string path = string.Empty;

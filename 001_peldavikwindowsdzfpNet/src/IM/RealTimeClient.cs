@@ -9,113 +9,12 @@ using peldavik.windows.dzfp.Common.Helpers;
 
 namespace peldavik.windows.dzfp.Net.IM
 {
-    // 处理消息发送接收的回调
-    public delegate void MessageReceivedHandler(string message, IAck ack = null);
-
-    /// <summary>
-    /// The ack passed to Execute may be null.
-    /// </summary>
-    public interface IMessageHandler
-    {
-        void Execute(object message, IAck ack);
-    }
-
-    #region [消息监听器]
-    /// <summary>
-    /// Registered on socket events. It turns the raw argument array into one OnCommand call.
-    /// </summary>
-    public class MessageListener : IListener
-    {
-        private static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
-        private RealtimeClient client;
-        public MessageListener(RealtimeClient client)
-        {
-            this.client = client;
-        }
-        /// <summary>
-        /// Argument shapes: one argument means payload only, with no ack. Two means payload, then
-        /// ack. Three or more means the payload is the second argument and the ack the third. An
-        /// ack slot that is not an IAck is passed on as null.
-        /// </summary>
-        private void DispatchMessage(params object[] args)
-        {
-            try
-            {
-                // Call has already rejected empty arrays, so args[0] exists here.
-                if (args.Length < 2)
-                {
-                    client.OnCommand(args[0].ToString());
-                    return;
-                }
-                logger.Info("ACK传过来参数个数为" + args.Length);
-                if (args.Length == 2)
-                {
-                    IAck ack = null;
-                    if (args[1] is IAck)
-                    {
-                        ack = (IAck)args[1];
-                    }
-                    client.OnCommand(args[0].ToString(), ack);
-                }
-                else
-                {
-                    IAck ack = null;
-                    if (args[2] is IAck)
-                    {
-                        ack = (IAck)args[2];
-                    }
-                    client.OnCommand(args[1].ToString(), ack);
-                }
-            }
-            catch (Exception e)
-            {
-                // Handlers run through BeginInvoke, so their exceptions never reach this catch.
-                // Only failures such as ToString on a null argument end up here.
-                logger.Error("接收到SokcetIO框架信息出错" + e.Message + Environment.NewLine + e.StackTrace);
-            }
-        }
-
-        public void Call(params object[] args)
-        {
-            
-            // Null or empty argument arrays are dropped without logging.
-            if (args == null || args.Length < 1) return;
-
-            try
-            {
-                DispatchMessage(args);
-            }
-            catch (Exception e)
-            {
-                logger.Error(e);
-            }
-        }
-
-        /// <summary>
-        /// Any caller that compares these listeners gets NotSupportedException.
-        /// </summary>
-        public int CompareTo(IListener other)
-        {
-            throw new NotSupportedException();
-        }
-
-        /// <summary>
-        /// Any caller that asks for an id gets NotSupportedException.
-        /// </summary>
-        public int GetId()
-        {
-            throw new NotSupportedException();
-        }
-    }
-
-    #endregion
-
     #region [异步消息通信框架]
     /// <summary>
     /// SocketIO的消息监听类
     /// 引用自Socket.IO C#/.Net客户端开源项目 https://github.com/Quobject/SocketIoClientDotNet.git
     /// </summary>
-    public class RealtimeClient
+    public partial class RealtimeClient
     {
         private static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
@@ -142,9 +41,9 @@ namespace peldavik.windows.dzfp.Net.IM
         }
 
         /// <summary>
-        /// Private constructor, so only Instance and OutPutInstance can exist.
+        /// Besides Instance and OutPutInstance, each command channel service creates its own client.
         /// </summary>
-        private RealtimeClient()
+        public RealtimeClient()
         {
         }
 
@@ -234,7 +133,7 @@ namespace peldavik.windows.dzfp.Net.IM
             //手动连接，方便重连
             op.AutoConnect = false;
             //websocket连接
-            op.Transports = new List<string> { Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME };
+            op.Transports = System.Collections.Immutable.ImmutableList.Create(Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME);
             op.QueryString = String.Format("token={0}&nsrsbh={1}&skpbh={2}&version={3}",token,nsrsbh,skpbh, ProgramHelper.GetPublishedVersion()?.ToString());
             // Up to 10 reconnect attempts with a 3000 ms timeout. ReconnectionDelay is not set
             // here, unlike in OutPutConnect, so the library default applies.
@@ -381,7 +280,7 @@ namespace peldavik.windows.dzfp.Net.IM
             //手动连接，方便重连
             op.AutoConnect = false;
             //websocket连接
-            op.Transports = new List<string> { Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME };
+            op.Transports = System.Collections.Immutable.ImmutableList.Create(Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME);
             op.QueryString = String.Format("token={0}&nsrsbh={1}&skpbh={2}&version={3}", token, nsrsbh, skpbh, ProgramHelper.GetPublishedVersion()?.ToString());
             // 2000 ms between attempts, at most 10 attempts.
             op.ReconnectionDelay = 2000;

@@ -1,6 +1,5 @@
 using Quobject.EngineIoClientDotNet.ComponentEmitter;
 using Quobject.SocketIoClientDotNet.Client;
-using Quobject.SocketIoClientDotNet.Client.IO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,71 +16,33 @@ namespace peldavik.windows.dzfp.Net.IM
     /// Singleton wrapper around one Socket.IO connection. It forwards commands to a single handler
     /// on a thread-pool thread.
     /// </summary>
-    public class RealtimeClient
+    public partial class RealtimeClient
     {
-        private static readonly Logger logger = NLog.LogManager.GetCurrentClassLogger();
         /// <summary>
         /// Static and never reset, so after the first connect a later Connect call returns without
         /// waiting.
         /// </summary>
         public static ManualResetEvent resetEvent = new ManualResetEvent(false);
-        public event OnConnectedEvent OnConnected;
 
         public bool IsServiceChecked { get; set; }
-        public event OnReConnectedEvent OnReConnected;
-        private List<MessageReceivedHandler> OnCommandReceivedList = new List<MessageReceivedHandler>();
-        public event MessageReceivedHandler OnCommandReceived
-        {
-            add
-            {
-                // Only one subscriber is kept; adding a second while one is attached is silently
-                // ignored.
-                if (this._OnCommandReceived == null || this._OnCommandReceived.GetInvocationList().Count() == 0)
-                {
-                    this._OnCommandReceived += value;
-                    OnCommandReceivedList.Add(value);
-                }
-            }
-            remove
-            {
-                this._OnCommandReceived -= value;
-                OnCommandReceivedList.Remove(value);
-            }
-        }
-
-
-        /// <summary>
-        /// Detaches every handler added through OnCommandReceived so a new one can take over.
-        /// </summary>
-        public void RemoveAllCommandReceivedEvents()
-        {
-            foreach (var d in OnCommandReceivedList)
-            {
-                this._OnCommandReceived -= d;
-            }
-            OnCommandReceivedList.Clear();
-        }
-
-        public event MessageReceivedHandler _OnCommandReceived;
-        public delegate void OnConnectedEvent();
-        public delegate void OnReConnectedEvent();
-
-        public Socket InstantSocket { get; set; }
-
-
         /// <summary>
         /// Blocks up to 20 s for the first connect and throws if it does not happen. Reconnection
         /// then retries every 2 s with no practical limit.
         /// </summary>
         public void Connect(EnvironmentConfig config, string querystring, string messageType, bool isCacheQueue)
         {
+            if (InstantSocket != null)
+            {
+                InstantSocket.Close();
+                InstantSocket = null;
+            }
             string version = SharedContext.Instance.ClientVersion;
 
             Quobject.SocketIoClientDotNet.Client.IO.Options op = new Quobject.SocketIoClientDotNet.Client.IO.Options();
             op.Path = config.Path;
             op.AutoConnect = false;
             // WebSocket only; a failure at that transport means no connection.
-            op.Transports = new List<string> { Quobject.EngineIoClientDotNet.Client.Transport.WebSocket.NAME };
+            op.Transports = System.Collections.Immutable.ImmutableList.Create(Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME);
 
             op.QueryString = querystring;
             logger.Info("连接参数字符串:" + op.QueryString);
@@ -100,6 +61,8 @@ namespace peldavik.windows.dzfp.Net.IM
             this.InstantSocket.On(Socket.EVENT_CONNECT, () =>
             {
                 logger.Trace(config.BaseUrl + "销项[EVENT_CONNECT] 消息通道已经连接成功" + querystring);
+                IsConnected = true;
+                new Thread(() => OnConnected?.Invoke()).Start();
                 // Signalled before the service check, so Connect returns even when the socket is
                 // closed straight away.
                 resetEvent.Set();
@@ -115,12 +78,15 @@ namespace peldavik.windows.dzfp.Net.IM
 
             this.InstantSocket.On(Socket.EVENT_DISCONNECT, (msg) =>
             {
+                IsConnected = false;
                 logger.Trace(config.BaseUrl + string.Format("销项[EVENT_DISCONNECT] 消息通道已经断开！,{0}。", msg));
             });
 
             this.InstantSocket.On(Socket.EVENT_RECONNECT, (attemptNumber) =>
             {
                 logger.Trace(config.BaseUrl + "销项[EVENT_RECONNECT] 消息通道再次连接成功！");
+                IsConnected = true;
+                new Thread(() => OnReConnected?.Invoke()).Start();
                 if (!IsServiceChecked)
                 {
                     logger.Info("服务已经停止，开始自动断开socketio");
@@ -159,75 +125,6 @@ namespace peldavik.windows.dzfp.Net.IM
             {
                 
                 throw new Exception("SocketIO队列连接失败");
-            }
-        }
-        public bool IsConnected { get; set; }
-
-
-        public void Disconnect()
-        {
-            if (InstantSocket != null)
-            {
-                InstantSocket.Close();
-            }
-        }
-
-        /// <summary>
-        /// A message sent while the connection is not open is dropped without an error.
-        /// </summary>
-        public void Send(string eventName, string jsonMsg)
-        {
-            if (InstantSocket.Io().ReadyState == Manager.ReadyStateEnum.OPEN)
-            {
-                InstantSocket.Emit(eventName, jsonMsg);
-            }
-        }
-
-        public void OnCommand(string cmdMsg, IAck ack = null)
-        {
-            logger.Info(string.Format("_OnCommandReceived:{0}", _OnCommandReceived?.Method));
-            // BeginInvoke on a multicast delegate throws; this works because the add accessor
-            // keeps at most one handler.
-            this._OnCommandReceived?.BeginInvoke(cmdMsg, ack, new AsyncCallback(EndAsyncEvent), this);
-        }
-
-
-        /// <summary>
-        /// EndInvoke must run to rethrow, and then log, exceptions from the handler, which would
-        /// otherwise be lost on the pool thread.
-        /// </summary>
-        private void EndAsyncEvent(IAsyncResult iar)
-        {
-            var ar = (AsyncResult)iar;
-            var invokedMethod = (MessageReceivedHandler)ar.AsyncDelegate;
-            try
-            {
-                invokedMethod.EndInvoke(iar);
-            }
-            catch (Exception ex)
-            {
-                logger.Error(ex.StackTrace);
-                // Handle any exceptions that were thrown by the invoked method
-            }
-        }
-        /// <summary>
-        /// The static constructor stops beforefieldinit, so the instance is created lazily on first
-        /// access and in a thread-safe way.
-        /// </summary>
-        class Nested
-        {
-            static Nested()
-            {
-            }
-
-            internal static readonly RealtimeClient instance =
-                new RealtimeClient();
-        }
-        public static RealtimeClient Instance
-        {
-            get
-            {
-                return Nested.instance;
             }
         }
     }

@@ -153,6 +153,14 @@ namespace peldavik.windows.dzfp.Net.MQ
         /// 通过红字发票通知单开具时间 
         /// </summary>
         Acquire_Redinfo_Date,
+        /// <summary>
+        /// 电子发票开票结果, from the tax software's result file
+        /// </summary>
+        EInvoice,
+        /// <summary>
+        /// 纸质发票开票结果, from the tax software's result file
+        /// </summary>
+        PaperInvoice,
     }
        
 }

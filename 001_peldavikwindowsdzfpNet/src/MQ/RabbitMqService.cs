@@ -67,7 +67,7 @@ namespace peldavik.windows.dzfp.Net.MQ
             _factory.AutomaticRecoveryEnabled = true;
             _factory.NetworkRecoveryInterval = TimeSpan.FromSeconds(10);
             _factory.TopologyRecoveryEnabled = true;
-            _factory.RequestedHeartbeat = 30;
+            _factory.RequestedHeartbeat = TimeSpan.FromSeconds(30);
 
             // The tag is "ip#machine#version". It is the tag BasicCancel uses in Stop.
             _consumerTag = ProgramHelper.GetIpAddress() + "#" + Environment.MachineName + "#" + publicVersion;
@@ -179,7 +179,7 @@ namespace peldavik.windows.dzfp.Net.MQ
                 // remembers the first one that connects.
                 if (!string.IsNullOrEmpty(_connectedUristring))
                 {
-                    _factory.Uri = "amqp://" + _connectedUristring;
+                    _factory.Uri = new Uri("amqp://" + _connectedUristring);
                     _connection = _factory.CreateConnection();
                 }
                 else
@@ -188,7 +188,7 @@ namespace peldavik.windows.dzfp.Net.MQ
                     {
                         try
                         {
-                            _factory.Uri = "amqp://" + uri;
+                            _factory.Uri = new Uri("amqp://" + uri);
                             _connection = _factory.CreateConnection();
                             _connectedUristring = uri;
                             break;
@@ -323,7 +323,7 @@ namespace peldavik.windows.dzfp.Net.MQ
             try
             {
                 logger.Info("接收到MQ消息。");
-                var body = e.Body;
+                var body = e.Body.ToArray();
                 // The message body is decoded as GBK before it is parsed as JSON.
                 var messageObj = JsonConvert.DeserializeObject<Dictionary<string, object>>(Encoding.GetEncoding(Gbk).GetString(body));
 

@@ -50,7 +50,7 @@ namespace peldavik.windows.dzfp.Net.MQ
                 {
                     return false;
                 }
-                _factory.Uri = "amqp://" + mqUri;
+                _factory.Uri = new Uri("amqp://" + mqUri);
                 _connection = _factory.CreateConnection();
                 _channel = _connection.CreateModel();
 
@@ -202,7 +202,7 @@ namespace peldavik.windows.dzfp.Net.MQ
             }
             catch
             {
-                _factory.Uri = "amqp://" + AppConfigHelper.GetInstance().MqUri;
+                _factory.Uri = new Uri("amqp://" + AppConfigHelper.GetInstance().MqUri);
                 _connection = _factory.CreateConnection();
                 _channel = _connection.CreateModel();
                 connectionMQ();

@@ -53,7 +53,7 @@ namespace peldavik.windows.dzfp.Net.PipeLine
             int recvCount = _pipe.Read(recvBuffer, 0, recvBuffer.Length);
             if(recvCount > 0)
             { 
-            recvMessage = Encoding.UTF8.GetString(recvBuffer, 0, recvCount);
+            recvMessage = encoding.GetString(recvBuffer, 0, recvCount);
             }
             return recvMessage;
         }

@@ -445,7 +445,7 @@ namespace peldavik.windows.dzfp.Net.Rest
                 if (null == responseBody)
                 {
                     logger.Warn("SendData responseBody == null");
-                    return RepeatExecute(request, out datas, retryTime - 1, urlhost);
+                    return RepeatPreviewExecute(request, out datas, retryTime - 1, urlhost);
                 }
                 var code = responseBody["code"].ToString();
                 datas = responseBody["datas"]?.ToString();

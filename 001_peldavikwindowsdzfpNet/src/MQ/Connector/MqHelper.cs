@@ -34,7 +34,7 @@ namespace peldavik.windows.dzfp.Net.MQ.Connector
             _factory.AutomaticRecoveryEnabled = true;
             _factory.NetworkRecoveryInterval = TimeSpan.FromSeconds(15);
             _factory.TopologyRecoveryEnabled = true;
-            _factory.RequestedHeartbeat = 30;
+            _factory.RequestedHeartbeat = TimeSpan.FromSeconds(30);
         }
 
         public static MqHelper GetInstance()
@@ -190,7 +190,7 @@ namespace peldavik.windows.dzfp.Net.MQ.Connector
             }
             catch
             {
-                _factory.Uri = "amqp://" + AppConfigHelper.GetInstance().MqUri;
+                _factory.Uri = new Uri("amqp://" + AppConfigHelper.GetInstance().MqUri);
                 _connection = _factory.CreateConnection();
                 _channel = _connection.CreateModel();
                 ConnectionMq();
