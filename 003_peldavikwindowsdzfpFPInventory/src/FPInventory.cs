@@ -5,7 +5,6 @@ using RestSharp;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SQLitd;
 using System.Linq;
 using peldavik.windows.dzfp.Common;
 using peldavik.windows.dzfp.Common.Helpers;
@@ -217,15 +216,15 @@ namespace peldavik.windows.dzfp.FPInventory
         /// </summary>
         public static GetInvoiceInventoryFromDB GetInstance()
         {
-            DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
+            Contract.Enums.DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
             switch (deviceType)
             {
-                case DeviceType.YYHX:
+                case Contract.Enums.DeviceType.YYHX:
                     {
                         return new GetInvoiceInventoryHX();
                     }
-                case DeviceType.YYDD:
-                case DeviceType.YYDP:
+                case Contract.Enums.DeviceType.YYDD:
+                case Contract.Enums.DeviceType.YYDP:
                     {
                         return new GetInvoiceInventoryBW();
                     }
@@ -426,7 +425,7 @@ namespace peldavik.windows.dzfp.FPInventory
                     // zfbz column in the filter.
                     string selectSQL = string.Format(" select fphm from  xxfp where {0} kprq<='{1}' and fpzl like '{2}' and fpdm like'{3}' and zfbz={4} order by fphm;", new object[] { strqsrq, EscapeSqlText(zzrq), hxInvoiceType, EscapeSqlText(fpdm), zfbz.GetHashCode() });
                     logger.Info("HXGetFPHMDuans selectSQL:" + selectSQL);
-                    DataTable dt = FPInventory.helper.Select(selectSQL);
+                    DataTable dt = GetDatatable(selectSQL, Nsrsbh, Spbm);
                     List<string> fphmList = new List<string>();
                     foreach (DataRow item in dt.Rows)
                     {

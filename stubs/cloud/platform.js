@@ -3,6 +3,7 @@
 // memory; a test hands it commands to send and reads what it kept through the /test/ paths.
 'use strict';
 const socketio = require('socket.io');
+const data = require('./data.json');
 
 const gbkDecoder = new TextDecoder('gbk');
 const kept = [];          // { path, query, headers, body, json, data }
@@ -70,27 +71,60 @@ function test(req, res, path, url, body) {
 }
 
 const ok = (datas) => ({ code: '0000', msg: '成功', datas: datas === undefined ? null : datas });
+const taxpayer = (nsrsbh) => data.taxpayers[nsrsbh] || {};
+const privateapi = '/invoiceclient-web/privateapi/';
 
-// The platform's own REST paths; answers false for a path it does not serve.
+// The platform's own REST paths (under the names of config/NetConfig.txt); an entry is kept for
+// each call, the answer comes from data.json and the channel's connections.
 const routes = {
   // Return messages of issued invoices and print results.
   'POST /clientmessage/privateapi/clientapp/v2/message': () => ok(),
   'POST /clientmessage/privateapi/clientapp/tax/print': () => ok(),
+  // GetCommuType: the taxpayer's channel, as plain text ("mq" is RabbitMQ); nothing for one it does
+  // not know.
+  ['GET ' + privateapi + 'taxmech/commutype/*']: (e) => taxpayer(e.path.split('/').pop()).commuType || '',
+  // ExistConn: each device asked about, with status 10 and the computer's address while an
+  // assistant has it on the command channel, else 20.
+  ['POST ' + privateapi + 'taxmech/existconn']: (e) => (e.json || []).map((c) => {
+    const s = [...sockets.values()].find((x) => x.handshake.query.nsrsbh === c.nsrsbh && x.handshake.query.skpbh === c.taxMechCode);
+    return { nsrsbh: c.nsrsbh, taxMechCode: c.taxMechCode, status: s ? 10 : 20, ipclient: s ? s.handshake.query.ipclient : '' };
+  }),
+  // The tax bureau's authentication address of a taxpayer.
+  ['GET ' + privateapi + 'taxmech/taxaddress']: (e) => (taxpayer(e.query.nsrsbh).taxAddress
+    ? ok(taxpayer(e.query.nsrsbh).taxAddress) : { code: '9999', msg: '未找到该税号的税局地址', datas: null }),
+  // Device status (10 started, 20 stopped), the token, the inventory and gathered invoices: kept.
+  ['POST ' + privateapi + 'taxmech/status']: () => ok(),
+  ['GET ' + privateapi + 'taxmech/token']: () => ok(),
+  ['POST ' + privateapi + 'inventory/send']: () => ok(),
+  ['POST ' + privateapi + 'einvoice/save']: () => ok(),
+  ['GET ' + privateapi + 'einvoice/gatherfail']: () => ok(),
+  // The registration code of a UKey is a licence: the registration service is not reproduced, and
+  // every request is refused.
+  ['POST ' + privateapi + 'taxmech/zcm']: () => ({ statusCode: '403', message: '注册码服务拒绝了申请', data: null }),
+  // The client's update check: the newest version.
+  'POST /update': () => ok(data.update),
 };
+
+function route(method, path) {
+  const key = method + ' ' + path;
+  if (routes[key]) return routes[key];
+  const wild = Object.keys(routes).find((k) => k.endsWith('/*') && key.startsWith(k.slice(0, -1)));
+  return wild && routes[wild];
+}
 
 function handle(req, res, path, url, body) {
   if (path.startsWith('/test/')) {
     test(req, res, path, url, body);
     return true;
   }
-  const route = routes[req.method + ' ' + path];
+  const serve = route(req.method, path);
   const reply = replies[path];
-  if (!route && !reply) return false;
+  if (!serve && !reply) return false;
   const parsed = parse(body);
   const entry = { path, query: Object.fromEntries(url.searchParams), headers: req.headers, body, json: parsed, data: decodeData(parsed) };
   kept.push(entry);
   if (reply) json(res, reply.status, reply.body === undefined ? '' : reply.body);
-  else json(res, 200, route(entry));
+  else json(res, 200, serve(entry));
   return true;
 }
 

@@ -33,7 +33,9 @@ namespace peldavik.windows.dzfp.DB
         private Db(string file)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            connectionString = new SqliteConnectionStringBuilder { DataSource = file }.ToString();
+            // The config folder is written with '\'; SQLite opens the file itself, so the path is
+            // given in this system's separators.
+            connectionString = new SqliteConnectionStringBuilder { DataSource = file.Replace('\\', Path.DirectorySeparatorChar) }.ToString();
             using (var conn = Open())
             {
                 conn.Execute("create table if not exists InvoiceReturn (Fpqqlsh text primary key, MqMessage text, Status text, Ts text)");
