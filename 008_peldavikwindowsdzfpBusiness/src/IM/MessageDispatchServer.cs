@@ -124,7 +124,7 @@ namespace peldavik.windows.dzfp.Business.IM
                 // go through AckProxy, so it is not serialised again.
                 logger.Error("Client_OnCommandReceived ex:{0},{1},{2}", ex.Message, ex.StackTrace, ex.InnerException);
                 //Ack回复
-                ack.Call(new object[] { request });
+                ack?.Call(new object[] { request });
             }
         }
 

@@ -46,9 +46,9 @@ namespace peldavik.windows.dzfp.Business.Service
         /// <returns>开票是否成功</returns>
         protected override bool IsSuccess(TaxMechResult invoiceResult)
         {
-            // A non-null result whose Returncode is null throws here, because Equals is called on
-            // Returncode.
-            return invoiceResult != null && invoiceResult.Returncode.Equals(Common.Common.SuccessPaper);
+            // The constant is the receiver of Equals, so a result whose Returncode is null counts
+            // as a failure instead of throwing.
+            return invoiceResult != null && Common.Common.SuccessPaper.Equals(invoiceResult.Returncode);
         }
         /// <summary>
         /// 忽略处理某些特殊文件

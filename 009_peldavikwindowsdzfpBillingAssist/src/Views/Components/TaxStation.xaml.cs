@@ -7,6 +7,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views.Components
     /// </summary>
     public partial class TaxStation : UserControl
     {
+        /// <summary>
+        /// The DataContext is the device's card view model (CardSettingBase), set by whoever shows
+        /// the view.
+        /// </summary>
         public TaxStation()
         {
             InitializeComponent();
