@@ -27,3 +27,17 @@ namespace peldavik.windows.dzfp.Contract.Repository
     {
     }
 }
+
+namespace peldavik.windows.dzfp.Contract.DAO
+{
+    internal static class NamespaceDoc
+    {
+    }
+}
+
+namespace peldavik.windows.dzfp.Contract.Funcs
+{
+    internal static class NamespaceDoc
+    {
+    }
+}

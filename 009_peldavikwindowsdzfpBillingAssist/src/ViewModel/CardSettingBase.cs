@@ -194,7 +194,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 // true, because nothing resets it on failure.
                 IsLoading = true;
                 AbstractTaxDevice taxDevice = AbstractTaxDevice.GetTaxDevice();
-                TaxcardPwd taxcardPwd = AppConfigHelper.GetInstance().TaxcardPwd;
+                TaxcardPWDSetting taxcardPwd = AppConfigHelper.GetInstance().TaxcardPwd;
                 taxDevice.InitSetting(CreateSetting());
                 List<InvVolumeApp> list = taxDevice.GetFpStock();
                 // Only volumes with stock left are shown, ordered by invoice type.
@@ -261,7 +261,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     logger.Info(string.Format("取消息,threaid：{0}", Thread.CurrentThread.ManagedThreadId));
                     string command = string.Empty;
                     IAck ackSender = null;
-                    MessageListener.GetRequestAndAck(enumerable, ref command, ref ackSender);
+                    MessageListener.GetRequestAndAck(enumerable, out command, out ackSender);
                     MessageDispatchServer messageDispatchServer = new MessageDispatchServer();
                     messageDispatchServer.Client_OnCommandReceived(command, ackSender);
                 }

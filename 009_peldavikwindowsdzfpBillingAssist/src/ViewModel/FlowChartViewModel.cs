@@ -143,7 +143,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     cardSetting = ServiceLocator.Current.GetInstance<HXSettingCardViewModel>();
                     break;
                 case "BW":
-                    cardSetting = ServiceLocator.Current.GetInstance<BWSettingCardViewModel>();
+                    cardSetting = ServiceLocator.Current.GetInstance<BwServerSettingCardViewModel>();
                     break;
                 case "UKEY":
                     cardSetting = ServiceLocator.Current.GetInstance<UkeySettingCardViewModel>();

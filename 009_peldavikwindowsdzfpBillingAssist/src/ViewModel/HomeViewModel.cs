@@ -59,7 +59,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         SettingHomeView settingHomeView = new SettingHomeView();
         AuthHomeView authHomeView = new AuthHomeView();
         peldavik.windows.dzfp.BillingAssistant.Views.Components.AuthenticationView authcaView = new peldavik.windows.dzfp.BillingAssistant.Views.Components.AuthenticationView();
-        InvoiceHis invoiceHis = new InvoiceHis();
+        Views.Components.InvoiceHis invoiceHis = new Views.Components.InvoiceHis();
         peldavik.windows.dzfp.BillingAssistant.Views.Components.InvoiceApply invoiceApply = new peldavik.windows.dzfp.BillingAssistant.Views.Components.InvoiceApply() ;
         PrintLogView PrintLog = new PrintLogView();
         StockView stockView = new StockView();
@@ -697,7 +697,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     }
                 case ("BW"):
                     {
-                        cardSetting = ServiceLocator.Current.GetInstance<BWSettingCardViewModel>();
+                        cardSetting = ServiceLocator.Current.GetInstance<BwServerSettingCardViewModel>();
                         break;
                     }
                 case ("UKEY"):

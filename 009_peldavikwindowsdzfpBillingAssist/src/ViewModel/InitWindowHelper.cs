@@ -1,5 +1,5 @@
 using System.Windows;
-using Hxzt;
+using peldavik.windows.dzfp.Common;
 using peldavik.windows.dzfp.BillingAssistant.Views;
 using peldavik.windows.dzfp.Common.Helpers;
 using peldavik.windows.dzfp.Contract.Models;
@@ -21,7 +21,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         /// </summary>
         public static void InitWindow(Window thiswindow)
         {
-            Hxzt.DeviceType deviceType = DeviceHelper.GetDeviceType();
+            DeviceType deviceType = DeviceHelper.GetDeviceType();
             // UKey devices skip password checking and go to the USB check window instead.
             if (deviceType!= DeviceType.UKey)
             {

@@ -564,10 +564,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
         }
 
-        public override monitor.SkpDeviceType GetSkpDeviceType()
+        public override SkpDeviceType GetSkpDeviceType()
         {
             DeviceType = "Ukey";
-            return monitor.SkpDeviceType.Usb;
+            return SkpDeviceType.Usb;
         }
         #endregion
 
@@ -687,7 +687,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     // right after the dialog.
                     if (status != null && !status.IsInoiceOpened)
                     {
-                        CurrentFPDMHM cufpdmhm = GetCurFpInfo.GetCurFpInfoProcessor.GetCurrentFPDMHM(Convert.ToInt32(status.Fplx));
+                        CurrentFPDMHM cufpdmhm = Business.GetCurFpInfo.GetCurFpInfoProcessor.GetCurrentFPDMHM(Convert.ToInt32(status.Fplx));
 
                         // Without a current invoice code and number, the warning is skipped and
                         // only logged.
@@ -924,7 +924,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         {
             // Only the Bwdkl device type has an upload to stop; for any other type this step does
             // nothing.
-            if (deviceType != monitor.SkpDeviceType.Bwdkl)
+            if (deviceType != SkpDeviceType.Bwdkl)
             {
                 return;
             }
@@ -936,7 +936,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             {
                 // The device type is cleared before rethrowing, so a later stop call returns early
                 // at the type check above.
-                deviceType = monitor.SkpDeviceType.None;
+                deviceType = SkpDeviceType.None;
                 // Only the "BusinessMsg" entry of the exception data reaches the status bar; other
                 // entries are ignored.
                 foreach (DictionaryEntry kv in ex.Data)

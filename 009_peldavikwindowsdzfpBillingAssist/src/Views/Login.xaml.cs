@@ -435,7 +435,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
                 throw new LoginFailedException("登录错误", "请手动选择公司");
             }
             String url = AppConfigHelper.GetInstance().GetBaseUrl() + "/" + AppConfigHelper.GetInstance().NetAddr["swithcCorp"].Url + "?token=" + token;
-            b<string> value = new b<string>(corpInfo.CordID);
+            var value = new SwitchcorpMsg(corpInfo.CordID);
             var switchCorpResponse = NetHelper.HttpWebRequestByPost<SwitchCorpResult>(url, Newtonsoft.Json.JsonConvert.SerializeObject(value));
             if (switchCorpResponse == null || !switchCorpResponse.Code.Equals("0000"))
             {

@@ -1,0 +1,21 @@
+using System.Drawing;
+
+namespace peldavik.windows.dzfp.BillingAssistant.Properties
+{
+    /// <summary>
+    /// The program's resources: the tray icon (LOGO.ico, embedded; a blank placeholder).
+    /// </summary>
+    internal static class Resources
+    {
+        public static Icon LOGO
+        {
+            get
+            {
+                using (var stream = typeof(Resources).Assembly.GetManifestResourceStream("peldavik.windows.dzfp.BillingAssistant.Properties.LOGO.ico"))
+                {
+                    return new Icon(stream);
+                }
+            }
+        }
+    }
+}
