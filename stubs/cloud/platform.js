@@ -4,6 +4,7 @@
 'use strict';
 const socketio = require('socket.io');
 const data = require('./data.json');
+const login = require('./login');
 
 const gbkDecoder = new TextDecoder('gbk');
 const kept = [];          // { path, query, headers, body, json, data }
@@ -103,6 +104,16 @@ const routes = {
   ['POST ' + privateapi + 'taxmech/zcm']: () => ({ statusCode: '403', message: '注册码服务拒绝了申请', data: null }),
   // The client's update check: the newest version.
   'POST /update': () => ok(data.update),
+  // Login (login.js): the unified paths, and the older ones of NetConfig.txt.
+  'GET /cas/v1/user/login/pubkey': () => ok(login.pubkey),
+  'POST /cas/v1/mobile/user/mobilelogin/v2/with-corps': (e) => login.login(e.json || {}, e.base),
+  'POST /cas/v1/user/login/with-corps': (e) => login.login(e.json || {}, e.base),
+  'GET /cas/v1/mobile/user/mobilelogin/v2/corp-list': (e) => login.corpList(e.query.token),
+  'GET /cas/v1/user/login/corp-list': (e) => login.corpList(e.query.token),
+  'POST /cas/v1/mobile/user/mobilelogin/v2/switch-corp': (e) => login.switchCorp(e.query.token, e.json, e.base),
+  'POST /cas/v1/user/login/switch-corp': (e) => login.switchCorp(e.query.token, e.json, e.base),
+  'POST /cas/v1/mobile/user/mobilelogin/v2/token-validate': (e) => login.tokenValidate(e.json),
+  'POST /invoiceclient-web/clientapp/encconfiginfo': (e) => login.encConfigInfo(e.query.token),
 };
 
 function route(method, path) {
@@ -121,7 +132,8 @@ function handle(req, res, path, url, body) {
   const reply = replies[path];
   if (!serve && !reply) return false;
   const parsed = parse(body);
-  const entry = { path, query: Object.fromEntries(url.searchParams), headers: req.headers, body, json: parsed, data: decodeData(parsed) };
+  const entry = { path, query: Object.fromEntries(url.searchParams), headers: req.headers, body, json: parsed, data: decodeData(parsed),
+    base: 'http://' + req.headers.host };
   kept.push(entry);
   if (reply) json(res, reply.status, reply.body === undefined ? '' : reply.body);
   else json(res, 200, serve(entry));

@@ -1,7 +1,8 @@
 // Stand-in for the outside servers the program talks to, bound to 127.0.0.1:
 // the tax bureau's upload service (bureau.js), the public "your IP" page FPUpload reads, and the
 // cloud platform (platform.js: its command channel and REST paths).
-// Usage: node server.js [port]   (port 0 or none: a free port); prints "listening <port>".
+// Usage: node --openssl-legacy-provider server.js [port]   (port 0 or none: a free port); prints
+// "listening <port>". The legacy provider gives Node the DES the login's answer needs.
 'use strict';
 const http = require('http');
 const bureau = require('./bureau');

@@ -25,7 +25,7 @@ namespace peldavik.windows.dzfp.Tests
             {
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             }
-            server = Process.Start(new ProcessStartInfo("node", "\"" + Path.Combine(dir, "stubs", "cloud", "server.js") + "\" 0")
+            server = Process.Start(new ProcessStartInfo("node", "--openssl-legacy-provider \"" + Path.Combine(dir, "stubs", "cloud", "server.js") + "\" 0")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

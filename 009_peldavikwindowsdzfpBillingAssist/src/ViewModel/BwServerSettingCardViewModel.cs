@@ -54,7 +54,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         /// </summary>
         private const bool SUCCESS_TO_APPLY = true;
         private CheckHXUpdateProcess checkHXUpdateProcess;
-        public SendReturnMsgByHttp sendReturnByHttp = null;
 
         public ICommand SelectionChangedCommand
         {  
@@ -102,6 +101,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             if (!AppConfigHelper.GetInstance().DicDomains.ContainsKey(key))
             {
                 DialogHelper.ShowOK("未查找到税号所在地区的税局域名", "提示");
+                return;
             }
             SelectedAQJR = key;
             //启用税号,更新域名
@@ -403,6 +403,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             if (!dic.ContainsKey(key))
             {
                 DialogHelper.ShowOK("未查找到税号所在地区的税局域名2", "提示");
+                return;
             }
             SelectedAQJR = key;
             //启用当前选择税号，更新域名
@@ -431,6 +432,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
         public override bool InitDevice()
         {
+            InitIfBwDevice();
             return true;
         }
 
@@ -978,6 +980,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
             _monitorService?.Stop();
             _IMService?.Stop();
+            _OutPutIMService?.Stop();
+            _fileListenerService?.Stop();
             // The IM ready handler is detached here so that a later start does not attach it
             // twice.
             if (_IMService != null) _IMService.OnServiceReady -= _IMService_OnServiceReady;

@@ -63,6 +63,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         public const bool CHECK_SUCCESS = true;
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
         public MonitorService _monitorService;
+        public CompositeService _fileListenerService;
         public InstantMessageService _IMService;
         public IService _OutPutIMService;
         private UsbDetector usbDetector;
@@ -221,11 +222,12 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         {
             try
             {
+                compositeHooks.Append(new StatusReportHook(), new SharedContextHook());
                 InitPrinter();
                 InitVersion();
                 InitSource();
                 RegisterEvent();
-                GetSkpDeviceType(); // 设置设备类型
+                deviceType = GetSkpDeviceType(); // 设置设备类型
                 InitAuthInfo(); //开票联系人认证信息初始化
                 if (NetHelper.ShowNameAuth())
                 {
@@ -311,11 +313,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             var domain = GetMapFile(configfile);
             AQJR = new ObservableCollection<string>(domain.Keys.ToList());
             string nsrsbh = AbstractTaxDevice.GetTaxDevice().Nsrsbh;
-            // The dialog does not stop the method. The lookup below then throws
-            // KeyNotFoundException for a missing area.
+            // A missing area is reported and gives no address.
             if (!domain.ContainsKey(dqbm))
             {
                 DialogHelper.ShowOK("未查找到税号所在地区的税局域名", "提示");
+                return new TaxAddress();
             }
             string value = domain[dqbm];
             string[] valueWithProtocol = value.Split(':');
@@ -467,9 +469,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         }
 
         /// <summary>
-        /// WarningInvoice is added twice, so each warning event runs it twice. Since it sleeps 5
-        /// seconds each time, that is two pop-ups about 5 seconds apart if the event is raised on
-        /// one thread.
+        /// Each warning event runs WarningInvoice once; it sleeps 5 seconds before its pop-up.
         /// </summary>
         private void RegisterEvent()
         {
@@ -477,7 +477,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             NoticeEventClass.RefreshInvoice += RefResh;
             _rmf = new ReceiveMsgFactory();
             NoticeEventClass.ConsumerReceived += _rmf.Consumer_Received;
-            NoticeEventClass.WarningInvoice += WarningInvoice;
             Messenger.Default.Register<bool>(this, "ChangeAuth", isSuccess =>
             {
                 ChangeAuthStatus(isSuccess);
@@ -1556,6 +1555,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 logger.Info("重启服务");
                 var setting = AppConfigHelper.GetInstance().Setting;
                 var mqService = new RabbitMqService(AppConfigHelper.GetInstance().Setting.EquipmentCode, "1.0.0.0");
+                // The tax software's result files are watched whatever the channel.
+                _fileListenerService = new CompositeService(new List<IService> { new EinvoiceFileListenerService(mqService), new PaperInvoiceFileListenerService(mqService) });
                 IList<IService> listService = new List<IService>();
                 // With no devices selected this throws, which the catch below turns into a null
                 // return. DoStartService then treats null as a failure.
@@ -1782,6 +1783,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 mqOrIMSuccess = _OutPutIMService.Start();
             }
 
+
+            _fileListenerService.Start();
+            _services.Add(_fileListenerService);
 
             // The instant message service is only added for real-time clients that have
             // verification enabled in the saved setting. Its start result does not count toward

@@ -1,4 +1,6 @@
 using System;
+using System.Threading.Tasks;
+using peldavik.windows.dzfp.BillingAssistant.Views.Hooks;
 using peldavik.windows.dzfp.Asset.Controls;
 using peldavik.windows.dzfp.Business.TaxCardService;
 using peldavik.windows.dzfp.Common.Helpers;
@@ -9,8 +11,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 {
     /// <summary>
     /// The card of an HX tax card (金税盘). The base holds the settings and runs the services; this
-    /// card checks the settings against the device before they are saved, and sets the device up
-    /// when the service starts.
+    /// card checks the settings against the device before they are saved, sets the device up when
+    /// the service starts and stops what it started.
     /// </summary>
     public class HXSettingCardViewModel : CardSettingBase
     {
@@ -82,6 +84,29 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 IndicateStoppedService();
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Undoes the start: the platform hears the devices stopped (20), the device stops
+        /// uploading, and the services stop.
+        /// </summary>
+        public override void StopService()
+        {
+            base.StopService();
+            IndicateStopService();
+            Task.Factory.StartNew(() =>
+            {
+                PrivateApi.SendMechStatus(PrivateApi.UNCONNECTED);
+                ServiceDataContext.TaxDevice.StopUpload();
+            }).ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                {
+                    logger.Error("StopService:" + t.Exception.InnerException?.Message);
+                }
+                compositeHooks.OnServiceStoped(LifeCycleArgs.Empty);
+                IndicateStoppedService();
+            });
         }
 
         public override void ProcessWhenClosed()

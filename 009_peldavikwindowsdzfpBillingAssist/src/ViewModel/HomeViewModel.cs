@@ -345,12 +345,25 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         {
             InvocieHomeChecked = true;
             SwitchPageMethod("InvocieHomeView");
-            SwitchInvoicePageMethod("InvoiceHis");
+            SwitchInvoicePageMethod("InvoiceApply");
+        }
+
+        /// <summary>
+        /// Before the program ends: the card's services stop and the platform hears that its
+        /// devices stopped (20).
+        /// </summary>
+        private void StopServicesBeforeExit()
+        {
+            if (cardSetting != null)
+            {
+                cardSetting.ServiceDisConnect();
+                GatherEinvoice.PrivateApi.SendMechStatus(GatherEinvoice.PrivateApi.UNCONNECTED);
+            }
         }
 
         public void BringTaxInfoSettingToFront()
         {
-            NaviMenuByName("未开票");
+            NaviMenuByName("开票点设置");
         }
 
         public void ChangeDBFileSatus(string percent)
@@ -464,7 +477,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             exit_Menu.Command = new RelayCommand(() =>
             {
                 // Environment.Exit ends the process even though the tray icon and worker tasks are
-                // still alive.
+                // still alive, so the services are stopped first.
+                StopServicesBeforeExit();
                 window.Close();
                 Environment.Exit(0);
             }, true);
@@ -562,6 +576,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     // process exit.
                     DialogHelper.ShowOK("检测到税控盘已拔出，将退出发票助手。请插好税控盘后，重新打开发票助手。", "提示");
                     logger.Info("检测到税控盘已拔出，将退出发票助手。请插好税控盘后，重新打开发票助手。");
+                    StopServicesBeforeExit();
                     Environment.Exit(0);
 
 
@@ -707,10 +722,12 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     }
                 case ("HXKEY"):
                     {
+                        cardSetting = ServiceLocator.Current.GetInstance<HXSettingCardViewModel>();
                         break;
                     }
                 case ("BWKEY"):
                     {
+                        cardSetting = ServiceLocator.Current.GetInstance<BwServerSettingCardViewModel>();
                         break;
                     }
                 default:
@@ -949,9 +966,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             {
                 IsLoading = true;
                 ViewModelLocator.InitlizeBaseDevice();
-                // cardSetting stays null for "HXKEY", "BWKEY" and any unmatched name. Later calls
-                // that dereference it (page switching, USB events, StartService) would throw in
-                // that case.
+                // cardSetting stays null for an unmatched name. Later calls that dereference it
+                // (page switching, USB events, StartService) would throw in that case.
                 ChoseDeviceVM();
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {

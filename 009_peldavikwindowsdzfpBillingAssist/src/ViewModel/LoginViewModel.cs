@@ -271,6 +271,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 		{
 			try
 			{
+				compositeHooks.Append(new SharedContextHook());
 				InitlizeAccount();
 				InitlizeSetting();
 				loginWorker.DoWork += LoginWorker_DoWork;
@@ -578,7 +579,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 			UserInfo userinfo = new UserInfo();
 			userinfo.Usercode = UserName;
 			userinfo.RememberPassword = IsRemPassword;
-			userinfo.Password = TextUtil.EncryptText(pwd);
+			userinfo.Password = IsRemPassword ? TextUtil.EncryptText(pwd) : null;
 			ConfigFileHelper.SaveConfig<UserInfo>("userinfo.json", userinfo);
 			System.Net.ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback((sender1, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None);
 			var baseQueryUrl = domainUrl + "/" + AppConfigHelper.GetInstance().NetAddr["loginPubkey"].Url;
@@ -686,6 +687,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 							)
 						);
 						throw new LoginFailedException("提示", "用户未实名认证，禁止登录！");
+					}
+					else
+					{
+						throw new LoginFailedException("提示", loginresponse.Msg);
 					}
 				}
 				return loginresponse.Datas;

@@ -30,7 +30,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         public ObservableCollection<MenuItemModel> Children
         {
             get { return _Children; }
-            set { RaisePropertyChanged("Children"); }
+            set { _Children = value; RaisePropertyChanged("Children"); }
         }
         /// <summary>
         /// A new command is built on each read. It sends the clicked item's header under the

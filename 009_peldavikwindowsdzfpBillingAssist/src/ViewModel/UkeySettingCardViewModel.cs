@@ -347,8 +347,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
         }
 
-        public SendReturnMsgByHttp sendReturnByHttp;
-
         public override void InitInvoiceSetting()
         {
             InitlizeBillingstations();

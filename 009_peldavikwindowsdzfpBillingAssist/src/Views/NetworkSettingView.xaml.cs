@@ -50,6 +50,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
                 _settings.UpOfdUrl = settings.UpOfdUrl;
                 _settings.IsCustomized = settings.IsCustomized;
                 _settings.IsWriteHXDB = settings.IsWriteHXDB;
+                _settings.BackupAddress = settings.BackupAddress;
             }
         }
         public void RefreshEnable()

@@ -142,8 +142,8 @@ namespace peldavik.windows.dzfp.Tests.Business
             var his = Db.GetInstance().GetInvoiceHisPageInfo(0, 10, "0", fpqqlsh, null).Single();
             Assert.Equal(new[] { "032001900111", "00012345", "20240105103000", "1", "EInvoice" }, new[] { his.Fpdm, his.Fphm, his.Kprq, his.Fplx, his.Status });
             var sent = cloud.Kept("/clientmessage/privateapi/clientapp/v2/message").Select(k => k["data"]).ToList();
-            Assert.Equal(new[] { "00000000 EInvoice", "9999 EInvoice" }, sent.Select(d => d["code"] + " " + d["invoiceType"]));
-            Assert.Contains("税控设备错误", (string)sent[1]["msg"]);
+            Assert.Equal(new[] { "00000000 EInvoice", "9999 EInvoice" }, sent.Select(d => d["code"] + " " + d["invoiceType"]).OrderBy(d => d));
+            Assert.Contains("税控设备错误", (string)sent.Single(d => (string)d["code"] == "9999")["msg"]);
             Assert.Empty(Db.GetInstance().GetInvoiceHisPageInfo(0, 10, "0", "f" + fpqqlsh, null));
             Assert.True(File.Exists(Path.Combine(folder, "out", "其他_" + fpqqlsh + ".xml")));
             Assert.True(File.Exists(Path.Combine(folder, "out", "bak", "电子发票_" + fpqqlsh + ".xml")));

@@ -97,6 +97,23 @@ namespace peldavik.windows.dzfp.Tests.Common
         }
 
         [Fact]
+        public void NetworkSettings_AreSaved_AndGiveTheLoginAddress_TheBackupOneUnlessTheUsersOwn()
+        {
+            using (new PluggedDevice("hx"))
+            {
+                AppConfigHelper.GetInstance().SaveSettings(new Settings { IpAddress = "127.0.0.1", Port = "8080", BackupAddress = "http://127.0.0.2", IsCustomized = true });
+                var saved = AppConfigHelper.GetInstance().GetSettings();
+                Assert.Equal("Y", saved.IsUrlUnified);
+                Assert.Equal("http://127.0.0.2", saved.BackupAddress);
+                Assert.Equal("http://127.0.0.1:8080", InitServerAddressHelper.GetServerDddr());
+
+                saved.IsCustomized = false;
+                AppConfigHelper.GetInstance().SaveSettings(saved);
+                Assert.Equal("http://127.0.0.2:8080", InitServerAddressHelper.GetServerDddr());
+            }
+        }
+
+        [Fact]
         public void Sign_GivesAnHS256TokenWithTheFixedAndTheCallersClaims()
         {
             string token = SignUtils.Sign(new Dictionary<string, string> { { "nsrsbh", "91320000MA1XXXXX0A" } });

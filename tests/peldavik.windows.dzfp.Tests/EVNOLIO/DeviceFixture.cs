@@ -84,7 +84,7 @@ namespace peldavik.windows.dzfp.Tests.EvnolioDevice
             }
         }
 
-        private static void Sql(string file, params string[] commands)
+        internal static void Sql(string file, params string[] commands)
         {
             using (var conn = new SqliteConnection("Data Source=" + file))
             {

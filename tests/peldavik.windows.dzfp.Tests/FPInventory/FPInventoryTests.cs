@@ -37,7 +37,7 @@ namespace peldavik.windows.dzfp.Tests.FPInventory
                 config.NetAddr = NetConfigHelper.GetMapFile("NetConfig.txt");
                 Directory.CreateDirectory(Path.Combine(device.Folder, "Bin", Nsrsbh + ".661234567890"));
                 File.WriteAllText(Path.Combine(device.Folder, "Bin", "skfp.exe"), "");
-                Sql(Path.Combine(device.Folder, "Bin", Nsrsbh + ".661234567890", "skfpdb.db"),
+                EvnolioDevice.DeviceFixture.Sql(Path.Combine(device.Folder, "Bin", Nsrsbh + ".661234567890", "skfpdb.db"),
                     "create table xxfp(fpdm text, fphm text, kprq text, fpzl text, zfbz int)",
                     "insert into xxfp values('3200000002','00000001','2024-01-02 10:00:00','2',0)",
                     "insert into xxfp values('3200000002','00000002','2024-01-02 11:00:00','2',0)",
@@ -58,6 +58,7 @@ namespace peldavik.windows.dzfp.Tests.FPInventory
                 finally
                 {
                     peldavik.windows.dzfp.HXDBReader.ModelData.CloseDatabase();
+                    SqliteConnection.ClearAllPools();
                 }
 
                 var posted = cloud.Kept(InventoryPath).Select(k => k["json"]).ToList();
@@ -75,21 +76,6 @@ namespace peldavik.windows.dzfp.Tests.FPInventory
         private static string[] Details(JToken inventory)
         {
             return inventory["details"].Select(d => d["startNo"] + "-" + d["endNo"] + ":" + d["amount"] + ":" + d["type"]).ToArray();
-        }
-
-        private static void Sql(string file, params string[] commands)
-        {
-            using (var conn = new SqliteConnection("Data Source=" + file))
-            {
-                conn.Open();
-                foreach (string text in commands)
-                {
-                    var cmd = conn.CreateCommand();
-                    cmd.CommandText = text;
-                    cmd.ExecuteNonQuery();
-                }
-            }
-            SqliteConnection.ClearAllPools();
         }
     }
 }

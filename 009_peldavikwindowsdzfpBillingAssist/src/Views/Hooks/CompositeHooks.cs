@@ -36,23 +36,33 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views.Hooks
 		/// The calls go through the LifeCycleEvent type. An exception in one hook stops the
 		/// remaining hooks.
 		/// </summary>
-		public void OnServiceOnline(LifeCycleArgs args)
+		public override void OnFetchBillStations(LifeCycleArgs args)
+		{
+			hooks.ForEach(hook => hook.OnFetchBillStations(args));
+		}
+
+		public override void OnSwitchBillStation(LifeCycleArgs args)
+		{
+			hooks.ForEach(hook => hook.OnSwitchBillStation(args));
+		}
+
+		public override void OnServiceOnline(LifeCycleArgs args)
 		{
 			hooks.ForEach(hook => hook.OnServiceOnline(args));
 
 		}
 
-		public void OnServiceWorking(LifeCycleArgs args)
+		public override void OnServiceWorking(LifeCycleArgs args)
 		{
 			hooks.ForEach(hook => hook.OnServiceWorking(args));
 		}
 
-        public void OnServiceStoped(LifeCycleArgs args)
+        public override void OnServiceStoped(LifeCycleArgs args)
 		{
 			hooks.ForEach(hook => hook.OnServiceStoped(args));
 		}
 
-        public void OnServiceOffline(LifeCycleArgs args)
+        public override void OnServiceOffline(LifeCycleArgs args)
 		{
 			hooks.ForEach(hook => hook.OnServiceOffline(args));
 		}

@@ -25,26 +25,26 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views.Hooks
 	/// </summary>
 	public class LifeCycleEvent
 	{
-		public void OnFetchBillStations(LifeCycleArgs args)
+		public virtual void OnFetchBillStations(LifeCycleArgs args)
 		{
 		}
-		public void OnSwitchBillStation(LifeCycleArgs args)
+		public virtual void OnSwitchBillStation(LifeCycleArgs args)
 		{
 
 		}
-		public void OnServiceOnline(LifeCycleArgs args)
+		public virtual void OnServiceOnline(LifeCycleArgs args)
 		{
 		}
 
-		public void OnServiceWorking(LifeCycleArgs args)
+		public virtual void OnServiceWorking(LifeCycleArgs args)
 		{
 		}
 
-		public void OnServiceStoped(LifeCycleArgs args)
+		public virtual void OnServiceStoped(LifeCycleArgs args)
 		{
 		}
 
-		public void OnServiceOffline(LifeCycleArgs args)
+		public virtual void OnServiceOffline(LifeCycleArgs args)
 		{
 		}
 	}

@@ -8,12 +8,12 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views.Hooks
 	public class SharedContextHook : LifeCycleEvent
 	{
 		/// <summary>
-		/// Context must be a BillingstationResult; any other type throws InvalidCastException. For
-		/// example, 3 stations produce the description "开票点数量-3".
+		/// Context is the platform's billing-station answer (a JObject). For example, 3 stations
+		/// produce the description "开票点数量-3".
 		/// </summary>
-		public void OnInitInvoiceSetting(LifeCycleArgs args)
+		public override void OnFetchBillStations(LifeCycleArgs args)
 		{
-			var result = (BillingstationResult)args.Context;
+			var result = ((Newtonsoft.Json.Linq.JObject)args.Context).ToObject<BillingstationResult>();
 			SharedContext.Instance.CorpId = result.Corpid;
 			string description = string.Format("开票点数量-{0}", result.Billingstations.Count);
 			SharedContext.Instance.CorpDescription = description;
@@ -21,7 +21,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views.Hooks
 		/// <summary>
 		/// Context must not be null. Its string form becomes the working tax code.
 		/// </summary>
-		public void OnSwitchBillStation(LifeCycleArgs args)
+		public override void OnSwitchBillStation(LifeCycleArgs args)
 		{
 			//更新WorkingTaxCode
 			SharedContext.Instance.WorkingTaxCode = args.Context.ToString();

@@ -8,22 +8,22 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views.Hooks
 		/// Each notification creates a new StatusReportClient; no client instance is kept between
 		/// calls.
 		/// </summary>
-		public void OnServiceOnline(LifeCycleArgs args)
+		public override void OnServiceOnline(LifeCycleArgs args)
 		{
 			new StatusReportClient().NotifyOnline();
 		}
 
-		public void OnServiceWorking(LifeCycleArgs args)
+		public override void OnServiceWorking(LifeCycleArgs args)
 		{
 			new StatusReportClient().NotifyWorking();
 		}
 
-		public void OnServiceStoped(LifeCycleArgs args)
+		public override void OnServiceStoped(LifeCycleArgs args)
 		{
 			new StatusReportClient().NotifyStoped();
 		}
 
-		public void OnServiceOffline(LifeCycleArgs args)
+		public override void OnServiceOffline(LifeCycleArgs args)
 		{
 			new StatusReportClient().NotifyOffline();
 		}
