@@ -74,7 +74,7 @@ namespace peldavik.windows.dzfp.Tests.BillingAssistant
             var listeners = new CompositeService(new List<IService> { new EinvoiceFileListenerService(mq), new PaperInvoiceFileListenerService(mq) });
             var services = new List<IService> { listeners };
             string fpqqlsh = Guid.NewGuid().ToString("N");
-            var apply = new { context = new { id = "s1", type = "InvoiceApply" }, data = new { fpqqlsh, fpjz = peldavik.windows.dzfp.Common.Common.Dzfp, fplx = "1", data = "<FPKJ/>" } };
+            var apply = Business.BusinessTests.Apply(fpqqlsh, peldavik.windows.dzfp.Common.Common.Dzfp);
             try
             {
                 config.UseSocketIo = PrivateApi.GetCommuType(nsrsbh);
@@ -104,7 +104,7 @@ namespace peldavik.windows.dzfp.Tests.BillingAssistant
                     new MessageDispatchServer().Client_OnCommandReceived(command, ack);
                 }
                 Assert.True(Wait.Until(() => File.Exists(Path.Combine(folder, "in", "电子发票_" + fpqqlsh + ".xml"))));
-                Result("电子发票_" + fpqqlsh + ".xml", fpqqlsh);
+                Business.BusinessTests.Drop(folder, "电子发票_" + fpqqlsh + ".xml", fpqqlsh, "00000000", "", "00000001");
                 Assert.True(Wait.Until(() => cloud.Kept("/clientmessage/privateapi/clientapp/v2/message").Count == 1));
             }
             finally
@@ -115,19 +115,11 @@ namespace peldavik.windows.dzfp.Tests.BillingAssistant
                 if (config.UseSocketIo == "N") Publish("INVOICE-" + nsrsbh + "-EQ9", null);
             }
 
-            Result("电子发票_after.xml", "after");
+            Business.BusinessTests.Drop(folder, "电子发票_after.xml", "after", "00000000", "", "00000001");
             System.Threading.Thread.Sleep(500);
             Assert.True(File.Exists(Path.Combine(folder, "out", "电子发票_after.xml")));
             Assert.Equal(new[] { "10", "20" }, cloud.Kept("/invoiceclient-web/privateapi/taxmech/status").Select(k => (string)k["json"]["mechStatus"]));
             Assert.Contains("<FPQQLSH>" + fpqqlsh + "</FPQQLSH>", (string)cloud.Kept("/clientmessage/privateapi/clientapp/v2/message").Single()["data"]["content"]);
-        }
-
-        private void Result(string name, string fpqqlsh)
-        {
-            string temp = Path.Combine(folder, name + ".part");
-            File.WriteAllText(temp, "<?xml version=\"1.0\" encoding=\"GBK\"?><business><FPQQLSH>" + fpqqlsh
-                + "</FPQQLSH><FP_DM>032001900111</FP_DM><FP_HM>00000001</FP_HM><KPRQ>20240105103000</KPRQ><RETURNCODE>00000000</RETURNCODE></business>", Encoding.GetEncoding("GBK"));
-            File.Move(temp, Path.Combine(folder, "out", name));
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace peldavik.windows.dzfp.Tests.Business
             Directory.Delete(folder, true);
         }
 
-        private static object Apply(string fpqqlsh, string fpjz)
+        internal static object Apply(string fpqqlsh, string fpjz)
         {
             return new { context = new { id = "c-" + fpqqlsh, type = "InvoiceApply" }, data = new { fpqqlsh, fpjz, fplx = "1", data = "<FPKJ><FPQQLSH>" + fpqqlsh + "</FPQQLSH></FPKJ>" } };
         }
@@ -150,6 +150,15 @@ namespace peldavik.windows.dzfp.Tests.Business
         }
 
         private void Drop(string name, string fpqqlsh, string code, string msg, string fphm)
+        {
+            Drop(folder, name, fpqqlsh, code, msg, fphm);
+        }
+
+        /// <summary>
+        /// A result file of the tax software, written beside the output folder and moved into it
+        /// whole, as the tax software leaves it.
+        /// </summary>
+        internal static void Drop(string folder, string name, string fpqqlsh, string code, string msg, string fphm)
         {
             string temp = Path.Combine(folder, name + ".part");
             File.WriteAllText(temp, "<?xml version=\"1.0\" encoding=\"GBK\"?><business><FPQQLSH>" + fpqqlsh + "</FPQQLSH><FP_DM>032001900111</FP_DM><FP_HM>" + fphm
