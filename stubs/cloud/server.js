@@ -31,6 +31,9 @@ const server = http.createServer((req, res) => {
 });
 
 platform.attach(server);
+// Idle connections stay open: the .NET clients reuse them, and one closed by the server as it is
+// reused fails that request.
+server.keepAliveTimeout = 0;
 
 server.listen(Number(process.argv[2] || 0), '127.0.0.1', () => {
   console.log('listening ' + server.address().port);
