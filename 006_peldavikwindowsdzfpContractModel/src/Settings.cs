@@ -148,11 +148,22 @@ namespace peldavik.windows.dzfp.Contract.Models
             } 
         }
 
+        private string _backupAddress;
         /// <summary>
-        /// BackupAddress and IsUrlUnified are auto-properties that raise no PropertyChanged, so
-        /// bound controls miss changes made in code.
+        /// IsUrlUnified is an auto-property that raises no PropertyChanged.
         /// </summary>
-        public string BackupAddress { get; set; }
+        public string BackupAddress
+        {
+            get
+            {
+                return _backupAddress;
+            }
+            set
+            {
+                _backupAddress = value;
+                OnPropertyChanged("BackupAddress");
+            }
+        }
 
 
 

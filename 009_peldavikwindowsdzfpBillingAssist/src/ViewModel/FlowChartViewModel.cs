@@ -197,6 +197,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     return cardSetting.DoApplySettings();
 
                 case 1:
+                    cardSetting.SaveInvoiceSettingSync(cardSetting.GetInvoiceSetting());
                     return true;
                 default:
                     return false;
@@ -224,8 +225,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     case 2:
                         EndStepContent = new TaxLoading();
                         StepContent = EndStepContent;
-                        // Both buttons are hidden on the last step, so the user cannot leave the
-                        // loading page.
+                        // Both buttons are hidden on the last step: the loading page leads on to
+                        // Home by itself.
                         PreviousVis = false;
                         NextVis = false;
                         break;

@@ -24,6 +24,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             SimpleIoc.Default.Register<CheckUsbViewMoel>();
             SimpleIoc.Default.Register<BatchPrintViewModel>();
             SimpleIoc.Default.Register<ChartViewModel>();
+            SimpleIoc.Default.Register<LoginViewModel>();
+            SimpleIoc.Default.Register<PasswordConfirmViewModel>();
         }
 
         /// <summary>
@@ -48,5 +50,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         public CheckUsbViewMoel CheckUsb => SimpleIoc.Default.GetInstanceWithoutCaching<CheckUsbViewMoel>();
 
         public BatchPrintViewModel BatchPrint => SimpleIoc.Default.GetInstanceWithoutCaching<BatchPrintViewModel>();
+
+        public LoginViewModel Login => SimpleIoc.Default.GetInstanceWithoutCaching<LoginViewModel>();
+
+        public PasswordConfirmViewModel PasswordConfirm => SimpleIoc.Default.GetInstanceWithoutCaching<PasswordConfirmViewModel>();
     }
 }

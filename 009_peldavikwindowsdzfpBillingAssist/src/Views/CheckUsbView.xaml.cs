@@ -1,4 +1,6 @@
 using System.Windows;
+using peldavik.windows.dzfp.Common;
+using peldavik.windows.dzfp.Common.Helpers;
 
 namespace peldavik.windows.dzfp.BillingAssistant.Views
 {
@@ -10,6 +12,23 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
         public CheckUsbView()
         {
             InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            InertTaxdevice();
+        }
+
+        /// <summary>
+        /// Once the UKey is there (at start, or plugged in since), the login window takes this
+        /// one's place, as it does for the other devices.
+        /// </summary>
+        public override void InertTaxdevice()
+        {
+            if (DeviceHelper.GetDeviceType() != DeviceType.UKey) return;
+            LoginView loginView = new LoginView();
+            Close();
+            loginView.Show();
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

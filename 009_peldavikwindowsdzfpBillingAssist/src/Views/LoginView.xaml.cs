@@ -1,9 +1,12 @@
 using com.peldavik.fp.BreakLib.Client;
 using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Messaging;
 using NLog;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using peldavik.windows.dzfp.BillingAssistant.ViewModel;
+using peldavik.windows.dzfp.Contract.Models;
 
 namespace peldavik.windows.dzfp.BillingAssistant.Views
 {
@@ -20,6 +23,41 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
 		public LoginView()
 		{
 			InitializeComponent();
+		}
+
+		LoginViewModel ViewModel => DataContext as LoginViewModel;
+
+		/// <summary>
+		/// A PasswordBox's password can't be bound: the remembered passwords are shown here, then
+		/// RenderCommand runs the update check and the login on start.
+		/// </summary>
+		private void Window_Loaded(object sender, RoutedEventArgs e)
+		{
+			passwordBox1.Password = ViewModel.UserPassword ?? "";
+			CapasswordBox.Password = ViewModel.CaPassword ?? "";
+			ViewModel.RenderCommand.Execute(this);
+		}
+
+		private void passwordBox1_PasswordChanged(object sender, RoutedEventArgs e)
+		{
+			ViewModel.UserPassword = passwordBox1.Password;
+		}
+
+		private void CapasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+		{
+			ViewModel.CaPassword = CapasswordBox.Password;
+		}
+
+		/// <summary>
+		/// A saved account chosen in the list brings its remembered password ("ReadPwd").
+		/// </summary>
+		private void AccountCombox_SelectedChangeEvent(object sender, SelectionChangedEventArgs e)
+		{
+			if (sender is AccountInfo account)
+			{
+				Messenger.Default.Send<object>(account, "ReadPwd");
+				passwordBox1.Password = ViewModel.UserPassword ?? "";
+			}
 		}
 
 		#region windowmove

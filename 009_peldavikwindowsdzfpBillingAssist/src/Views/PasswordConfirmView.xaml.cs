@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using peldavik.windows.dzfp.BillingAssistant.ViewModel;
 
 namespace peldavik.windows.dzfp.BillingAssistant.Views
 {
@@ -11,6 +12,22 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
         public PasswordConfirmView()
         {
             InitializeComponent();
+        }
+
+        PasswordConfirmViewModel ViewModel => DataContext as PasswordConfirmViewModel;
+
+        /// <summary>
+        /// A PasswordBox's password can't be bound: the stored password the view model holds is
+        /// shown, and what is typed is handed back to it.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            passwordBox1.Password = ViewModel.UserPassword ?? "";
+        }
+
+        private void passwordBox1_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ViewModel.UserPassword = passwordBox1.Password;
         }
 
         /// <summary>

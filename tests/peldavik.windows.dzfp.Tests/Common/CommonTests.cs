@@ -69,6 +69,36 @@ namespace peldavik.windows.dzfp.Tests.Common
         }
 
         [Fact]
+        public void MatchPreviewConfig_AFirstRunStartsWithTheOlderInstallsStationDeviceAndPrintSettings_ALaterOneKeepsItsOwn()
+        {
+            using (new PluggedDevice("hx"))
+            {
+                string id = AbstractTaxDevice.GetTaxDevice().TaxCardSettingId;
+                File.Delete(Path.Combine(ConfigFileHelper.ConfigFolder(), id, "taxinfoSetting.json"));
+                var older = new PreviewInvoiceSetting { BillstationCode = "BS09", Nsrsbh = "91320000MA1XXXXX0A", PrinterName = "PT-older", password = PluggedDevice.Skpkl };
+                older.EquipmentCodeList.Add("M09");
+                ConfigFileHelper.SaveConfig("invoiceSetting.json", older);
+                try
+                {
+                    AppConfigHelper.MatchPreviewConfig();
+                    Assert.Equal("BS09", AppConfigHelper.GetInstance().Setting.BillstationCode);
+                    Assert.Equal(new[] { "M09" }, AppConfigHelper.GetInstance().Setting.EquipmentCodeList);
+                    Assert.Equal("PT-older", AppConfigHelper.GetInstance().Setting.PrintSetting.PrinterName);
+                    Assert.Equal(PluggedDevice.Skpkl, GetSettingFromFileHelper.GetTaxPWDSetting().TaxPWD);
+
+                    older.BillstationCode = "BS10";
+                    ConfigFileHelper.SaveConfig("invoiceSetting.json", older);
+                    AppConfigHelper.MatchPreviewConfig();
+                    Assert.Equal("BS09", ((AppConfigHelper)Activator.CreateInstance(typeof(AppConfigHelper), true)).Setting.BillstationCode);
+                }
+                finally
+                {
+                    File.Delete(Path.Combine(ConfigFileHelper.ConfigFolder(), "invoiceSetting.json"));
+                }
+            }
+        }
+
+        [Fact]
         public void GetMapFile_NamesEveryEndpoint_AndEachInheritsTheLoginDomain()
         {
             ProgramFolder.Ensure();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Castle.DynamicProxy;
+using peldavik.windows.dzfp.Common.Helpers;
 using peldavik.windows.dzfp.Contract.Models;
 using peldavik.windows.dzfp.TaxDevice;
 using Xunit;
@@ -37,6 +38,7 @@ namespace peldavik.windows.dzfp.Tests.TaxDevice
             {
                 var ex = Assert.Throws<Exception>(() => AbstractTaxDevice.GetTaxDevice());
                 Assert.Contains("无税控设备", ex.Message);
+                Assert.Contains("无税控设备", Assert.Throws<Exception>(() => GetSettingFromFileHelper.GetTaxPWDSetting()).Message);
             }
         }
 

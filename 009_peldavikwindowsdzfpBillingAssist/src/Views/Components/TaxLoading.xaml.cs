@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace peldavik.windows.dzfp.BillingAssistant.Views.Components
@@ -14,6 +15,17 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views.Components
         public TaxLoading()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The wizard's last step: what the steps before chose is saved, so Home takes the
+        /// wizard's place.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            HomeView homeView = new HomeView();
+            Window.GetWindow(this)?.Close();
+            homeView.Show();
         }
     }
 }
