@@ -20,12 +20,13 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
         }
 
         /// <summary>
-        /// Once the UKey is there (at start, or plugged in since), the login window takes this
-        /// one's place, as it does for the other devices.
+        /// Once the UKey is there (at start, or plugged in since), its stored passwords are read and
+        /// the login window takes this one's place, as for the other devices.
         /// </summary>
         public override void InertTaxdevice()
         {
             if (DeviceHelper.GetDeviceType() != DeviceType.UKey) return;
+            GetSettingFromFileHelper.GetTaxPWDSetting();
             LoginView loginView = new LoginView();
             Close();
             loginView.Show();
