@@ -79,6 +79,44 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
         }
 
+        /// <summary>
+        /// The tax software's folder the user picks: it is taken once the billing software in it
+        /// matches the station's taxpayer, and its operators and margins fill the card.
+        /// </summary>
+        public ICommand SoftFolderCommand
+        {
+            get
+            {
+                return new GalaSoft.MvvmLight.Command.RelayCommand<object>((obj) =>
+                {
+                    var dialog = new Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog { IsFolderPicker = true, EnsurePathExists = true, InitialDirectory = SoftFolderPath };
+                    if (dialog.ShowDialog() != Microsoft.WindowsAPICodePack.Dialogs.CommonFileDialogResult.Ok) { return; }
+                    string path = dialog.FileName;
+                    if (AppConfigHelper.GetInstance().SoftFolderType(path) == equipmentType.none)
+                    {
+                        DialogHelper.ShowOK("税控软件目录不合法", "提示");
+                        return;
+                    }
+                    BusyProgressVis = Visibility.Visible;
+                    FreezeTaxInfoPanel();
+                    string nsrsbh = SelectedBiStation.Nsrsbh;
+                    Task.Factory.StartNew(() => FetchBasicInfoIfMatched(nsrsbh, path, true, true)).ContinueWith(t =>
+                    {
+                        if (t.IsFaulted)
+                        {
+                            SetStatus(string.Format("无法从税控软件目录中获取信息:{0}", t.Exception.InnerException.Message));
+                        }
+                        else if (t.Result)
+                        {
+                            SoftFolderPath = path;
+                        }
+                        BusyProgressVis = Visibility.Collapsed;
+                        UnFreezeTaxInfoPanel();
+                    });
+                });
+            }
+        }
+
         private bool IsOSXp()
         {
             return Environment.OSVersion.Version.Major == 5;

@@ -1,8 +1,12 @@
 using System;
 using System.Threading.Tasks;
+using System.Windows.Input;
+using GalaSoft.MvvmLight.Command;
+using Microsoft.WindowsAPICodePack.Dialogs;
 using peldavik.windows.dzfp.BillingAssistant.Views.Hooks;
 using peldavik.windows.dzfp.Asset.Controls;
 using peldavik.windows.dzfp.Business.TaxCardService;
+using peldavik.windows.dzfp.Common;
 using peldavik.windows.dzfp.Common.Helpers;
 using peldavik.windows.dzfp.GatherEinvoice;
 using peldavik.windows.dzfp.Monitor.monitor;
@@ -23,6 +27,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             try
             {
                 InitInvoiceSetting();
+                NoticeEventClass.RestartTokenMonitor += RestartTokenMonitor;
             }
             catch (Exception ex)
             {
@@ -31,14 +36,79 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
         }
 
+        public ICommand SelectionChangedCommand
+        {
+            get
+            {
+                return new RelayCommand<object>((obj) =>
+                {
+                    SwitchInfoByBillStation(SelectedBiStation);
+                    IsZDYT();
+                });
+            }
+        }
+
+        /// <summary>
+        /// 指定打印通道
+        /// </summary>
+        public ICommand BZDYTCommand
+        {
+            get
+            {
+                return new RelayCommand<object>((obj) =>
+                {
+                });
+            }
+        }
+
+        /// <summary>
+        /// The tax software's folder the user picks; one without the tax software is refused.
+        /// </summary>
+        public ICommand SoftFolderCommand
+        {
+            get
+            {
+                return new RelayCommand<object>((obj) =>
+                {
+                    var dialog = new CommonOpenFileDialog { IsFolderPicker = true, EnsurePathExists = true, InitialDirectory = SoftFolderPath };
+                    if (dialog.ShowDialog() != CommonFileDialogResult.Ok) { return; }
+                    if (AppConfigHelper.GetInstance().SoftFolderType(dialog.FileName) == equipmentType.none)
+                    {
+                        DialogHelper.ShowOK("税控软件目录不合法", "提示");
+                        return;
+                    }
+                    SoftFolderPath = dialog.FileName;
+                });
+            }
+        }
+
+        /// <summary>
+        /// The saved devices of the station are selected, and the station's rights (BKP, BRZ) set.
+        /// </summary>
         public override void InitInvoiceSetting()
         {
             InitlizeBillingstations();
+            SwitchInfoByBillStation(SelectedBiStation);
             if (AppConfigHelper.GetInstance().Setting != null)
             {
                 UpdateUIByConfig(AppConfigHelper.GetInstance().Setting);
+                OnKPOrRzInfoModify(SelectedBiStation);
             }
             InitlizeTaxInfo(SwjgDm);
+        }
+
+        /// <summary>
+        /// 重启认证服务
+        /// </summary>
+        private void RestartTokenMonitor()
+        {
+            // Throws when the monitor service has not been created yet, before the first start or
+            // after a start that failed.
+            if (_monitorService == null)
+            {
+                throw new Exception("认证服务尚未启动，请稍后重试");
+            }
+            _monitorService.tokenMonitor.Restart();
         }
 
         public override bool DoApplySettings()
