@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 
 namespace peldavik.windows.dzfp.Contract.Models
 {
@@ -25,7 +26,27 @@ namespace peldavik.windows.dzfp.Contract.Models
 
         public string Skpbh { get; set; }
 
-        public string SoftFolder { get; set; }
+        private string softFolder;
+
+        /// <summary>
+        /// The tax software's folder. The folders it takes requests from and leaves results in lie
+        /// under it, and are set with it.
+        /// </summary>
+        public string SoftFolder
+        {
+            get { return softFolder; }
+            set
+            {
+                softFolder = value;
+                if (!string.IsNullOrEmpty(value))
+                {
+                    InputFolder = Path.Combine(value, "in");
+                    OutputFolder = Path.Combine(value, "out");
+                    PaperInputFolder = Path.Combine(value, "paperin");
+                    PaperOutputFolder = Path.Combine(value, "paperout");
+                }
+            }
+        }
 
         public string ServicePath { get; set; }
 

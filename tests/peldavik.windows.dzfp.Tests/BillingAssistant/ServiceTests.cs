@@ -45,9 +45,7 @@ namespace peldavik.windows.dzfp.Tests.BillingAssistant
             config.MqUri = Net.NetTests.MqUri;
             config.Protocol = "http";
             config.UseSocketIo = null;
-            config.Setting.InputFolder = Path.Combine(folder, "in");
-            config.Setting.OutputFolder = Path.Combine(folder, "out");
-            config.Setting.PaperOutputFolder = Path.Combine(folder, "paperout");
+            config.Setting.SoftFolder = folder;
             Directory.CreateDirectory(config.Setting.OutputFolder);
             Directory.CreateDirectory(config.Setting.PaperOutputFolder);
             while (MessageListener.message.TryTake(out _)) { }
