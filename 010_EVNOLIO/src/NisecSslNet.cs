@@ -6,7 +6,8 @@ using System.Xml;
 namespace EVNOLIO {
     /// <summary>
     /// Posts a trip package to the tax bureau's service; the newer form of ZssLd, done in .NET.
-    /// Endpoint fields are process-wide and are set by YYTaxDevice.CreateInstance.
+    /// Endpoint fields are process-wide and are set by YYTaxDevice.CreateInstance; the address comes
+    /// with its scheme (https://host).
     /// </summary>
     internal class NisecSslNet {
         private static string _ip_address;
@@ -32,7 +33,7 @@ namespace EVNOLIO {
         }
 
         private static string Post(string tripPackage, int timeoutSeconds) {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}:{1}{2}", _ip_address, _port, _service_path));
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}:{1}{2}", _ip_address, _port, _service_path));
             request.Method = "POST";
             request.ContentType = "text/xml; charset=utf-8";
             request.Timeout = timeoutSeconds * 1000;

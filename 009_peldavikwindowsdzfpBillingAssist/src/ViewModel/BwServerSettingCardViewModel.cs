@@ -835,6 +835,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             try
             {
                 ServiceDataContext.TaxDevice.InitSetting(CreateSetting());
+                ServiceDataContext.TaxDevice.StartUpload();
                 logger.Info("初始化百望设备BwDevice结束");
             }
             catch (Exception ex)

@@ -63,7 +63,7 @@ namespace peldavik.windows.dzfp.Tests.EvnolioDevice
             var setting = new Dictionary<string, object>
             {
                 { "directory", Folder }, { "password", "88888888" }, { "certPassword", "12345678" }, { "czy", "tester" },
-                { "ipAddress", "127.0.0.1" }, { "port", port }, { "servicePath", "/skp/upload" },
+                { "ipAddress", "http://127.0.0.1" }, { "port", port }, { "servicePath", "/skp/upload" },
             };
             // FPUpload looks up the public IP from a fixed page once; the stand-in answers it instead.
             IWebProxy proxy = WebRequest.DefaultWebProxy;
