@@ -507,6 +507,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             NoticeEventClass.ShowPopMsg += ShowPopMsg;
             //Update警告
             NoticeEventClass.WarinUpdateMsg += UpdateWarnMsg;
+            // The monitor checks at once, so it starts once its warning has a subscriber.
+            /*开启更新监控*/
+            updateMonitor.Start();
             RegisterUsb(window);
 
 
@@ -689,8 +692,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             // application.
             NoticeEventClass.FileInitlizeStatus += ChangeDBFileSatus;
             NoticeEventClass.FileCloseStatus += HidenFileProgeess;
-            /*开启更新监控*/
-            updateMonitor.Start();
         }
 
         public void HidenFileProgeess()

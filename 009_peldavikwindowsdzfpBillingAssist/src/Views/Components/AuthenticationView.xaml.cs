@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using GalaSoft.MvvmLight.Messaging;
 
 namespace peldavik.windows.dzfp.BillingAssistant.Views.Components
 {
@@ -14,6 +16,16 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views.Components
         public AuthenticationView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Connects to the tax bureau: the card shows it is busy (StartAuth) and gets the token
+        /// (GetToken), whose outcome comes back as the connection state (ChangeAuth).
+        /// </summary>
+        private void Connect_Click(object sender, RoutedEventArgs e)
+        {
+            Messenger.Default.Send(true, "StartAuth");
+            Messenger.Default.Send(true, "GetToken");
         }
     }
 }
