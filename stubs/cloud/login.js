@@ -1,8 +1,9 @@
 // The platform's login, from data.json: the RSA key the password travels under (raw RSA, the key
 // made anew at each start), the login itself with its answers (0000, 4001 wrong password with the
 // tries left, 4002 locked, 9010 not real-name verified with the logins left, 9011 none left), the
-// company list and switch, the token check, and the company's billing stations with the MqUri,
-// DES-CBC encrypted under the key and IV that LoginViewModel decrypts with.
+// company list and switch (the older switch keeps the session's token), the token check, and the
+// company's billing stations with the MqUri, DES-CBC encrypted under the key and IV that
+// LoginViewModel decrypts with.
 'use strict';
 const crypto = require('crypto');
 const data = require('./data.json');
@@ -68,11 +69,14 @@ function corpList(token) {
   return { code: '0000', msg: '成功', datas: user.corps.map((id) => ({ CordID: id, name: data.corps[id].name })) };
 }
 
-function switchCorp(token, body, base) {
+// The unified switch gives a new token; the older one (keep) switches the session's token, which
+// its client goes on using.
+function switchCorp(token, body, base, keep) {
   const t = tokens.get(token);
   const user = t && data.users.find((u) => u.account === t.account);
   if (!user || !body || !user.corps.includes(body.corpId)) return refused('无权切换到该公司');
-  return { code: '0000', msg: '成功', datas: { token: issue(user.account, body.corpId), domainUrl: base, verifyUrl: base } };
+  if (keep) t.corp = body.corpId;
+  return { code: '0000', msg: '成功', datas: { token: keep ? token : issue(user.account, body.corpId), domainUrl: base, verifyUrl: base } };
 }
 
 function tokenValidate(body) {

@@ -11,6 +11,7 @@ const kept = [];          // { path, query, headers, body, json, data }
 const acks = [];          // { event, nsp, args }
 const replies = {};       // path -> { status, body }, set by a test
 const sockets = new Map(); // socket id -> socket
+const taxTokens = {};     // nsrsbh -> the tax bureau token the client handed in (taxmech/token)
 
 function attach(server) {
   const io = socketio(server, { path: '/bridge', serveClient: false });
@@ -66,6 +67,7 @@ function test(req, res, path, url, body) {
     kept.length = 0;
     acks.length = 0;
     for (const k of Object.keys(replies)) delete replies[k];
+    for (const k of Object.keys(taxTokens)) delete taxTokens[k];
     return json(res, 200, {});
   }
   json(res, 404, {});
@@ -93,9 +95,13 @@ const routes = {
   // The tax bureau's authentication address of a taxpayer.
   ['GET ' + privateapi + 'taxmech/taxaddress']: (e) => (taxpayer(e.query.nsrsbh).taxAddress
     ? ok(taxpayer(e.query.nsrsbh).taxAddress) : { code: '9999', msg: '未找到该税号的税局地址', datas: null }),
-  // Device status (10 started, 20 stopped), the token, the inventory and gathered invoices: kept.
+  // Device status (10 started, 20 stopped), the token (also held for its taxpayer), the inventory
+  // and gathered invoices: kept.
   ['POST ' + privateapi + 'taxmech/status']: () => ok(),
-  ['GET ' + privateapi + 'taxmech/token']: () => ok(),
+  ['GET ' + privateapi + 'taxmech/token']: (e) => { taxTokens[e.query.nsrsbh] = e.query.token; return ok(); },
+  // Whether the taxpayer's token expired, as a status inside datas: "dppt" while no token was
+  // handed in for it.
+  ['GET ' + privateapi + 'taxmech/tokenexpire']: (e) => ok(ok(taxTokens[e.query.nsrsbh] ? null : 'dppt')),
   ['POST ' + privateapi + 'inventory/send']: () => ok(),
   ['POST ' + privateapi + 'einvoice/save']: () => ok(),
   ['GET ' + privateapi + 'einvoice/gatherfail']: () => ok(),
@@ -111,7 +117,7 @@ const routes = {
   'GET /cas/v1/mobile/user/mobilelogin/v2/corp-list': (e) => login.corpList(e.query.token),
   'GET /cas/v1/user/login/corp-list': (e) => login.corpList(e.query.token),
   'POST /cas/v1/mobile/user/mobilelogin/v2/switch-corp': (e) => login.switchCorp(e.query.token, e.json, e.base),
-  'POST /cas/v1/user/login/switch-corp': (e) => login.switchCorp(e.query.token, e.json, e.base),
+  'POST /cas/v1/user/login/switch-corp': (e) => login.switchCorp(e.query.token, e.json, e.base, true),
   'POST /cas/v1/mobile/user/mobilelogin/v2/token-validate': (e) => login.tokenValidate(e.json),
   'POST /invoiceclient-web/clientapp/encconfiginfo': (e) => login.encConfigInfo(e.query.token),
 };

@@ -64,7 +64,13 @@ namespace peldavik.windows.dzfp.Tests.BillingAssistant
         {
             Assert.IsType<UnifyLogin>(AbstractLogin.GetLoginHelper(cloud.BaseUrl));
             cloud.Reply("/cas/v1/mobile/user/mobilelogin/v2/with-corps", 404, new { });
-            Assert.IsType<OldLogin>(AbstractLogin.GetLoginHelper(cloud.BaseUrl));
+            var old = AbstractLogin.GetLoginHelper(cloud.BaseUrl);
+            Assert.IsType<OldLogin>(old);
+
+            // OldLogin goes on with the login's token after the switch.
+            string token = Login(old, "zhangsan", "Pass1234").Datas.Token;
+            Assert.Equal(token, NetHelper.HttpWebRequestByPost<SwitchCorpResult>(Url(old.SwithcCorpUrl) + "?token=" + token, JsonConvert.SerializeObject(new SwitchcorpMsg("corp1"))).Datas.Token);
+            Assert.Equal("0000", NetHelper.HttpWebRequestByPost<JObject>(Url("invoiceclient-web/clientapp/encconfiginfo") + "?token=" + token, "").Code);
         }
 
         [Fact]

@@ -82,6 +82,15 @@ namespace peldavik.windows.dzfp.Tests.GatherEinvoice
         }
 
         [Fact]
+        public void IsTokenExpired_UntilATokenIsSentForTheTaxpayer()
+        {
+            AppConfigHelper.GetInstance().VerfyUrl = cloud.BaseUrl;
+            Assert.True(PrivateApi.IsTokenExpired());
+            Assert.Equal(0, PrivateApi.SendToken("tax-token-1"));
+            Assert.False(PrivateApi.IsTokenExpired());
+        }
+
+        [Fact]
         public void SendEinvoiceDatas_SendsSlicesOfFifty_OnlyTheLastMarkedLast_AndAnEmptyGatherOnce()
         {
             var invoices = Enumerable.Range(1, 120).Select(i => new GatherEinvoiceData { fpdm = "032001900111", fphm = i.ToString("D8") }).ToList();
