@@ -42,8 +42,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             {
                 return new RelayCommand<object>((obj) =>
                 {
-                    SwitchInfoByBillStation(SelectedBiStation);
                     IsZDYT();
+                    OnKPOrRzInfoModify(SelectedBiStation);
+                    SwitchInfoByBillStation(SelectedBiStation);
                 });
             }
         }
