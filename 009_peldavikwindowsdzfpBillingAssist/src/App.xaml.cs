@@ -32,7 +32,7 @@ namespace peldavik.windows.dzfp.BillingAssistant
             catch (Exception ex)
             {
                 logger.Error($"启动失败 Message: {ex.Message}{Environment.NewLine}StackTrace: {ex.StackTrace}");
-                DialogHelper.ShowOK(ex.Message, "提示");
+                DialogHelper.ShowOK(ex.GetBaseException().Message, "提示");
                 Shutdown();
             }
         }

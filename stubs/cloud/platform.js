@@ -1,6 +1,7 @@
 // Stand-in for the cloud platform the assistant works with: the command channel (socket.io 2.x on
-// path /bridge, any namespace) and the REST paths the client calls. What the client posts is kept in
-// memory; a test hands it commands to send and reads what it kept through the /test/ paths.
+// path /bridge, the root and any other namespace) and the REST paths the client calls. What the
+// client posts is kept in memory; a test hands it commands to send and reads what it kept through
+// the /test/ paths.
 'use strict';
 const socketio = require('socket.io');
 const data = require('./data.json');
@@ -15,10 +16,15 @@ const taxTokens = {};     // nsrsbh -> the tax bureau token the client handed in
 
 function attach(server) {
   const io = socketio(server, { path: '/bridge', serveClient: false });
-  io.of(/.*/).on('connection', (socket) => {
+  const keep = (socket) => {
     sockets.set(socket.id, socket);
     socket.on('disconnect', () => sockets.delete(socket.id));
-  });
+  };
+  io.of(/.*/).on('connection', keep);
+  // The VAT channel (vat-message) is on the root namespace, which /.*/ does not match. Every
+  // connection to a named namespace joins the root too, with the same query: the output channel's,
+  // which carry skpbh, are kept under their own namespace only.
+  io.on('connection', (socket) => { if (!socket.handshake.query.skpbh) keep(socket); });
 }
 
 function json(res, status, body) {

@@ -54,12 +54,15 @@ namespace peldavik.windows.dzfp.Business.Service
         {
             Stop();
             string folder = GetPaperOutputFolder();
-            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
+            if (string.IsNullOrEmpty(folder))
             {
-                ErrorMsg.Add("开票结果文件夹不存在：" + folder);
+                ErrorMsg.Add("开票结果文件夹为空");
                 logger.Error(ErrorMsg[ErrorMsg.Count - 1]);
                 return false;
             }
+            // The tax software may not have made its result folder yet: it is made here, as the
+            // request side makes its own.
+            Directory.CreateDirectory(folder);
             watcher = new FileSystemWatcher(folder, "*.xml");
             watcher.Created += (sender, e) => Handle(e.FullPath);
             watcher.Renamed += (sender, e) => Handle(e.FullPath);

@@ -29,9 +29,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
 
 		/// <summary>
 		/// A PasswordBox's password can't be bound: the remembered passwords are shown here, then
-		/// RenderCommand runs the update check and the login on start.
+		/// RenderCommand runs the update check and the login on start. It runs once the content has
+		/// rendered, when the dialog host "Root" that shows the update offer has registered itself.
 		/// </summary>
-		private void Window_Loaded(object sender, RoutedEventArgs e)
+		private void Window_ContentRendered(object sender, System.EventArgs e)
 		{
 			passwordBox1.Password = ViewModel.UserPassword ?? "";
 			CapasswordBox.Password = ViewModel.CaPassword ?? "";

@@ -95,8 +95,11 @@ namespace peldavik.windows.dzfp.Tests.BillingAssistant
                 byte[] url = Convert.FromBase64String(config.Url);
                 AppConfigHelper.GetInstance().MqUri = Encoding.UTF8.GetString(des.CreateDecryptor().TransformFinalBlock(url, 0, url.Length));
             }
+            // As the card saves the station (GetInvoiceSetting) before it starts the MQ: its taxpayer and device.
+            string mechcode = config.Billingstations[0].Taxmeches[0].Mechcode;
             AppConfigHelper.GetInstance().Setting.Nsrsbh = config.Billingstations[0].Nsrsbh;
-            var mq = new RabbitMqService(config.Billingstations[0].Taxmeches[0].Mechcode);
+            AppConfigHelper.GetInstance().Setting.EquipmentCodeList = new List<string> { mechcode };
+            var mq = new RabbitMqService(mechcode);
             try
             {
                 Assert.True(mq.Start());

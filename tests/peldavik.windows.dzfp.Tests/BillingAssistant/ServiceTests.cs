@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using Quobject.SocketIoClientDotNet.Client;
 using RabbitMQ.Client;
 using peldavik.windows.dzfp.Business;
 using peldavik.windows.dzfp.Business.IM;
@@ -45,9 +44,9 @@ namespace peldavik.windows.dzfp.Tests.BillingAssistant
             config.MqUri = Net.NetTests.MqUri;
             config.Protocol = "http";
             config.UseSocketIo = null;
+            // The tax software's folder, without its result folders yet: the service makes them.
             config.Setting.SoftFolder = folder;
-            Directory.CreateDirectory(config.Setting.OutputFolder);
-            Directory.CreateDirectory(config.Setting.PaperOutputFolder);
+            Directory.CreateDirectory(folder);
             while (MessageListener.message.TryTake(out _)) { }
         }
 
@@ -97,9 +96,7 @@ namespace peldavik.windows.dzfp.Tests.BillingAssistant
                 else
                 {
                     cloud.Emit("output-message", apply);
-                    Assert.True(MessageListener.message.TryTake(out object[] args, 10000));
-                    MessageListener.GetRequestAndAck(args, out string command, out IAck ack);
-                    new MessageDispatchServer().Client_OnCommandReceived(command, ack);
+                    Business.BusinessTests.DispatchQueued();
                 }
                 Assert.True(Wait.Until(() => File.Exists(Path.Combine(folder, "in", "电子发票_" + fpqqlsh + ".xml"))));
                 Business.BusinessTests.Drop(folder, "电子发票_" + fpqqlsh + ".xml", fpqqlsh, "00000000", "", "00000001");
@@ -118,6 +115,28 @@ namespace peldavik.windows.dzfp.Tests.BillingAssistant
             Assert.True(File.Exists(Path.Combine(folder, "out", "电子发票_after.xml")));
             Assert.Equal(new[] { "10", "20" }, cloud.Kept("/invoiceclient-web/privateapi/taxmech/status").Select(k => (string)k["json"]["mechStatus"]));
             Assert.Contains("<FPQQLSH>" + fpqqlsh + "</FPQQLSH>", (string)cloud.Kept("/clientmessage/privateapi/clientapp/v2/message").Single()["data"]["content"]);
+        }
+
+        [Fact]
+        public void VatChannel_TokenNotify_RestartsTheCardsTokenMonitor_AndIsAcked()
+        {
+            bool restarted = false;
+            NoticeEventClass.RestartTokenMonitor = () => restarted = true;
+            var server = new MessageDispatchServer();
+            try
+            {
+                // As InstantMessageService.Start: the taxpayer's VAT channel on the platform's root.
+                server.Start(EnvironmentConfig.Create(AppConfigHelper.GetServerAddr(cloud.BaseUrl)), "sign=" + SignUtils.Sign() + "&nsrsbh=" + Net.NetTests.Nsrsbh, "vat-message", true);
+                cloud.Emit("vat-message", new { context = new { id = "v1", type = "token-notify" }, data = new { } });
+                Business.BusinessTests.DispatchQueued();
+                Assert.True(Wait.Until(() => cloud.Call("/test/acks").Any(a => a["args"].ToString().Contains("token-notify-response"))));
+                Assert.True(restarted);
+            }
+            finally
+            {
+                NoticeEventClass.RestartTokenMonitor = null;
+                server.Stop();
+            }
         }
 
         /// <summary>

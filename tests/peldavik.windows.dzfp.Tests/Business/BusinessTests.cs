@@ -66,7 +66,7 @@ namespace peldavik.windows.dzfp.Tests.Business
         /// <summary>
         /// One turn of the program's message loop (CardSettingBase.ProcessMessage).
         /// </summary>
-        private static void DispatchQueued()
+        internal static void DispatchQueued()
         {
             Assert.True(MessageListener.message.TryTake(out object[] args, 10000));
             MessageListener.GetRequestAndAck(args, out string command, out IAck ack);
