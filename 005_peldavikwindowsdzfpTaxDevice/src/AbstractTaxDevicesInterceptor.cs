@@ -15,8 +15,8 @@ namespace peldavik.windows.dzfp.TaxDevice
 				foreach (var attr in invocation.MethodInvocationTarget.GetCustomAttributes(typeof(AbstractAttributeBase), true)) {
 					var attrObj = attr as AbstractAttributeBase;
 					// A true result from any attribute stops the call before the target method
-					// runs. CheckSetting returns IsInited(), so the call is blocked when that
-					// method reports true.
+					// runs. CheckSetting returns !IsInited(), so the call is blocked until
+					// InitSetting has run.
 					if (attrObj.Execute(taxdevice)) {
 						throw new Exception("未初始化setting！");
 					}
@@ -46,9 +46,9 @@ namespace peldavik.windows.dzfp.TaxDevice
 
 		public override bool Execute(AbstractTaxDevice taxdevice)
 		{
-			// This result is passed through unchanged; the interceptor treats true as the signal
+			// True for a device not yet initialized; the interceptor treats true as the signal
 			// to abort the call.
-			return taxdevice.IsInited();
+			return !taxdevice.IsInited();
 		}
 	}
 }

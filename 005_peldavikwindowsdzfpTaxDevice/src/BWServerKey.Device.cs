@@ -68,7 +68,7 @@ namespace peldavik.windows.dzfp.TaxDevice
 
         public override bool IsInited()
         {
-            return this.yytaxCard == null;
+            return this.yytaxCard != null;
         }
 
         /// <summary>

@@ -668,8 +668,8 @@ namespace peldavik.windows.dzfp.TaxDevice
         /// <returns></returns>
         public override bool IsInited()
         {
-            // Returns true when yytaxCard is null, which is before InitSetting has run.
-            return this.yytaxCard == null;
+            // Returns true once InitSetting has created yytaxCard.
+            return this.yytaxCard != null;
         }
 
         /// <summary>

@@ -793,7 +793,7 @@ using Newtonsoft.Json;
 
         public override bool IsInited()
         {
-            return this.yytaxCard == null;
+            return this.yytaxCard != null;
         }
 
         public override int GetOffLineTime(peldavik.windows.dzfp.Contract.Models.FPLX fplx)

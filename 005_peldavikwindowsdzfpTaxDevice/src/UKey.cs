@@ -28,6 +28,9 @@ namespace peldavik.windows.dzfp.TaxDevice
 
         [DllImport("kernel32.dll")]
         extern static bool ReleaseMutex(IntPtr hMutex);
+
+        [DllImport("kernel32.dll")]
+        extern static bool CloseHandle(IntPtr hObject);
         [DllImport("TaxUkeyBase.dll", CallingConvention = CallingConvention.Cdecl)]
         private extern static int UK_OpenApp(byte n, byte[] bytes);
 
@@ -113,13 +116,13 @@ namespace peldavik.windows.dzfp.TaxDevice
 
                                 }
                             }
-                            finally { ReleaseMutex(mutex); }
+                            finally { ReleaseMutex(mutex); CloseHandle(mutex); }
                             // Reached only when the open call failed; the mutex is already
-                            // released by the finally block.
+                            // released and its handle closed by the finally block.
                             break;
                         // Any other wait result, such as WAIT_FAILED, is raised as an error
                         // instead of returning an ID.
-                        default: throw new Exception("WaitForSingleObject returns " + ret); ;
+                        default: CloseHandle(mutex); throw new Exception("WaitForSingleObject returns " + ret); ;
                     }
                 }
                 return this._taxDeviceID;
@@ -633,7 +636,7 @@ namespace peldavik.windows.dzfp.TaxDevice
 
         public override bool IsInited()
         {
-            return yytaxCard == null;
+            return yytaxCard != null;
         }
 
         public override DateTime GetDeviceTime()

@@ -936,16 +936,17 @@ namespace EVNOLIO
                 }
                 catch
                 {
-                    // On any parse failure the result is reported as returnCode "01". For paper
-                    // and vehicle types DoUpload treats "01" as "not uploaded yet" and starts a
-                    // new upload. groupList may already hold some groups, so this one may not be
-                    // at index 0.
+                    // On any parse failure the result is reported as returnCode "01", with an empty
+                    // returnMessage. For paper and vehicle types DoUpload treats "01" as "not
+                    // uploaded yet" and starts a new upload. groupList may already hold some
+                    // groups, so this one may not be at index 0.
                     if (groupList == null)
                     {
                         groupList = new List<Dictionary<string, string>>();
                     }
                     Dictionary<string, string> dictionary = new Dictionary<string, string>();
                     dictionary.Add("returnCode", "01");
+                    dictionary.Add("returnMessage", "");
                     groupList.Add(dictionary);
                 }
             }

@@ -31,7 +31,7 @@ namespace EVNOLIO
 
                 String temp = s.GetValue("lxkpsc");
                 // An empty or missing value leaves the default of 0, while a non-numeric value
-                // throws and ends reading early.
+                // throws.
                 if (!String.IsNullOrEmpty(temp))
                 {
                     info.lxkpsc = int.Parse(temp);
@@ -45,8 +45,7 @@ namespace EVNOLIO
 
                 String lxkzxx = s.GetValue("lxkzxx");
                 // Offsets 132–141 of lxkzxx hold the upload flag (2 chars), the enterprise type
-                // code (2 chars) and a six-digit date. A shorter string makes Substring throw, and
-                // the empty catch then returns whatever fields were already set.
+                // code (2 chars) and a six-digit date. A shorter string makes Substring throw.
                 info.isDZY_SCQY = lxkzxx.Substring(134, 2) == "01";
                 info.isDZY_PFQY = lxkzxx.Substring(134, 2) == "02";
                 // The six digits are prefixed with "20" to give an eight-digit date, e.g. "251231"
@@ -57,8 +56,9 @@ namespace EVNOLIO
             }
             catch
             {
+                // A refused query or an unreadable answer reaches the caller.
+                throw;
             }
-            // Fields that were not reached keep their defaults: null strings, 0 and false.
             return info;
         }
     }

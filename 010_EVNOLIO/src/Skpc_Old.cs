@@ -24,6 +24,8 @@ namespace EVNOLIO {
         static extern uint WaitForSingleObject(IntPtr hHandle, uint dwMilliseconds);
         [DllImport("kernel32.dll")]
         static extern bool ReleaseMutex(IntPtr hMutex);
+        [DllImport("kernel32.dll")]
+        static extern bool CloseHandle(IntPtr hObject);
         /// <summary>
         /// Single static delegate shared by all instances, so handlers stay attached until removed.
         /// </summary>
@@ -144,13 +146,15 @@ namespace EVNOLIO {
                         // Rethrowing with throw ex resets the stack trace to this point.
                         throw ex;
                     } finally {
-                        // Released on success and on every error path, so later callers are not
-                        // blocked.
+                        // Released and closed on success and on every error path, so later callers
+                        // are not blocked and no handle is left open.
                         ReleaseMutex(hMutex);
+                        CloseHandle(hMutex);
                     }
                     break;
 
                 default:
+                    CloseHandle(hMutex);
                     throw new Exception("WaitForSingleObject returns " + ret);
             }
         }

@@ -191,8 +191,8 @@ namespace peldavik.windows.dzfp.Net.MQ
         }
 
         /// <summary>
-        /// Recurses until a connection and a declare both succeed. If the broker stays down,
-        /// CreateConnection throws, and that ends the recursion.
+        /// A failed declare closes the old connection and tries once more on a new one; a second
+        /// failure, or a broker that stays down, throws to the caller.
         /// </summary>
         private void connectionMQ()
         {
@@ -202,10 +202,11 @@ namespace peldavik.windows.dzfp.Net.MQ
             }
             catch
             {
+                Dispose();
                 _factory.Uri = new Uri("amqp://" + AppConfigHelper.GetInstance().MqUri);
                 _connection = _factory.CreateConnection();
                 _channel = _connection.CreateModel();
-                connectionMQ();
+                _channel.ExchangeDeclare(AppConfigHelper.GetInstance().Exchange, ExchangeType.Direct, true);
             }
         }
 

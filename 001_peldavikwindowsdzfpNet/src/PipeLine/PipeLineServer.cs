@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.Pipes;
 using System.Text;
 
@@ -17,10 +18,9 @@ namespace peldavik.windows.dzfp.Net.PipeLine
         private static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// Static, so every instance shares one pipe, and SendMsg writes to the pipe opened by the
-        /// latest StartService call.
+        /// The pipe this instance's StartService opened, which SendMsg writes to.
         /// </summary>
-        private static NamedPipeServerStream _pipe;
+        private NamedPipeServerStream _pipe;
         private string PipeName = "PipeSample";
         private int PipeInBufferSize = 4096;
         private int PipeOutBufferSize = 65535;
@@ -59,17 +59,29 @@ namespace peldavik.windows.dzfp.Net.PipeLine
             while (true)
             {
                 var Buffer = new byte[PipeInBufferSize];
+                var received = new MemoryStream();
+                int count;
 
-                // Each read returns at most PipeInBufferSize bytes, so a longer message arrives as
-                // several events, and multi-byte characters may be split between them.
-                int count = pipeServer.Read(Buffer, 0, PipeInBufferSize); // waits for context
-
-                if (count > 0)
+                // Each read returns at most PipeInBufferSize bytes, so a longer message is read on
+                // until it is complete, and decoded whole.
+                do
                 {
-                    var revMsg = encoding.GetString(Buffer, 0, count);
+                    count = pipeServer.Read(Buffer, 0, PipeInBufferSize); // waits for context
+                    received.Write(Buffer, 0, count);
+                } while (count > 0 && !pipeServer.IsMessageComplete);
+
+                if (received.Length > 0)
+                {
+                    var revMsg = encoding.GetString(received.ToArray());
                     // Raised on the reading thread. A null event with no subscribers throws here
                     // and ends the loop.
                     ReceivedMsg(revMsg);
+                }
+                else if (!pipeServer.IsConnected)
+                {
+                    // The client has gone: the pipe waits for the next one.
+                    pipeServer.Disconnect();
+                    pipeServer.WaitForConnection();
                 }
 
             }

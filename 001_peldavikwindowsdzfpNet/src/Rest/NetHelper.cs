@@ -26,7 +26,7 @@ namespace peldavik.windows.dzfp.Net.Rest
         public static DateTime NetworkTime;
         public static string ExecuteReqResString(RestRequest request, string urlhost = "")
         {
-            ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback)Delegate.Combine(ServicePointManager.ServerCertificateValidationCallback, new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate));
+            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate);
             string domainUrl;
             string text = urlhost;
             if (string.IsNullOrEmpty(text))
@@ -279,7 +279,7 @@ namespace peldavik.windows.dzfp.Net.Rest
 
         public static JObject ExecuteReq(RestRequest request, string urlhost = "")
         {
-            ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback)Delegate.Combine(ServicePointManager.ServerCertificateValidationCallback, new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate));
+            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate);
             TLSVersionHelper.SetTlsVersion();
             if (request.Resource != null)
             {
@@ -325,8 +325,8 @@ namespace peldavik.windows.dzfp.Net.Rest
         }
         public static string ExecuteReqUpdate(RestRequest request, string urlhost = "")
         {
-            ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback)Delegate.Combine(ServicePointManager.ServerCertificateValidationCallback, new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate));
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate);
+            TLSVersionHelper.SetTlsVersion();
             IRestResponse restResponse = new RestClient(urlhost).Execute(request);
             if (restResponse == null || NetHelper.IsBadResponse(restResponse))
             {
@@ -345,7 +345,7 @@ namespace peldavik.windows.dzfp.Net.Rest
 
         public static string Execute(RestRequest request, string urlhost = "")
         {
-            ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback)Delegate.Combine(ServicePointManager.ServerCertificateValidationCallback, new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate));
+            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate);
             TLSVersionHelper.SetTlsVersion();
             string domainUrl;
             string text = urlhost;
@@ -376,7 +376,7 @@ namespace peldavik.windows.dzfp.Net.Rest
         {
             string domainUrl;
             NetHelper.GetDomainPort(request.Resource, out domainUrl);
-            ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback)Delegate.Combine(ServicePointManager.ServerCertificateValidationCallback, new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate));
+            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate);
             TLSVersionHelper.SetTlsVersion();
             IRestResponse restResponse = new RestClient(domainUrl).Execute(request);
             if (NetHelper.IsBadResponse(restResponse))
@@ -506,7 +506,7 @@ namespace peldavik.windows.dzfp.Net.Rest
             returnStruct = default(T);
             try
             {
-                ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback)Delegate.Combine(ServicePointManager.ServerCertificateValidationCallback, new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate));
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate);
                 TLSVersionHelper.SetTlsVersion();
                 IRestResponse<NetReturnStruct> restResponse = new RestClient(AppConfigHelper.GetInstance().GetBaseUrl(host, port)).Execute<NetReturnStruct>(request);
                 if (restResponse.Data == null || restResponse.Data.Datas == null)

@@ -25,10 +25,10 @@ namespace peldavik.windows.dzfp.Contract.Models.PrintModel
         [JsonProperty(PropertyName = "ts")]
         public string ts { get; set; }
 
-        [JsonProperty(PropertyName = "FPHM")]
+        [JsonProperty(PropertyName = "FPDM")]
         public string fpdm { get; set; }
 
-        [JsonProperty(PropertyName = "FPDM")]
+        [JsonProperty(PropertyName = "FPHM")]
         public string fphm { get; set; }
 
         [JsonProperty(PropertyName = "UserName")]

@@ -712,7 +712,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
         /// <returns></returns>
         public static bool ValidateIPAddress(string ipAddress)
         {
-            Regex rx = new Regex(@"(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
+            Regex rx = new Regex(@"^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
             // An empty string returns false. Surrounding spaces are trimmed before matching.
             if (ipAddress != "" && rx.IsMatch(ipAddress.Trim()))
                 return true;

@@ -100,7 +100,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
             {
                 return SPECIAL_NSRSBH[nsrsbh];
             }
-            else if (nsrsbh.Substring(0, 8).Equals("12100000"))
+            else if (nsrsbh.StartsWith("12100000"))
             {
                 return "北京";
             }
@@ -145,7 +145,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
             {
                 return "11";
             }
-            else if (nsrsbh.Substring(0, 8).Equals("12100000"))
+            else if (nsrsbh.StartsWith("12100000"))
             {
                 return "11";
             }
@@ -173,7 +173,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
                     bootCode = nsrsbh.Substring(0, 4);
                     AreaCodeEnum.getNameByCode(bootCode);
                 }
-                if (string.IsNullOrEmpty(bootCode))
+                if (string.IsNullOrEmpty(bootCode) || string.IsNullOrEmpty(AreaCodeEnum.getNameByCode(bootCode)))
                 {
                     return "11";
                 }

@@ -108,7 +108,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
             try
             {
                 FileInfo file = new FileInfo(ConfigFileHelper.FileName(ConfigFileHelper.ConfigFolder(), fileName));
-                file.MoveTo(fileName + "bak");
+                file.MoveTo(file.FullName + "bak");
             }
             catch (Exception ex)
             {

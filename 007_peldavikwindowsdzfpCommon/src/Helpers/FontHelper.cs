@@ -65,6 +65,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 else
                 {
                     logger.Info("未找到" + sFontOri);
+                    return false;
                 }
 			} catch (Exception ex) {
                 logger.Error("Message: " + ex.Message + " StackTrace: " + ex.StackTrace + " InnerException: " + ex.InnerException);
@@ -84,11 +85,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 string formwork32 = windir + @"\Microsoft.NET\Framework\v4.0.30319\WPF\Fonts\GlobalUserInterface.CompositeFont";
                 string formwork64 = windir + @"\Microsoft.NET\Framework64\v4.0.30319\WPF\Fonts\GlobalUserInterface.CompositeFont";
                 string localFont = AppDomain.CurrentDomain.BaseDirectory + "GlobalUserInterface.CompositeFont";
-                if (File.Exists(formwork32) && !File.Exists(formwork32 + ".bak"))
+                if (File.Exists(localFont) && File.Exists(formwork32) && !File.Exists(formwork32 + ".bak"))
                 {
                     File.Move(formwork32, formwork32 + ".bak");
                 }
-                if (File.Exists(formwork64) && !File.Exists(formwork64 + ".bak"))
+                if (File.Exists(localFont) && File.Exists(formwork64) && !File.Exists(formwork64 + ".bak"))
                 {
                     File.Move(formwork64, formwork64 + ".bak");
                 }

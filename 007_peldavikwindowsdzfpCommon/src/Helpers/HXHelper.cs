@@ -107,12 +107,14 @@ namespace peldavik.windows.dzfp.Common.Helpers
             string taxCardDir = null;
             if (!string.IsNullOrEmpty(regkeyname))
             {
-                RegistryKey fwkpinstallPathKey = Registry.LocalMachine.OpenSubKey(regkeyname, false);
-                if (fwkpinstallPathKey != null)
+                using (RegistryKey fwkpinstallPathKey = Registry.LocalMachine.OpenSubKey(regkeyname, false))
                 {
-                    taxCardDir = fwkpinstallPathKey.GetValue("Path").ToString();
-                    if (Directory.Exists(taxCardDir))
-                        taxCardDir = Directory.GetParent(taxCardDir).ToString();
+                    if (fwkpinstallPathKey != null)
+                    {
+                        taxCardDir = fwkpinstallPathKey.GetValue("Path").ToString();
+                        if (Directory.Exists(taxCardDir))
+                            taxCardDir = Directory.GetParent(taxCardDir).ToString();
+                    }
                 }
             }
             return taxCardDir;

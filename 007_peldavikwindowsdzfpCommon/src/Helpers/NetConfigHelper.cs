@@ -113,7 +113,7 @@ public static class NetConfigHelper
     public static Dictionary<string, ConfigDto> GetMapFile(string confiname)
     {
 
-        netConfigs = NetConfigHelper.ReadConfig<List<NetConfig>>(confiname);//读取全部配置
+        netConfigs = NetConfigHelper.ReadConfig<List<NetConfig>>(confiname) ?? new List<NetConfig>();//读取全部配置
 
         Dictionary<string, ConfigDto> dic = new Dictionary<string, ConfigDto>();
 

@@ -126,8 +126,10 @@ namespace peldavik.windows.dzfp.Common.Helpers
             {
                 if (!list.Contains(item))
                 {
-                    PrintServer print2 = new PrintServer(item);
-                    pqc.Add(print2.GetPrintQueues(new EnumeratedPrintQueueTypes[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections }).First());
+                    // A network printer is named \\server\queue: its server is asked for that queue.
+                    int split = item.LastIndexOf('\\');
+                    PrintServer print2 = new PrintServer(item.Substring(0, split));
+                    pqc.Add(print2.GetPrintQueue(item.Substring(split + 1)));
                 }
             }
 

@@ -92,7 +92,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     LogManager.GetCurrentClassLogger().Error(string.Format("checkurlex:{0},stacktrace:{1},inner:{2}", e.Message, e.StackTrace, e.InnerException));
                     return false;
                 }
-                return CheckHttpStatuscode((int)response.StatusCode);
+                using (response)
+                {
+                    return CheckHttpStatuscode((int)response.StatusCode);
+                }
             }
             catch (Exception)
             {

@@ -524,6 +524,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             // The stored station code is tried first, and the first station in the list is used
             // when that code is not found.
             if (SelectedBiStation == null) SelectedBiStation = BillstationSource.FirstOrDefault();
+            if (SelectedBiStation == null)
+            {
+                DialogHelper.ShowOK("未获取到开票点列表，请在税务云中检查组织配置", "提示");
+                return;
+            }
             if (SelectedBiStation.Taxmeches.Count==0)
             {
                 DialogHelper.ShowOK("税控设备为空", "提示");
@@ -594,8 +599,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
             // The settings are saved on the calling thread, so the status shows the save result
             // before DoApplySettings sets its own status.
-            SaveInvoiceSettingSync(setting);
-            return true;
+            return SaveInvoiceSettingSync(setting);
         }
 
         private void SaveInvoiceSettingAsync(InvoiceSetting setting)
@@ -619,18 +623,19 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 }
             });
         }
-        private void SaveInvoiceSettingSync(InvoiceSetting setting)
+        private bool SaveInvoiceSettingSync(InvoiceSetting setting)
         {
             try
             {
                 AppConfigHelper.GetInstance().SaveSettings(setting);
                 SetStatus("配置正确，已经保存");
+                return true;
             }
             catch (Exception ex)
             {
                 SetStatus("配置文件保存出现错误");
                 logger.Info("配置文件保存出现错误:"+ex.Message+","+ex.StackTrace);
-                
+                return false;
             }
         }
 

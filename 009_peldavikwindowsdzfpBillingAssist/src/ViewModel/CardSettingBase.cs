@@ -1517,17 +1517,19 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
 
 
-        public void SaveInvoiceSettingSync(InvoiceSetting setting)
+        public bool SaveInvoiceSettingSync(InvoiceSetting setting)
         {
             try
             {
                 AppConfigHelper.GetInstance().SaveSettings(setting);
                 SetStatus("配置正确，已经保存");
+                return true;
             }
             catch (Exception ex)
             {
                 SetStatus("配置文件保存出现错误");
                 logger.Info("配置文件保存出现错误:" + ex.Message + "," + ex.StackTrace);
+                return false;
             }
         }
 
@@ -1553,6 +1555,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             try
             {
                 logger.Info("重启服务");
+                mqinitServices.Clear();
                 var setting = AppConfigHelper.GetInstance().Setting;
                 var mqService = new RabbitMqService(AppConfigHelper.GetInstance().Setting.EquipmentCode, "1.0.0.0");
                 // The tax software's result files are watched whatever the channel.
@@ -1611,8 +1614,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             // Set this before starting the receivers so the consumer loop in ProcessMessage can
             // take messages as soon as they arrive.
             MessageListener.ServiceStatus.Set();
-            // mqinitServices is only ever added to, in ResetMQService, so after several start
-            // cycles this also starts receivers that belong to earlier runs.
+            // mqinitServices holds the receivers of this run only: ResetMQService clears it.
             foreach (var item in mqinitServices)
             {
                 item.startRecvMsg();

@@ -176,7 +176,12 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 // Cleared whether or not the step succeeded, ending the busy indicator set by
                 // JudgeStep.
                 IsLoading = false;
-            });
+            }).ContinueWith(t =>
+            {
+                // A step that failed is logged and ends the busy indicator too.
+                logger.Error("Next:" + t.Exception.InnerException?.Message);
+                IsLoading = false;
+            }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
         }
         void Previous()
         {
@@ -197,8 +202,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     return cardSetting.DoApplySettings();
 
                 case 1:
-                    cardSetting.SaveInvoiceSettingSync(cardSetting.GetInvoiceSetting());
-                    return true;
+                    return cardSetting.SaveInvoiceSettingSync(cardSetting.GetInvoiceSetting());
                 default:
                     return false;
             }

@@ -127,8 +127,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 SetStatus("配置错误");
                 return false;
             }
-            SaveInvoiceSettingSync(setting);
-            return true;
+            return SaveInvoiceSettingSync(setting);
         }
 
         public override SkpDeviceType GetSkpDeviceType()

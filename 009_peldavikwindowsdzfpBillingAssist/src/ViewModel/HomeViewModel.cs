@@ -987,6 +987,12 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 }
                 ShowLogModule();
             });
+            task.ContinueWith(t =>
+            {
+                // A load that failed is logged and ends the loading overlay.
+                logger.Error("HomeView load:" + t.Exception.InnerException?.Message);
+                IsLoading = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
 
         }, false);
     }

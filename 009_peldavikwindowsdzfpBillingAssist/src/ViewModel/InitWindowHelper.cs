@@ -47,10 +47,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     if (checkPassword != CheckPassword.Successed)
                     {
                         PasswordConfirmView confirmview = new PasswordConfirmView();
-                        // Unlike the empty-password case, the old window is closed only after this
-                        // modal dialog returns.
-                        confirmview.ShowDialog();
+                        // As in the empty-password case, the old window is closed before the modal
+                        // confirm dialog opens.
                         CloseOldWindowsIfExist(thiswindow, true);
+                        confirmview.ShowDialog();
                         return;
                     }
                 }

@@ -457,7 +457,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 				string holder = string.Format("开票点数量-{0}", billingstations.Count);
 				// 写入日志文件的持有者
 				LogContext.Instance.Holder.CorpDescription = holder;
-				compositeHooks.OnFetchBillStations(new LifeCycleArgs { Context = resp.Datas });
 				AppConfigHelper.GetInstance().Billingstations = billingstations;
 				AppConfigHelper.GetInstance().Protocol = billingstationResult.Protocol;
 				return;

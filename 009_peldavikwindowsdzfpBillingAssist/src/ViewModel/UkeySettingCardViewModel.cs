@@ -246,9 +246,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 var msg = FindString("NotMatched_WithSkpbh");
                 if (showMsgBox)
                 {
-                    // Unlike the dialog above, this one is shown directly, so it must run on the
-                    // UI thread when showMsgBox is true.
-                    DialogHelper.ShowOK(msg, "设置错误");
+                    // Like the dialog above, this one is posted to the UI dispatcher.
+                    MessageBoxShowInUIThread(msg);
                 }
                 SetStatus(msg);
                 return false;
@@ -522,8 +521,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     return false;
                 }
             }
-            SaveInvoiceSettingSync(invoiceSetting);
-            return true;
+            return SaveInvoiceSettingSync(invoiceSetting);
 
         }
 
@@ -642,8 +640,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     taxmechs = billingstation.Taxmeches.Where(p =>
                         p.Mechcode == invoiceSetting.EquipmentCode).ToList();
                 }
-                // Where never returns null, so an empty match list still gets past this check.
-                if (taxmechs == null)
+                if (taxmechs == null || taxmechs.Count == 0)
                 {
                     DialogHelper.ShowOK("未找到匹配的税控设备", "提示");
                     return false;
@@ -891,14 +888,20 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             base.StopService();
             IndicateStopService();
             // The stop work runs off the UI thread; the hooks and IndicateStoppedService run only
-            // if it did not throw, so a failed stop leaves the panel frozen and the service shown
-            // as busy.
+            // if it did not throw. A failed stop is logged and shows the service running again,
+            // so that the user can stop it once more.
             Task.Factory.StartNew(() => { DoStopService(); }).ContinueWith(t =>
             {
                 if (!t.IsFaulted)
                 {
                     compositeHooks.OnServiceStoped(LifeCycleArgs.Empty);
                     IndicateStoppedService();
+                }
+                else
+                {
+                    logger.Error("StopService:" + t.Exception.InnerException?.Message);
+                    main.IsBusyService = false;
+                    main.IsServiceChecked = true;
                 }
             });
         }

@@ -63,17 +63,17 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             var switchresult = LoginViewModel.SwitchCorp(corpid);
             var _domain = switchresult.DomainUrl;
             string _token = switchresult.Token;
-            // The token is stored before the domain is checked, so a missing domain still leaves
-            // the new token in place.
+            // The token is stored once the domain is checked too, so a missing domain leaves the
+            // old token with the old domain.
             if (string.IsNullOrEmpty(_token))
             {
                 throw new LoginFailedException("服务器错误", "服务器返回token名错误");
             }
-            AppConfigHelper.GetInstance().Token = _token;
             if (string.IsNullOrEmpty(_domain))
             {
                 throw new LoginFailedException("服务器错误", "服务器返回域名错误");
             }
+            AppConfigHelper.GetInstance().Token = _token;
             AppConfigHelper.GetInstance().RealDomainUrl = _domain;
             AppConfigHelper.GetInstance().VerfyUrl = switchresult.VerifyUrl;
             // The socket address is derived from the new domain so later connections follow the

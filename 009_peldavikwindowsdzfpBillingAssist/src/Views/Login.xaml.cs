@@ -136,17 +136,17 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
                 $"StackTrace: {e.StackTrace}{Environment.NewLine}" +
                 $"InnerException: {e.InnerException?.ToString()}");
             }
+            loginWorker.DoWork += LoginWorker_DoWork;
+            loginWorker.RunWorkerCompleted += LoginWorker_RunWorkerCompleted;
             string[] args = Environment.GetCommandLineArgs();
             if (args.Length > 1)
             {
                 if (Newtonsoft.Json.JsonConvert.DeserializeObject<ProgramHelper.Args>(args[1]).Restart)
                 {
                     Hide();
-                    OnLoginCommand(userinfo.Password);
+                    OnLoginCommand(TextUtil.TryDecrypt(userinfo.Password));
                 }
             }
-            loginWorker.DoWork += LoginWorker_DoWork;
-            loginWorker.RunWorkerCompleted += LoginWorker_RunWorkerCompleted;
 
         }
 

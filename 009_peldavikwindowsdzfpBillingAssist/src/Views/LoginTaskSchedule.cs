@@ -43,7 +43,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
 
         /// <summary>
         /// A null result moves on to the next attempt. If every attempt returns null, no callback
-        /// runs. An exception from an attempt ends the loop and propagates to the caller.
+        /// runs. An exception from an attempt ends the loop and goes to the error callback, or to
+        /// the caller when none is set.
         /// </summary>
         public void Start()
         {
@@ -60,7 +61,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
                 }
                 catch (Exception ex)
                 {
-                    throw ex;
+                    if (onLoginError == null) throw;
+                    onLoginError(ex);
+                    break;
                 }
             }
         }

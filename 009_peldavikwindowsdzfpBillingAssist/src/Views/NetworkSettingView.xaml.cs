@@ -77,6 +77,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
                 // Any existing value named SyvoLin is removed first. Passing false means no
                 // exception is thrown when the value is absent.
                 key1?.DeleteValue("SyvoLin", false);
+                key1?.Close();
 
                 var key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 var rebootRegeditPath = System.Reflection.Assembly.GetEntryAssembly().Location;//获取.exe文件路径
@@ -93,7 +94,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
                 else
                 {
                     key?.DeleteValue(appName, false);
-                }    
+                }
+                key?.Close();
             }
             catch(Exception ex)
             {

@@ -23,7 +23,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
         {
             this.InitializeComponent();
             this._corplist = corplist;
-            this.Tenants.Source = new System.Collections.ObjectModel.ObservableCollection<object>(corplist);
+            this.Tenants.Source = new System.Collections.ObjectModel.ObservableCollection<object>(corplist ?? new List<CorpInfo>());
             if (corplist!=null && corplist.Count > 0)
             {
                 this.Tenants.SelectedObj = corplist[0];

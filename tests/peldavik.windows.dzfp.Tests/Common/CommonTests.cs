@@ -123,7 +123,28 @@ namespace peldavik.windows.dzfp.Tests.Common
                 {
                     AppConfigHelper.GetInstance().RealDomainUrl = before;
                 }
+                try
+                {
+                    Assert.Empty(NetConfigHelper.GetMapFile("missing.txt"));
+                }
+                finally
+                {
+                    NetConfigHelper.GetMapFile("NetConfig.txt");
+                }
             }
+        }
+
+        [Fact]
+        public void ReNameConfig_LeavesTheFileInTheConfigFolderUnderItsBakName()
+        {
+            string name = "rename-" + Guid.NewGuid().ToString("N") + ".json";
+            ConfigFileHelper.SaveConfig(name, new UserInfo { Usercode = "u1" });
+
+            ConfigFileHelper.ReNameConfig(name);
+
+            Assert.False(ConfigFileHelper.IsConFileExist(name));
+            Assert.Equal("u1", ConfigFileHelper.ReadConfig<UserInfo>(name + "bak").Usercode);
+            File.Delete(ConfigFileHelper.GetFullConfigFilePath(name + "bak"));
         }
 
         [Fact]

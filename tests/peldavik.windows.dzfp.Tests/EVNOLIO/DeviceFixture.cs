@@ -40,6 +40,7 @@ namespace peldavik.windows.dzfp.Tests.EvnolioDevice
             {
                 "nsrsbh=" + Nsrsbh, "skpbh=" + Skpbh, "kpjh=1", "fplxdm=026007",
                 "skpkl=88888888", "keypwd=12345678", "swjgdm=11101000000", "swjgmc=test",
+                "lxkzxx=" + new string('0', 132) + "0101251231",
                 "026.fpdm=011001900111", "026.qshm=00000001", "026.fpfs=100", "026.syfs=99", "026.lgrq=20240101",
                 "026.lxkpsc=72", "026.lxzsljje=1130.5", "026.dzkpxe=99999.99",
                 "007.fpdm=011001900222", "007.qshm=00001001", "007.fpfs=50", "007.syfs=20", "007.lgrq=20240105",

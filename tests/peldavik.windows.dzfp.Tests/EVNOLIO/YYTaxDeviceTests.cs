@@ -101,6 +101,18 @@ namespace peldavik.windows.dzfp.Tests.EvnolioDevice
             var amount = fx.Device.GetOfflineInvAmout("026");
             Assert.Equal(1130.5, amount.InvTotalAmount);
             Assert.Equal(1130.5, amount.InvAmount);
+
+            // A device whose password has since changed refuses the query, and that reaches the caller.
+            string[] state = File.ReadAllLines(fx.StateFile);
+            File.WriteAllLines(fx.StateFile, state.Select(l => l == "skpkl=88888888" ? "skpkl=87654321" : l));
+            try
+            {
+                Assert.Equal("税控盘口令错误", Assert.Throws<Exception>(() => fx.Device.GetOffLineTime("026")).Message);
+            }
+            finally
+            {
+                File.WriteAllLines(fx.StateFile, state);
+            }
         }
 
         [Fact]

@@ -174,6 +174,31 @@ namespace peldavik.windows.dzfp.Tests.Net
         }
 
         [Fact]
+        public void ReturnMessage_OverRabbitMq_AnExchangeOfAnotherKind_EndsTheSendInsteadOfReconnectingForever()
+        {
+            var config = AppConfigHelper.GetInstance();
+            config.Protocol = "mq";
+            string exchange = config.Exchange;
+            config.Exchange = "fanout-" + Guid.NewGuid().ToString("N");
+            using (var conn = new ConnectionFactory { Uri = new Uri("amqp://" + MqUri) }.CreateConnection())
+            using (var channel = conn.CreateModel())
+            using (var helper = new ReturnMessageHelper())
+            {
+                channel.ExchangeDeclare(config.Exchange, ExchangeType.Fanout);
+                try
+                {
+                    Assert.True(helper.Start());
+                    Assert.True(System.Threading.Tasks.Task.Run(() => helper.SendReturnMessage(new { msg = "开票成功" })).Wait(10000));
+                }
+                finally
+                {
+                    channel.ExchangeDelete(config.Exchange);
+                    config.Exchange = exchange;
+                }
+            }
+        }
+
+        [Fact]
         public void RepeatExecute_GivesDatasOnSuccess_AndRetriesAFailure_WhoseMessageTheCallerGets()
         {
             string path = "/clientmessage/privateapi/clientapp/tax/print";

@@ -51,8 +51,10 @@ namespace peldavik.windows.dzfp.Tests.TaxDevice
 
                 var ex = Assert.Throws<Exception>(() => device.GetFpStock());
                 Assert.Equal("未初始化setting！", ex.Message);
+                Assert.False(device.IsInited());
 
                 device.InitSetting(new TaxCardSetting());
+                Assert.True(device.IsInited());
                 Assert.NotNull(device.GetFpStock());
             }
         }

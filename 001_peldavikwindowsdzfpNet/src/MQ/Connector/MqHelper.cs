@@ -179,8 +179,9 @@ namespace peldavik.windows.dzfp.Net.MQ.Connector
         }
 
         /// <summary>
-        /// The first call always goes through the catch, because _channel starts as null. The
-        /// method recurses until the declare succeeds.
+        /// The first call always goes through the catch, because _channel starts as null. A failed
+        /// declare closes the old connection and tries once more on a new one; a second failure
+        /// throws to the caller.
         /// </summary>
         private void ConnectionMq()
         {
@@ -190,10 +191,11 @@ namespace peldavik.windows.dzfp.Net.MQ.Connector
             }
             catch
             {
+                _connection?.Dispose();
                 _factory.Uri = new Uri("amqp://" + AppConfigHelper.GetInstance().MqUri);
                 _connection = _factory.CreateConnection();
                 _channel = _connection.CreateModel();
-                ConnectionMq();
+                _channel.ExchangeDeclare(AppConfigHelper.GetInstance().Exchange, ExchangeType.Direct, true);
             }
         }
     }
