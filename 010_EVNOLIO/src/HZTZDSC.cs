@@ -25,38 +25,38 @@ namespace EVNOLIO {
                 op.Operate(true);
 
                 XmlDocument doc = new XmlDocument();
-                XmlElement xe00 = doc.CreateElement("FPXT");
-                doc.AppendChild(xe00);
+                XmlElement xe_fpxt = doc.CreateElement("FPXT");
+                doc.AppendChild(xe_fpxt);
 
-                XmlElement xe01 = doc.CreateElement("OUTPUT");
-                xe00.AppendChild(xe01);
+                XmlElement xe_output = doc.CreateElement("OUTPUT");
+                xe_fpxt.AppendChild(xe_output);
 
-                XmlElement xe10= doc.CreateElement("CODE"); xe10.InnerText = op.GetValue("returncode");
-                xe01.AppendChild(xe10);
+                XmlElement xe_code= doc.CreateElement("CODE"); xe_code.InnerText = op.GetValue("returncode");
+                xe_output.AppendChild(xe_code);
 
-                XmlElement xe11 = doc.CreateElement("MESS"); xe11.InnerText = op.GetValue("returnmsg");
-                xe01.AppendChild(xe11);
+                XmlElement xe_mess = doc.CreateElement("MESS"); xe_mess.InnerText = op.GetValue("returnmsg");
+                xe_output.AppendChild(xe_mess);
 
-                XmlElement xe20 = doc.CreateElement("DATA");
-                xe01.AppendChild(xe20);
+                XmlElement xe_data = doc.CreateElement("DATA");
+                xe_output.AppendChild(xe_data);
 
-                XmlElement xe30 = doc.CreateElement("RedInvReqBill");
-                xe20.AppendChild(xe30);
+                XmlElement xe_redInvReqBill = doc.CreateElement("RedInvReqBill");
+                xe_data.AppendChild(xe_redInvReqBill);
 
-                XmlElement xe40 = doc.CreateElement("ReqBillNo"); xe40.InnerText = sqdh;
-                xe30.AppendChild(xe40);
+                XmlElement xe_reqBillNo = doc.CreateElement("ReqBillNo"); xe_reqBillNo.InnerText = sqdh;
+                xe_redInvReqBill.AppendChild(xe_reqBillNo);
 
                 // ResBillNo comes from the device's xxbbh output; GetValue throws if it is
                 // missing.
-                XmlElement xe42 = doc.CreateElement("ResBillNo"); xe42.InnerText = op.GetValue("xxbbh");
-                xe30.AppendChild(xe42);
+                XmlElement xe_resBillNo = doc.CreateElement("ResBillNo"); xe_resBillNo.InnerText = op.GetValue("xxbbh");
+                xe_redInvReqBill.AppendChild(xe_resBillNo);
 
                 // Status code and name are always returned empty.
-                XmlElement xe43 = doc.CreateElement("StatusDM"); xe43.InnerText = string.Empty;
-                xe30.AppendChild(xe43);
+                XmlElement xe_statusDM = doc.CreateElement("StatusDM"); xe_statusDM.InnerText = string.Empty;
+                xe_redInvReqBill.AppendChild(xe_statusDM);
 
-                XmlElement xe44 = doc.CreateElement("StatusMC"); xe44.InnerText = string.Empty;
-                xe30.AppendChild(xe44);
+                XmlElement xe_statusMC = doc.CreateElement("StatusMC"); xe_statusMC.InnerText = string.Empty;
+                xe_redInvReqBill.AppendChild(xe_statusMC);
 
                 return doc.InnerXml;
             } catch (Exception ex) {

@@ -16,34 +16,34 @@ namespace EVNOLIO
 
         internal static JKSJCX Operate(String nsrsbh, String skpbh, String skpkl, String fplxdm, bool triggerOperateFailed = true)
         {
-            Skpc s = new Skpc("JKSJCX", "监控数据查询");
-            s.AddNode("nsrsbh", nsrsbh);
-            s.AddNode("skpbh", skpbh);
-            s.AddNode("skpkl", skpkl);
-            s.AddNode("fplxdm", fplxdm);
+            Skpc op = new Skpc("JKSJCX", "监控数据查询");
+            op.AddNode("nsrsbh", nsrsbh);
+            op.AddNode("skpbh", skpbh);
+            op.AddNode("skpkl", skpkl);
+            op.AddNode("fplxdm", fplxdm);
             JKSJCX info = new JKSJCX();
             try
             {
-                s.Operate(triggerOperateFailed);
+                op.Operate(triggerOperateFailed);
 
-                info.ptlx = s.GetValue("ptlx");
-                info.ptxh = s.GetValue("ptxh");
+                info.ptlx = op.GetValue("ptlx");
+                info.ptxh = op.GetValue("ptxh");
 
-                String temp = s.GetValue("lxkpsc");
+                String temp = op.GetValue("lxkpsc");
                 // An empty or missing value leaves the default of 0, while a non-numeric value
                 // throws.
                 if (!String.IsNullOrEmpty(temp))
                 {
                     info.lxkpsc = int.Parse(temp);
                 }
-                temp = s.GetValue("lxzsljje");
+                temp = op.GetValue("lxzsljje");
                 if (!String.IsNullOrEmpty(temp))
                 {
                     info.lxzsljje = double.Parse(temp);
                 }
-                info.dzkpxe = s.GetValue("dzkpxe");
+                info.dzkpxe = op.GetValue("dzkpxe");
 
-                String lxkzxx = s.GetValue("lxkzxx");
+                String lxkzxx = op.GetValue("lxkzxx");
                 // Offsets 132–141 of lxkzxx hold the upload flag (2 chars), the enterprise type
                 // code (2 chars) and a six-digit date. A shorter string makes Substring throw.
                 info.isDZY_SCQY = lxkzxx.Substring(134, 2) == "01";

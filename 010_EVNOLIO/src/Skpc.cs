@@ -19,22 +19,21 @@ namespace EVNOLIO {
         [DllImport("yyskpc.dll", CallingConvention = CallingConvention.StdCall)]
         private static extern IntPtr OperateDiskF(byte[] xml);
 
-        private static OperateEventHandler h;
-        public static event OperateEventHandler SkpcOperateFailed { add { h = (OperateEventHandler)System.Delegate.Combine(h, value); } remove { h = (OperateEventHandler)System.Delegate.Remove(h, value); } }
+        public static event OperateEventHandler SkpcOperateFailed;
 
         internal Skpc(string id, string comment) {
             _doc = new XmlDocument();
             _doc.AppendChild(_doc.CreateXmlDeclaration("1.0", "gbk", null));
-            XmlElement xe0 = _doc.CreateElement("business");
-            xe0.Attributes.Append(_doc.CreateAttribute("id")).Value = id;
-            xe0.Attributes.Append(_doc.CreateAttribute("comment")).Value = comment;
-            _doc.AppendChild(xe0);
+            XmlElement xe_business = _doc.CreateElement("business");
+            xe_business.Attributes.Append(_doc.CreateAttribute("id")).Value = id;
+            xe_business.Attributes.Append(_doc.CreateAttribute("comment")).Value = comment;
+            _doc.AppendChild(xe_business);
 
-            XmlElement xe1 = _doc.CreateElement("body");
-            xe1.Attributes.Append(_doc.CreateAttribute("yylxdm")).Value = "1";
-            xe0.AppendChild(xe1);
+            XmlElement xe_body = _doc.CreateElement("body");
+            xe_body.Attributes.Append(_doc.CreateAttribute("yylxdm")).Value = "1";
+            xe_business.AppendChild(xe_body);
 
-            xe1.AppendChild(_doc.CreateElement("input"));
+            xe_body.AppendChild(_doc.CreateElement("input"));
         }
 
         internal XmlNode AddNode(string name, string value) {
@@ -63,18 +62,18 @@ namespace EVNOLIO {
                     string xml = Marshal.PtrToStringUni(OperateDiskF(request));
                     _retDoc = new XmlDocument();
                     _retDoc.LoadXml(xml);
-                    XmlNode xn0 = _retDoc.SelectSingleNode("business/body/output/returncode");
-                    if (xn0 == null) {
+                    XmlNode xn_returncode = _retDoc.SelectSingleNode("business/body/output/returncode");
+                    if (xn_returncode == null) {
                         throw new Exception("找不到returncode节点");
                     }
-                    if (xn0.InnerText != "0") {
-                        XmlNode xn1 = _retDoc.SelectSingleNode("business/body/output/returnmsg");
-                        string msg = xn1.InnerText;
+                    if (xn_returncode.InnerText != "0") {
+                        XmlNode xn_returnmsg = _retDoc.SelectSingleNode("business/body/output/returnmsg");
+                        string msg = xn_returnmsg.InnerText;
                         Exception ex = new Exception(msg);
                         ex.Data["BusinessMsg"] = msg;
-                        ex.Data["BusinessCode"] = xn0.InnerText.Trim();
-                        if (triggerOperateFailed && h != null) {
-                            h(this, OperateEventArgs.MakeArgs(xn0.InnerText.Trim(), msg, ex));
+                        ex.Data["BusinessCode"] = xn_returncode.InnerText.Trim();
+                        if (triggerOperateFailed && SkpcOperateFailed != null) {
+                            SkpcOperateFailed(this, OperateEventArgs.MakeArgs(xn_returncode.InnerText.Trim(), msg, ex));
                         }
                         throw ex;
                     }

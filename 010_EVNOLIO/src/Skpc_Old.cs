@@ -29,8 +29,7 @@ namespace EVNOLIO {
         /// <summary>
         /// Single static delegate shared by all instances, so handlers stay attached until removed.
         /// </summary>
-        private static OperateEventHandler h;
-        public static event OperateEventHandler SkpcOperateFailed { add { h = (OperateEventHandler)System.Delegate.Combine(h, value); } remove { h = (OperateEventHandler)System.Delegate.Remove(h, value); } }
+        public static event OperateEventHandler SkpcOperateFailed;
 
         /// <summary>
         /// Always false, so any non-zero returncode throws on the first attempt and the logging
@@ -44,22 +43,22 @@ namespace EVNOLIO {
             _doc = new XmlDocument();
             // Declared as GBK to match what the device library expects in the request header.
             _doc.AppendChild(_doc.CreateXmlDeclaration("1.0", "gbk", null));
-            XmlElement xe0 = _doc.CreateElement("business");
-            xe0.Attributes.Append(_doc.CreateAttribute("id")).Value = id;
-            xe0.Attributes.Append(_doc.CreateAttribute("comment")).Value = comment;
-            _doc.AppendChild(xe0);
+            XmlElement xe_business = _doc.CreateElement("business");
+            xe_business.Attributes.Append(_doc.CreateAttribute("id")).Value = id;
+            xe_business.Attributes.Append(_doc.CreateAttribute("comment")).Value = comment;
+            _doc.AppendChild(xe_business);
 
-            XmlElement xe1 = _doc.CreateElement("body");
+            XmlElement xe_body = _doc.CreateElement("body");
             // Every request built here carries yylxdm 1 in its body.
-            xe1.Attributes.Append(_doc.CreateAttribute("yylxdm")).Value = "1";
-            xe0.AppendChild(xe1);
+            xe_body.Attributes.Append(_doc.CreateAttribute("yylxdm")).Value = "1";
+            xe_business.AppendChild(xe_body);
 
-            XmlElement xe2 = _doc.CreateElement("input");
-            xe1.AppendChild(xe2);
+            XmlElement xe_input = _doc.CreateElement("input");
+            xe_body.AppendChild(xe_input);
 
-            XmlElement xe3 = _doc.CreateElement("verify");
+            XmlElement xe_verify = _doc.CreateElement("verify");
             // The verify element is a sibling of body under business, not part of input.
-            xe0.AppendChild(xe3).InnerText = verify;
+            xe_business.AppendChild(xe_verify).InnerText = verify;
         }
 
         internal XmlNode AddNode(string name, string value) {
@@ -103,37 +102,37 @@ namespace EVNOLIO {
                             string xml = Marshal.PtrToStringUni(OperateDiskF(_doc.InnerXml));
                             _retDoc = new XmlDocument();
                             _retDoc.LoadXml(xml);
-                            XmlNode xn0 = _retDoc.SelectSingleNode("business/body/output/returncode");
+                            XmlNode xn_returncode = _retDoc.SelectSingleNode("business/body/output/returncode");
                             // A reply without returncode is treated as malformed and raised
                             // separately from business errors.
-                            if (xn0 == null) {
+                            if (xn_returncode == null) {
                                 throw new Exception("找不到returncode节点");
                             }
 
                             // Only the exact text 0 means success; any other code is a business
                             // error.
-                            if (xn0.InnerText != "0") {
-                                XmlNode xn1 = _retDoc.SelectSingleNode("business/body/output/returnmsg");
+                            if (xn_returncode.InnerText != "0") {
+                                XmlNode xn_returnmsg = _retDoc.SelectSingleNode("business/body/output/returnmsg");
                                 if (canRetry(times++)) {
-                                    string errText = string.Format("{0}----retCode:{1},retmsg:{2},retry time:{3}\r\n", DateTime.Now.ToString("yyyyMMdd HH:mm:ss"), xn0.InnerText, xn1.InnerText, times);
+                                    string errText = string.Format("{0}----retCode:{1},retmsg:{2},retry time:{3}\r\n", DateTime.Now.ToString("yyyyMMdd HH:mm:ss"), xn_returncode.InnerText, xn_returnmsg.InnerText, times);
                                     string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "YYEinvoiceClientV2", "log");
                                     string logFile = string.Format("hwc_skpc_old_{0}.txt", DateTime.Now.ToString("yyyyMMdd"));
                                     if (!Directory.Exists(folder)) {
                                         Directory.CreateDirectory(folder);
                                     }
 
-                                    string p = Path.Combine(folder, logFile);
-                                    File.AppendAllText(p, errText);
+                                    string logPath = Path.Combine(folder, logFile);
+                                    File.AppendAllText(logPath, errText);
                                     Thread.Sleep(1000);
                                 } else {
-                                    Exception ex = new Exception(xn1.InnerText);
-                                    ex.Data["BusinessMsg"] = xn1.InnerText;
-                                    ex.Data["BusinessCode"] = xn0.InnerText.Trim();
+                                    Exception ex = new Exception(xn_returnmsg.InnerText);
+                                    ex.Data["BusinessMsg"] = xn_returnmsg.InnerText;
+                                    ex.Data["BusinessCode"] = xn_returncode.InnerText.Trim();
                                     // Subscribers are notified before the exception is thrown, so
                                     // a handler sees the error even when the caller catches it.
-                                    if (h != null) {
-                                        OperateEventArgs args = OperateEventArgs.MakeArgs(xn0.InnerText.Trim(), xn1.InnerText, ex);
-                                        h(this, args);
+                                    if (SkpcOperateFailed != null) {
+                                        OperateEventArgs args = OperateEventArgs.MakeArgs(xn_returncode.InnerText.Trim(), xn_returnmsg.InnerText, ex);
+                                        SkpcOperateFailed(this, args);
                                     }
 
                                     throw ex;

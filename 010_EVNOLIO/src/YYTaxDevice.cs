@@ -34,17 +34,17 @@ namespace EVNOLIO {
         /// Keys: directory, password, certPassword, czy, ipAddress, port, servicePath, and the
         /// printer names and margins per kind (printerNamePT, printerLeftMarginPT, ...).
         /// </summary>
-        public static YYTaxDevice CreateInstance(Dictionary<string, object> dic) {
-            InstallDirectory = (string)dic["directory"];
-            NisecSslNet.IP_Address = (string)dic["ipAddress"];
-            NisecSslNet.Port = Convert.ToInt32(dic["port"]);
-            NisecSslNet.Service_Path = (string)dic["servicePath"];
+        public static YYTaxDevice CreateInstance(Dictionary<string, object> settings) {
+            InstallDirectory = (string)settings["directory"];
+            NisecSslNet.IP_Address = (string)settings["ipAddress"];
+            NisecSslNet.Port = Convert.ToInt32(settings["port"]);
+            NisecSslNet.Service_Path = (string)settings["servicePath"];
 
             YYTaxDevice device = new YYTaxDevice();
-            device.setting = dic;
-            device.skpkl = (string)dic["password"];
-            device.certPassword = (string)dic["certPassword"];
-            device.czy = (string)dic["czy"];
+            device.setting = settings;
+            device.skpkl = (string)settings["password"];
+            device.certPassword = (string)settings["certPassword"];
+            device.czy = (string)settings["czy"];
             device.skpxx = SKPXXCX.Operate(device.skpkl);
             device.fpUpload = FPUpload.CreateInstance(device.skpxx, device.skpkl, device.certPassword);
             return device;

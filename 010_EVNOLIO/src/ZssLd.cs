@@ -49,7 +49,6 @@ namespace EVNOLIO {
         /// another, so two uploads into the same directory at once overwrite each other's files.
         /// </summary>
         internal static string PostFileWrapper(string tripPackage, string directory) {
-            const int ERROR_SUCCESS = 1;
             Int32 errCode;
             byte[] errmsg = new byte[256];
             byte[] outIp = new byte[256];
@@ -74,8 +73,8 @@ namespace EVNOLIO {
             } else {
                 // The native side fills a fixed 256-byte buffer in GBK; trailing NULs are trimmed
                 // after decoding.
-                string sss = Encoding.GetEncoding("GBK").GetString(errmsg).TrimEnd('\0');
-                throw new Exception(sss);
+                string message = Encoding.GetEncoding("GBK").GetString(errmsg).TrimEnd('\0');
+                throw new Exception(message);
             }
         }
 
@@ -85,8 +84,8 @@ namespace EVNOLIO {
             // Unlike the other calls, this one is treated as failed only when it returns 0.
             Int32 retcode = SetParam(GetPKCSShellPath(), Path.Combine(directory, "cssssssign.cer"), certPassword, out errCode, errmsg);
             if (retcode == 0) {
-                string sss = Encoding.GetEncoding("GBK").GetString(errmsg).TrimEnd('\0');
-                throw new Exception(sss);
+                string message = Encoding.GetEncoding("GBK").GetString(errmsg).TrimEnd('\0');
+                throw new Exception(message);
             }
         }
     }

@@ -1,5 +1,3 @@
-using Newtonsoft.Json.Linq;
-
 namespace EVNOLIO.Print {
     /// <summary>
     /// Values are explicit, so the numbers stay stable if members are reordered.
