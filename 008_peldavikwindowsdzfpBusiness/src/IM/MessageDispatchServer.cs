@@ -42,10 +42,10 @@ namespace peldavik.windows.dzfp.Business.IM
         {
             // Registration happens in the constructor, so a command arriving right after Start
             // already finds its handler.
-            GetMassageHandler(handlerRegistry);
+            RegisterMessageHandlers(handlerRegistry);
         }
 
-        public void GetMassageHandler(HandlerRegistry handlerRegistry)
+        public void RegisterMessageHandlers(HandlerRegistry handlerRegistry)
         {
             handlerRegistry.RegisterInstance<HTTPFormRequestMsg>(new HTTPFormRequestMsgHandler());
 

@@ -63,23 +63,23 @@ namespace peldavik.windows.dzfp.Business.IM
             this.Nsrsbh = setting.Nsrsbh;
             // The sign value is passed in the query string and lets the server accept this
             // connection.
-            string token = SignUtils.Sign(null);
+            string sign = SignUtils.Sign(null);
 
-            string outputAdress = "";
+            string outputAddress = "";
 
             // An explicit socket address takes priority; otherwise the address configured under
             // the outputinstantMessageAddress key is used.
             if (String.IsNullOrEmpty(AppConfigHelper.GetInstance().SocketAddress))
             {
-                outputAdress = AppConfigHelper.GetInstance().NetAddr["outputinstantMessageAddress"].Domain;
+                outputAddress = AppConfigHelper.GetInstance().NetAddr["outputinstantMessageAddress"].Domain;
             }
             else
             {
-                outputAdress = AppConfigHelper.GetServerAddr(AppConfigHelper.GetInstance().SocketAddress) + "/output-client";
+                outputAddress = AppConfigHelper.GetServerAddr(AppConfigHelper.GetInstance().SocketAddress) + "/output-client";
             }
 
-            EnvironmentConfig outputInstamantMessageEnvironmentConfig = EnvironmentConfig.Create(outputAdress);
-            logger.Info("Output通道地址为" + outputAdress + "Nsrsbh为" + Nsrsbh);
+            EnvironmentConfig outputConfig = EnvironmentConfig.Create(outputAddress);
+            logger.Info("Output通道地址为" + outputAddress + "Nsrsbh为" + Nsrsbh);
             // Skpbh comes from the constructor, so a null device code is refused here even when
             // the settings have one.
             if (Nsrsbh != null && Skpbh != null)
@@ -89,11 +89,11 @@ namespace peldavik.windows.dzfp.Business.IM
                 // must tolerate being called repeatedly.
                 commandServer.OnReConnected += CommandServer_OnConnected;
 
-                logger.Info("Output通道 参数cofnig:" + JsonConvert.SerializeObject(outputInstamantMessageEnvironmentConfig) + ",nsrsbh:" + Nsrsbh + ",skplist:" + JsonConvert.SerializeObject(SkbhList));
+                logger.Info("Output通道 参数cofnig:" + JsonConvert.SerializeObject(outputConfig) + ",nsrsbh:" + Nsrsbh + ",skplist:" + JsonConvert.SerializeObject(SkbhList));
                 // Values are appended without URL encoding, so a character such as & inside any of
                 // them would split the query string.
-                string queryString = "sign=" + token + "&nsrsbh=" + Nsrsbh + "&skpbh=" + Skpbh + "&version=" + ProgramHelper.GetPublishedVersion()?.ToString() + "&ipclient=" + ProgramHelper.GetIpAddress();
-                commandServer.Start(outputInstamantMessageEnvironmentConfig, queryString, "output-message", true);
+                string queryString = "sign=" + sign + "&nsrsbh=" + Nsrsbh + "&skpbh=" + Skpbh + "&version=" + ProgramHelper.GetPublishedVersion()?.ToString() + "&ipclient=" + ProgramHelper.GetIpAddress();
+                commandServer.Start(outputConfig, queryString, "output-message", true);
             }
             else
             {

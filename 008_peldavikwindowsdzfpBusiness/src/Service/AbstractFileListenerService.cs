@@ -40,7 +40,7 @@ namespace peldavik.windows.dzfp.Business.Service
 
         protected abstract ITaxResultParser<TaxMechResult> InitTaxResultParser();
 
-        protected abstract string GetPaperOutputFolder();
+        protected abstract string GetOutputFolder();
 
         protected abstract bool IsSuccess(TaxMechResult invoiceResult);
 
@@ -53,7 +53,7 @@ namespace peldavik.windows.dzfp.Business.Service
         public bool Start()
         {
             Stop();
-            string folder = GetPaperOutputFolder();
+            string folder = GetOutputFolder();
             if (string.IsNullOrEmpty(folder))
             {
                 ErrorMsg.Add("开票结果文件夹为空");

@@ -36,10 +36,10 @@ namespace peldavik.windows.dzfp.Business.Service
             return new EinvoiceResultParser();
         }
         /// <summary>
-        /// 获取纸质发票输出文件夹路径
+        /// 获取电子发票输出文件夹路径
         /// </summary>
-        /// <returns>纸质发票输出文件夹路径</returns>
-        protected override string GetPaperOutputFolder()
+        /// <returns>电子发票输出文件夹路径</returns>
+        protected override string GetOutputFolder()
         {
             // The electronic listener reads its results from OutputFolder, while the paper
             // listener uses PaperOutputFolder.

@@ -33,7 +33,7 @@ namespace peldavik.windows.dzfp.Business.Service
         /// 获取纸质发票输出文件夹路径
         /// </summary>
         /// <returns>纸质发票输出文件夹路径</returns>
-        protected override string GetPaperOutputFolder()
+        protected override string GetOutputFolder()
         {
             // The paper listener reads its results from PaperOutputFolder, not the electronic
             // OutputFolder.

@@ -35,7 +35,7 @@ namespace peldavik.windows.dzfp.Business.IM.MessageHandler
 
         protected void RespondInfo(OutPutExceptionRequestMsg message, IAck ack)
         {
-            var exceResponse = new OutPutExceptionResponseMsg()
+            var exceptionResponse = new OutPutExceptionResponseMsg()
             {
                 Context = message.Context,
                 Data = message.Data
@@ -44,8 +44,8 @@ namespace peldavik.windows.dzfp.Business.IM.MessageHandler
             //Ack 回复
             if (ack != null)
             {
-                AckProxy innerAck = new AckProxy(ack);
-                innerAck.Call(exceResponse);
+                AckProxy ackProxy = new AckProxy(ack);
+                ackProxy.Call(exceptionResponse);
             }
         }
     }

@@ -52,12 +52,12 @@ namespace peldavik.windows.dzfp.Business.IM.MessageHandler
             //Ack 回复
             if (ack != null)
             {
-                AckProxy innerAck = new AckProxy(ack);
+                AckProxy ackProxy = new AckProxy(ack);
                 // Context is dereferenced without a check, so a null context throws inside
                 // finally.
                 logger.Info("Ack回复消息" + message.MessageType + "  流水号" + message.Context.Id);
 
-                innerAck.Call(outPutResponse);
+                ackProxy.Call(outPutResponse);
             }            
         }
     }

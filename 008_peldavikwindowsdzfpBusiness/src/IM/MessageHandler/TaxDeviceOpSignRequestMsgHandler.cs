@@ -53,8 +53,8 @@ namespace peldavik.windows.dzfp.Business.IM.MessageHandler
             //Ack 回复
             if (ack != null)
             {
-                AckProxy innerAck = new AckProxy(ack);
-                innerAck.Call(taxResponseMsg);
+                AckProxy ackProxy = new AckProxy(ack);
+                ackProxy.Call(taxResponseMsg);
             }
         }
 

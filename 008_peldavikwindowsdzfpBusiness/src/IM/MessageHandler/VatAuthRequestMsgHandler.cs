@@ -115,8 +115,8 @@ namespace peldavik.windows.dzfp.Business.IM.MessageHandler
             //Ack 回复
             if (ack != null)
             {
-                AckProxy innerAck = new AckProxy(ack);
-                innerAck.Call(vatAuthResponseMsg);
+                AckProxy ackProxy = new AckProxy(ack);
+                ackProxy.Call(vatAuthResponseMsg);
             }
         }
     }
