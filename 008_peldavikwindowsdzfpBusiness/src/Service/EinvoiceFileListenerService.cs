@@ -80,14 +80,13 @@ namespace peldavik.windows.dzfp.Business.Service
             {
                 // Code and Msg are copied as they are from the parsed result, whether issuing
                 // succeeded or not.
-                InvoiceReturnResult result = new InvoiceReturnResult()
+                return new InvoiceReturnResult()
                 {
                     Code = taxMechResult.Returncode,
                     Msg = taxMechResult.Returnmsg,
                     Content = content,
                     InvoiceType = InvoiceReturnResultEnum.EInvoice.ToString()
                 };
-                return result;
             }
             catch (Exception ex)
             {

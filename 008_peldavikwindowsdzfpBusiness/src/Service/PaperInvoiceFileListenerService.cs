@@ -70,14 +70,13 @@ namespace peldavik.windows.dzfp.Business.Service
         {
             // Unlike the electronic listener, there is no try/catch here. An exception reaches the
             // caller instead of a null return.
-            var result = new InvoiceReturnResult
+            return new InvoiceReturnResult
             {
                 Code = taxMechResult.Returncode,
                 Msg = taxMechResult.Returnmsg,
                 Content = content,
                 InvoiceType = InvoiceReturnResultEnum.PaperInvoice.ToString()
             };
-            return result;
         }
         /// <summary>
         /// 构建开票历史

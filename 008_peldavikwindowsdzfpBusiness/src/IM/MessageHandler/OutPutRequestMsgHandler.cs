@@ -21,12 +21,10 @@ namespace peldavik.windows.dzfp.Business.IM.MessageHandler
                 invoiceData.Add("context", JsonConvert.SerializeObject(message.Context));
                 invoiceData.Add("data", JsonConvert.SerializeObject(message.Data));
                 NoticeEventClass.ConsumerReceived(invoiceData);
-                return;
             }
             catch (Exception ex)
             {
                 logger.Error("OutPutMessage error"+ex.Message);
-                return;
             }
             finally
             {
