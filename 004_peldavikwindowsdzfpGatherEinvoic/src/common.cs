@@ -107,8 +107,8 @@ namespace peldavik.windows.dzfp.GatherEinvoice
             {
                 string prefixUrl;
                 NetHelper.GetDomainPort(AppConfigHelper.GetInstance().NetAddr["GetTaxAddress"].Url, out prefixUrl);
-                var resultJson = NetHelper.HttpWebRequestByGet<string>(prefixUrl + "/" + AppConfigHelper.GetInstance().NetAddr["GetTaxAddress"].Url + "?nsrsbh=" + nsrsbh);
-                return resultJson.Datas;
+                var result = NetHelper.HttpWebRequestByGet<string>(prefixUrl + "/" + AppConfigHelper.GetInstance().NetAddr["GetTaxAddress"].Url + "?nsrsbh=" + nsrsbh);
+                return result.Datas;
             }
             catch (Exception e)
             {
@@ -189,7 +189,7 @@ namespace peldavik.windows.dzfp.GatherEinvoice
             return null;
         }
 
-        public static string SendPreviewInfo(PreviewTransferResult resul)
+        public static string SendPreviewInfo(PreviewTransferResult previewResult)
         {
 
             try
@@ -197,10 +197,10 @@ namespace peldavik.windows.dzfp.GatherEinvoice
 
                 var request = new RestRequest(AppConfigHelper.GetInstance().NetAddr["sendFpdmInfo"].Url, Method.POST);
 
-                var s = JsonConvert.SerializeObject(resul);
+                var body = JsonConvert.SerializeObject(previewResult);
                 request.AddHeader("zuul-corpid", AppConfigHelper.GetInstance().Corpid);
                 request.AddHeader("sign", SignUtils.Sign());
-                request.AddParameter("application/json", s, ParameterType.RequestBody);
+                request.AddParameter("application/json", body, ParameterType.RequestBody);
 
                 var resultJson = "";
                 int ret = NetHelper.RepeatPreviewExecute(request, out resultJson, REPEATTIME);
@@ -229,10 +229,10 @@ namespace peldavik.windows.dzfp.GatherEinvoice
             try
             {
                 var request = new RestRequest(AppConfigHelper.GetInstance().NetAddr["ExistConn"].Url, Method.POST);
-                var s = JsonConvert.SerializeObject(assisConns);
+                var body = JsonConvert.SerializeObject(assisConns);
                 request.AddHeader("zuul-corpid", AppConfigHelper.GetInstance().Corpid);
                 request.AddQueryParameter("token", AppConfigHelper.GetInstance().Token);
-                request.AddParameter("application/json", s, ParameterType.RequestBody);
+                request.AddParameter("application/json", body, ParameterType.RequestBody);
 
                 var conns = JsonConvert.DeserializeObject<List<AssisConn>>(NetHelper.Execute(request));
                 // The first entry whose status equals CONNECTED wins. clientip is assigned on
@@ -280,11 +280,11 @@ namespace peldavik.windows.dzfp.GatherEinvoice
             {
                 string prefixUrl;
                 NetHelper.GetDomainPort(AppConfigHelper.GetInstance().NetAddr["GetTaxAddress"].Url, out prefixUrl);
-                var urls = prefixUrl + "/" + AppConfigHelper.GetInstance().NetAddr["GetTaxAddress"].Url + "?nsrsbh=" + nsrsbh;
-                logger.Info("请求获取税局的url为" + urls);
-                var resultJson = NetHelper.HttpWebRequestByGet<string>(urls);
-                logger.Info("获取到的税局地址为" + resultJson.Datas);
-                return resultJson.Datas;
+                var url = prefixUrl + "/" + AppConfigHelper.GetInstance().NetAddr["GetTaxAddress"].Url + "?nsrsbh=" + nsrsbh;
+                logger.Info("请求获取税局的url为" + url);
+                var result = NetHelper.HttpWebRequestByGet<string>(url);
+                logger.Info("获取到的税局地址为" + result.Datas);
+                return result.Datas;
             }
             catch (Exception e)
             {
@@ -292,11 +292,11 @@ namespace peldavik.windows.dzfp.GatherEinvoice
                 throw e;
             }
         }
-        public static string GetCommuType(string Nsrsbh)
+        public static string GetCommuType(string nsrsbh)
         {
             try
             {
-                var request = new RestRequest(AppConfigHelper.GetInstance().NetAddr["GetCommuType"].Url + "/" + Nsrsbh, Method.GET);
+                var request = new RestRequest(AppConfigHelper.GetInstance().NetAddr["GetCommuType"].Url + "/" + nsrsbh, Method.GET);
                 request.AddQueryParameter("token", AppConfigHelper.GetInstance().Token);      
                 var resultJson =  NetHelper.Execute(request);
                 logger.Info("GetCommuType："+ resultJson);
@@ -356,9 +356,9 @@ namespace peldavik.windows.dzfp.GatherEinvoice
             {
                 // The URL is Base64-encoded so that its own '?', '&' and '/' characters do not
                 // break the query string.
-                string sdSignKeyUrl = TextUtil.Base64Encode(url);
+                string urlBase64 = TextUtil.Base64Encode(url);
                 var request = new RestRequest(AppConfigHelper.GetInstance().NetAddr["GetSignKsy"].Url, Method.GET);
-                request.AddQueryParameter("urlBase64", sdSignKeyUrl);
+                request.AddQueryParameter("urlBase64", urlBase64);
                 request.AddHeader("sign", SignUtils.Sign());
                 // This returns null when an exception is thrown.
                 return NetHelper.ExecuteReq(request).ToObject<SignKeyResult>();
@@ -381,31 +381,31 @@ namespace peldavik.windows.dzfp.GatherEinvoice
         
                 request.AddHeader("Content-Type", "application/json");
 
-                var updatereq = new UpdateRequestInfo
+                var updateRequest = new UpdateRequestInfo
                 {
                     uid = "1"
                 };
-                var s = JsonConvert.SerializeObject(updatereq);
-                request.AddParameter("application/json", s, ParameterType.RequestBody);
+                var body = JsonConvert.SerializeObject(updateRequest);
+                request.AddParameter("application/json", body, ParameterType.RequestBody);
                
 
-                var obj = NetHelper.ExecuteReq(request, updateUrl);
-                if (obj != null)
+                var reply = NetHelper.ExecuteReq(request, updateUrl);
+                if (reply != null)
                 {
-                    logger.Info(obj);
-                    var jsonObj = JsonConvert.DeserializeObject<UpdateResponseInfo>(obj.ToString());
-                    if (jsonObj.datas != null)
+                    logger.Info(reply);
+                    var updateInfo = JsonConvert.DeserializeObject<UpdateResponseInfo>(reply.ToString());
+                    if (updateInfo.datas != null)
                     {
                         // Version compares each part as a number, so "1.10" ranks above "1.9",
                         // unlike a string compare. A version string that cannot be parsed throws
                         // here and ends up as false.
-                        Version serverVerion = new Version(jsonObj.datas.softwareVersion);
-                        Version curVerion = new Version(version);
-                        if (serverVerion > curVerion)
+                        Version serverVersion = new Version(updateInfo.datas.softwareVersion);
+                        Version currentVersion = new Version(version);
+                        if (serverVersion > currentVersion)
                         {
                             // updateResponse is filled only when the server version is strictly
                             // newer. Otherwise the caller's object is left untouched.
-                            updateResponse.datas = jsonObj.datas;
+                            updateResponse.datas = updateInfo.datas;
                             return true;
                         }
                     }
@@ -436,13 +436,13 @@ namespace peldavik.windows.dzfp.GatherEinvoice
         public static bool IsTokenExpired()
         {
             string url = AppConfigHelper.GetInstance().NetAddr["checkTokenExpireUrl"].Url;
-            var datas = new Dictionary<string, object>
+            var parameters = new Dictionary<string, object>
             {
                 { 
                     "nsrsbh",AppConfigHelper.GetInstance().Setting.Nsrsbh
                 }
             };
-            TokenstatusResult result = PrivateGetDatas<TokenstatusResult>(Path.Combine(AppConfigHelper.GetInstance().GetBaseUrl(), url), datas);
+            TokenstatusResult result = PrivateGetDatas<TokenstatusResult>(Path.Combine(AppConfigHelper.GetInstance().GetBaseUrl(), url), parameters);
             // No result, or a result with no code, counts as expired. With code "0000" only Datas
             // equal to "dppt" counts as expired. Any other code counts as not expired.
             if (result == null || string.IsNullOrEmpty(result.Code))
@@ -466,7 +466,7 @@ namespace peldavik.windows.dzfp.GatherEinvoice
             {
                 var request = new RestRequest(AppConfigHelper.GetInstance().NetAddr["publickeyUrl"].Url, Method.POST);
                 
-                publicKeyRequestBody  publicKeyrequestBody = new publicKeyRequestBody
+                publicKeyRequestBody  requestBody = new publicKeyRequestBody
                 {
                     cert = AppConfigHelper.GetInstance().Setting.Nsrsbh,
                     ts = ts,
@@ -474,13 +474,13 @@ namespace peldavik.windows.dzfp.GatherEinvoice
                     serverRandom = serverRandom
                 };
 
-                var s = JsonConvert.SerializeObject(publicKeyrequestBody);
+                var body = JsonConvert.SerializeObject(requestBody);
 
-                logger.Info("获取publickey" + s);
+                logger.Info("获取publickey" + body);
                 request.AddHeader("sign", SignUtils.Sign());
                 
 
-                request.AddParameter("application/json", s, ParameterType.RequestBody);
+                request.AddParameter("application/json", body, ParameterType.RequestBody);
                 var resultJson = "";
                 // resultJson is returned whatever the code is, and null only on an exception.
                 var ret = NetHelper.RepeatExecute(request,out resultJson, REPEATTIME);
@@ -596,16 +596,16 @@ namespace peldavik.windows.dzfp.GatherEinvoice
         {
             try
             {
-                var s = JsonConvert.SerializeObject(new TaxMechStatus()
+                var body = JsonConvert.SerializeObject(new TaxMechStatus()
                 {
                     nsrsbh = AppConfigHelper.GetInstance().Setting.Nsrsbh,
                     taxMechCode = taxMechCode,
                     mechStatus = mechStatus
                 });
-                logger.Info("GatherEinvoiceSend SendMechStatus" + s);
+                logger.Info("GatherEinvoiceSend SendMechStatus" + body);
                 var request = new RestRequest(AppConfigHelper.GetInstance().NetAddr["taxMechStatusUrl"].Url, Method.POST);
                 request.AddHeader("sign", SignUtils.Sign());
-                request.AddParameter("application/json", s, ParameterType.RequestBody);
+                request.AddParameter("application/json", body, ParameterType.RequestBody);
                 var resultJson = "";
                 var ret = NetHelper.RepeatExecute(request,out resultJson, REPEATTIME);
                 if (ret != 0)
