@@ -40,7 +40,7 @@ namespace peldavik.windows.dzfp.GatherEinvoice
             // MachineNumber is refreshed from the device even when the nsrsbh does not match.
             lock (_lockCryptCtl)
             {
-                string sdName = YYDeviceInfo.GetDeviceName();
+                YYDeviceInfo.GetDeviceName();
                 AppConfigHelper.GetInstance().MachineNumber = AbstractTaxDevice.GetTaxDevice().TaxDeviceID;
                 // The nsrsbh match ignores case under the current culture.
                 if (AbstractTaxDevice.GetTaxDevice().Nsrsbh.Equals(nsrsbh, StringComparison.CurrentCultureIgnoreCase))
