@@ -34,15 +34,12 @@ namespace peldavik.windows.dzfp.Contract.Models
             set { _password = value; OnPropertyChanged("Password"); }
         }
 
-        /// <summary>
-        /// This field backs RememberPassword.
-        /// </summary>
-        private bool _rememberRememberPassword;
+        private bool _rememberPassword;
 
         public bool RememberPassword
         {
-            get { return _rememberRememberPassword; }
-            set { _rememberRememberPassword = value; OnPropertyChanged("RememberPassword"); }
+            get { return _rememberPassword; }
+            set { _rememberPassword = value; OnPropertyChanged("RememberPassword"); }
         }
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
