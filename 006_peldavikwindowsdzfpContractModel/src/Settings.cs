@@ -149,9 +149,6 @@ namespace peldavik.windows.dzfp.Contract.Models
         }
 
         private string _backupAddress;
-        /// <summary>
-        /// IsUrlUnified is an auto-property that raises no PropertyChanged.
-        /// </summary>
         public string BackupAddress
         {
             get
