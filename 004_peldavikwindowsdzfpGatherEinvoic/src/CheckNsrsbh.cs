@@ -24,7 +24,7 @@ namespace peldavik.windows.dzfp.GatherEinvoice
         public static string NewCheckNsrsbh(string skpkl)
         {
             var device = AbstractTaxDevice.GetTaxDevice();
-            if (device.CheckSKPKL(skpkl, out string msg) != CheckPassword.Right)
+            if (device.CheckSKPKL(skpkl, out string msg) != CheckPassword.Sussess)
             {
                 return string.IsNullOrEmpty(msg) ? "税控设备口令错误" : msg;
             }

@@ -42,9 +42,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     }
                     string password;
                     // Verifies the saved password against the device; any result other than
-                    // Successed asks the user again.
+                    // Sussess asks the user again.
                     CheckPassword checkPassword = AbstractTaxDevice.GetTaxDevice().CheckSKPKL(settingFromFileHelper.TaxPWD, out password);
-                    if (checkPassword != CheckPassword.Successed)
+                    if (checkPassword != CheckPassword.Sussess)
                     {
                         PasswordConfirmView confirmview = new PasswordConfirmView();
                         // As in the empty-password case, the old window is closed before the modal

@@ -797,13 +797,13 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 				case CheckPassword.Null:
 					errMsg = "证书口令不能为空";
 					return false;
-				case CheckPassword.Wrong:
+				case CheckPassword.Passwrod_error:
 					errMsg = string.IsNullOrEmpty(inner) ? "证书口令错误" : inner;
 					return false;
-				case CheckPassword.Error:
+				case CheckPassword.Error_unknown:
 					errMsg = string.IsNullOrEmpty(inner) ? "未知错误" : inner;
 					return false;
-				case CheckPassword.Right:
+				case CheckPassword.Sussess:
 					errMsg = string.Empty;
 					return true;
 				default:

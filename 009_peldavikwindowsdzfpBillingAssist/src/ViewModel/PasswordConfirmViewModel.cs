@@ -58,7 +58,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
         }
         /// <summary>
-        /// Returns true only for a Right result. Every other outcome returns false and usually sets
+        /// Returns true only for a Sussess result. Every other outcome returns false and usually sets
         /// ErrorMsg.
         /// </summary>
         public  bool CheckSkpkl(string skpkl)
@@ -66,8 +66,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 var result = Business.TaxCardService.ServiceDataContext.TaxDevice.CheckSKPKL(skpkl, out string msg);
                 switch (result)
                 {
-                    case TaxDevice.CheckPassword.Error:
-                        // An Error result with no message leaves the previous ErrorMsg on screen.
+                    case TaxDevice.CheckPassword.Error_unknown:
+                        // An Error_unknown result with no message leaves the previous ErrorMsg on screen.
                         if (!string.IsNullOrEmpty(msg))
                         {
                             ErrorMsg = msg;
@@ -76,7 +76,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     case TaxDevice.CheckPassword.Miss:
                     ErrorMsg = "请重新插拔税控设备";
                         return false;
-                    case TaxDevice.CheckPassword.Right:
+                    case TaxDevice.CheckPassword.Sussess:
                         return true;
                     case TaxDevice.CheckPassword.Null:
                     ErrorMsg = "密码不能为空";

@@ -82,8 +82,8 @@ namespace peldavik.windows.dzfp.Tests.TaxDevice
             {
                 var device = AbstractTaxDevice.GetTaxDevice();
 
-                Assert.Equal(CheckPassword.Right, device.CheckSKPKL(PluggedDevice.Skpkl, out _));
-                Assert.Equal(CheckPassword.Wrong, device.CheckSKPKL("00000000", out string msg));
+                Assert.Equal(CheckPassword.Sussess, device.CheckSKPKL(PluggedDevice.Skpkl, out _));
+                Assert.Equal(CheckPassword.Passwrod_error, device.CheckSKPKL("00000000", out string msg));
                 Assert.NotEmpty(msg);
             }
         }
