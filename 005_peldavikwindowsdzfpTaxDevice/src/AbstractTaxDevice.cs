@@ -50,31 +50,31 @@ namespace peldavik.windows.dzfp.TaxDevice
 			// inner test stops two threads that both passed the outer test from each building a
 			// device.
 			if (instance == null) {
-				lock (obj) {
+				lock (instanceLock) {
 					if (instance == null) {
-						var proxy = new Castle.DynamicProxy.ProxyGenerator();
+						var proxyGenerator = new Castle.DynamicProxy.ProxyGenerator();
 
 						// The device kind is read once; the proxy built here is kept for the life
 						// of the process, so attaching other hardware later has no effect until
 						// restart.
-						DeviceType deviceName = GetDeviceType();
-						if (deviceName == DeviceType.航信金税卡接口) {
+						DeviceType deviceType = GetDeviceType();
+						if (deviceType == DeviceType.航信金税卡接口) {
 							// Each device is wrapped in a Castle class proxy so
 							// TaxdeviceInterceptor runs the [CheckSetting] checks before any
 							// virtual call reaches the real object.
-							instance = proxy.CreateClassProxyWithTarget(new HXTaxCard(), new TaxdeviceInterceptor());
-						} else if (deviceName == DeviceType.百旺金税卡接口) {
-							instance = proxy.CreateClassProxyWithTarget(new BWTaxCard(), new TaxdeviceInterceptor());
-						} else if (deviceName == DeviceType.航信服务器模式接口) {
-							instance = proxy.CreateClassProxyWithTarget(new HXServerKey(), new TaxdeviceInterceptor());
-						} else if (deviceName == DeviceType.百旺服务器模式接口) {
-							instance = proxy.CreateClassProxyWithTarget(new BWServerKey(), new TaxdeviceInterceptor());
-						} else if (deviceName == DeviceType.航天UKEY接口) {
-							instance = proxy.CreateClassProxyWithTarget(new UKey(), new TaxdeviceInterceptor());
+							instance = proxyGenerator.CreateClassProxyWithTarget(new HXTaxCard(), new TaxdeviceInterceptor());
+						} else if (deviceType == DeviceType.百旺金税卡接口) {
+							instance = proxyGenerator.CreateClassProxyWithTarget(new BWTaxCard(), new TaxdeviceInterceptor());
+						} else if (deviceType == DeviceType.航信服务器模式接口) {
+							instance = proxyGenerator.CreateClassProxyWithTarget(new HXServerKey(), new TaxdeviceInterceptor());
+						} else if (deviceType == DeviceType.百旺服务器模式接口) {
+							instance = proxyGenerator.CreateClassProxyWithTarget(new BWServerKey(), new TaxdeviceInterceptor());
+						} else if (deviceType == DeviceType.航天UKEY接口) {
+							instance = proxyGenerator.CreateClassProxyWithTarget(new UKey(), new TaxdeviceInterceptor());
 						} else {
 							// No device, or a kind with no mapping, throws here and leaves
 							// instance null, so the next call tries detection again.
-							throw new Exception(string.Format("税控设备识别有误：{0}", deviceName));
+							throw new Exception(string.Format("税控设备识别有误：{0}", deviceType));
 						}
 					} 
 				}
@@ -93,7 +93,7 @@ namespace peldavik.windows.dzfp.TaxDevice
 			string deviceName = string.Empty;
 			// -1 is the INVALID_HANDLE_VALUE that SetupDiGetClassDevs returns on failure; the
 			// finally block compares against it so an invalid handle is never destroyed.
-			IntPtr hDevInfo = new IntPtr(-1), hD_Invalide = new IntPtr(-1);
+			IntPtr hDevInfo = new IntPtr(-1), invalidHandle = new IntPtr(-1);
 			try {
 				Guid GUID_CLASS_COMPORT = new Guid("{53F56307-B6BF-11D0-94F2-00A0C91EFB8B}");
 
@@ -102,7 +102,7 @@ namespace peldavik.windows.dzfp.TaxDevice
 																								IntPtr.Zero, //不需要父窗体
 																								DIGCF_PRESENT | DIGCF_DEVICEINTERFACE);
 
-				if (hDevInfo == hD_Invalide) {
+				if (hDevInfo == invalidHandle) {
 					throw new Exception("SetupDiGetClassDevs returns -1");
 				}
 				var DeviceInterfaceData = new SP_DEVICE_INTERFACE_DATA();
@@ -172,7 +172,7 @@ namespace peldavik.windows.dzfp.TaxDevice
 				// rather than an exception.
 				deviceName = DeviceType.无税控设备.ToString();
 			} finally {
-				if (hDevInfo != hD_Invalide)
+				if (hDevInfo != invalidHandle)
 					SetupDiDestroyDeviceInfoList(hDevInfo);
 			}
 
@@ -235,11 +235,11 @@ namespace peldavik.windows.dzfp.TaxDevice
 		}
 
 		/// <summary>
-		/// Holds the shared proxy that GetTaxDevice returns; obj is the lock used only while it is
+		/// Holds the shared proxy that GetTaxDevice returns; instanceLock is the lock used only while it is
 		/// being created.
 		/// </summary>
 		protected static AbstractTaxDevice instance = null;
-		private static object obj = new object();
+		private static object instanceLock = new object();
 		#endregion
 		#region Win32Api导入
 
@@ -503,49 +503,49 @@ namespace peldavik.windows.dzfp.TaxDevice
 			string value;
 			dic.TryGetValue(key, out value);
 
-			double num;
+			double parsed;
 			// Empty gives 0. Text that cannot be parsed also gives 0, because TryParse sets its
 			// out argument to 0 when it fails.
 			if (!string.IsNullOrEmpty(value))
-				double.TryParse(value, out num);
+				double.TryParse(value, out parsed);
 			else
-				num = 0;
-			return num;
+				parsed = 0;
+			return parsed;
 		}
 
 		/// <summary>
 		/// 类型转换
 		/// </summary>
-		/// <param name="souce"></param>
+		/// <param name="source"></param>
 		/// <returns></returns>
-		protected T2 ConvertObject<T, T2>(T souce)
+		protected T2 ConvertObject<T, T2>(T source)
 		{
 			// Copies values onto a new T2 by matching names. T2 needs a public parameterless
 			// constructor, and a field on the source is preferred over a property with the same
 			// name.
-			if (souce == null) return default(T2);
-			var t2 = (T2)Activator.CreateInstance(typeof(T2));
+			if (source == null) return default(T2);
+			var target = (T2)Activator.CreateInstance(typeof(T2));
 			System.Reflection.PropertyInfo[] props = typeof(T2).GetProperties();
-			Type souceType = typeof(T);
+			Type sourceType = typeof(T);
 			foreach (var p in props) {
 				var name = p.Name;
 				object value = null;
-				System.Reflection.FieldInfo field = souceType.GetField(name);
+				System.Reflection.FieldInfo field = sourceType.GetField(name);
 				if (field != null) {
-					value = field.GetValue(souce);
+					value = field.GetValue(source);
 				} else {
-					System.Reflection.PropertyInfo prop = souceType.GetProperty(name);
+					System.Reflection.PropertyInfo prop = sourceType.GetProperty(name);
 					if (prop != null) {
-						value = prop.GetValue(souce, null);
+						value = prop.GetValue(source, null);
 					} else {
 						// A target property with no source member is still assigned null below,
 						// which throws for non-nullable value types.
-						logger.Info(souceType.Name + "属性：" + name + "未赋值");
+						logger.Info(sourceType.Name + "属性：" + name + "未赋值");
 					}
 				}
-				p.SetValue(t2, value, null);
+				p.SetValue(target, value, null);
 			}
-			return t2;
+			return target;
 		}
 		#endregion
 	}

@@ -87,7 +87,7 @@ namespace peldavik.windows.dzfp.TaxDevice
 
         private List<InvVolumeApp> ConvertToInvVolumeApp(List<EVNOLIOSvr.InvVolumeApp> invVolumeAppsBW)
         {
-            List<InvVolumeApp> appinfo = new List<InvVolumeApp>();
+            List<InvVolumeApp> appInfos = new List<InvVolumeApp>();
             foreach (EVNOLIOSvr.InvVolumeApp invVolumeAppBW in invVolumeAppsBW)
             {
                 InvVolumeApp appInfo = new InvVolumeApp();
@@ -112,9 +112,9 @@ namespace peldavik.windows.dzfp.TaxDevice
                 appInfo.SaledDate = "";
                 appInfo.Status = '\0';
                 appInfo.FPDM = invVolumeAppBW.fpdm;
-                appinfo.Add(appInfo);
+                appInfos.Add(appInfo);
             }
-            return appinfo;
+            return appInfos;
         }
 
         public override void PrintQD(FPLX fplx, string fpdm, string fphm)

@@ -182,7 +182,7 @@ namespace peldavik.windows.dzfp.TaxDevice
         }
         private List<InvVolumeApp> ConvertToInvVolumeApp(List<EVNOLIO.InvVolumeApp> invVolumeAppsBW)
         {
-            List<InvVolumeApp> appinfo = new List<InvVolumeApp>();
+            List<InvVolumeApp> appInfos = new List<InvVolumeApp>();
             foreach (EVNOLIO.InvVolumeApp invVolumeAppBW in invVolumeAppsBW)
             {
                 InvVolumeApp appInfo = new InvVolumeApp();
@@ -215,9 +215,9 @@ namespace peldavik.windows.dzfp.TaxDevice
                 appInfo.SaledDate = "";
                 appInfo.Status = '\0';
                 appInfo.FPDM = invVolumeAppBW.fpdm;
-                appinfo.Add(appInfo);
+                appInfos.Add(appInfo);
             }
-            return appinfo;
+            return appInfos;
         }
         /// <summary>
         /// 获取种子信息

@@ -76,28 +76,28 @@ namespace peldavik.windows.dzfp.TaxDevice
         /// </summary>
         public override List<InvVolumeApp> GetFpStock()
         {
-            List<YYTCSvr.InvVolumeApp> invVolumeAppsBW = this.yytaxCard.GetFpStock().Where(u =>
+            List<YYTCSvr.InvVolumeApp> invVolumeAppsHX = this.yytaxCard.GetFpStock().Where(u =>
             {
                 double syfpfs;
                 double.TryParse(u.syfs, out syfpfs);
                 return syfpfs > 0;
             }).ToList();
-            return ConvertToInvVolumeApp(invVolumeAppsBW);
+            return ConvertToInvVolumeApp(invVolumeAppsHX);
         }
 
-        private List<InvVolumeApp> ConvertToInvVolumeApp(List<YYTCSvr.InvVolumeApp> invVolumeAppsBW)
+        private List<InvVolumeApp> ConvertToInvVolumeApp(List<YYTCSvr.InvVolumeApp> invVolumeAppsHX)
         {
-            List<InvVolumeApp> appinfo = new List<InvVolumeApp>();
-            foreach (YYTCSvr.InvVolumeApp invVolumeAppBW in invVolumeAppsBW)
+            List<InvVolumeApp> appInfos = new List<InvVolumeApp>();
+            foreach (YYTCSvr.InvVolumeApp invVolumeAppHX in invVolumeAppsHX)
             {
                 InvVolumeApp appInfo = new InvVolumeApp();
-                var fphmStart = int.Parse(invVolumeAppBW.qshm) + int.Parse(invVolumeAppBW.fpfs) - int.Parse(invVolumeAppBW.syfs);
+                var fphmStart = int.Parse(invVolumeAppHX.qshm) + int.Parse(invVolumeAppHX.fpfs) - int.Parse(invVolumeAppHX.syfs);
                 appInfo.FPHMStart = fphmStart.ToString();
-                appInfo.FPHMEnd = invVolumeAppBW.zzhm;
-                appInfo.RemainNums = int.Parse(invVolumeAppBW.syfs);
-                appInfo.PurchaseDate = DateTime.ParseExact(invVolumeAppBW.lgrq, "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
-                appInfo.PurchaseNums = int.Parse(invVolumeAppBW.fpfs);
-                switch (invVolumeAppBW.fplxdm)
+                appInfo.FPHMEnd = invVolumeAppHX.zzhm;
+                appInfo.RemainNums = int.Parse(invVolumeAppHX.syfs);
+                appInfo.PurchaseDate = DateTime.ParseExact(invVolumeAppHX.lgrq, "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
+                appInfo.PurchaseNums = int.Parse(invVolumeAppHX.fpfs);
+                switch (invVolumeAppHX.fplxdm)
                 {
                     case "004": appInfo.FPLX = "增值税专用发票"; break;
                     case "007": appInfo.FPLX = "增值税普通发票"; break;
@@ -108,13 +108,13 @@ namespace peldavik.windows.dzfp.TaxDevice
                     case "006": appInfo.FPLX = "二手车销售统一发票"; break;
                     default: appInfo.FPLX = ""; break;
                 }
-                appInfo.InvLimit = double.Parse(invVolumeAppBW.dzkpxe);
+                appInfo.InvLimit = double.Parse(invVolumeAppHX.dzkpxe);
                 appInfo.SaledDate = "";
                 appInfo.Status = '\0';
-                appInfo.FPDM = invVolumeAppBW.fpdm;
-                appinfo.Add(appInfo);
+                appInfo.FPDM = invVolumeAppHX.fpdm;
+                appInfos.Add(appInfo);
             }
-            return appinfo;
+            return appInfos;
         }
 
         public override void PrintQD(FPLX fplx, string fpdm, string fphm)

@@ -208,16 +208,16 @@ using Newtonsoft.Json;
                 }
                 // Eight bytes are needed for ToUInt64. Only the low six are filled, so the top two
                 // stay zero.
-                Byte[] outstr = new Byte[8];
-                // Copies buffer bytes 121 down to 116 into outstr[0..5], reversing their order. On
+                Byte[] skpbhBytes = new Byte[8];
+                // Copies buffer bytes 121 down to 116 into skpbhBytes[0..5], reversing their order. On
                 // the little-endian platform the result is a 48-bit value: buffer[121] becomes the
                 // least significant byte. For example, 01 02 03 04 05 06 at offsets 116..121
                 // produce 0x010203040506.
                 for (int i = 0; i < 6; ++i)
                 {
-                    outstr[i] = queryData[121 - i];
+                    skpbhBytes[i] = queryData[121 - i];
                 }
-                return System.BitConverter.ToUInt64(outstr, 0).ToString();
+                return System.BitConverter.ToUInt64(skpbhBytes, 0).ToString();
             }
             catch (Exception ex)
             {
@@ -431,11 +431,11 @@ using Newtonsoft.Json;
 
         private CurrentFPDMHM YYTCInvcodeConvert(YYTC.InvCodeNum invCodeNum)
         {
-            CurrentFPDMHM _fpdmhm = new CurrentFPDMHM();
-            _fpdmhm.InvNum = invCodeNum.InvNum;
-            _fpdmhm.InvTypeCode = invCodeNum.InvTypeCode;
-            _fpdmhm.EndNum = invCodeNum.EndNum;
-            return _fpdmhm;
+            CurrentFPDMHM fpdmhm = new CurrentFPDMHM();
+            fpdmhm.InvNum = invCodeNum.InvNum;
+            fpdmhm.InvTypeCode = invCodeNum.InvTypeCode;
+            fpdmhm.EndNum = invCodeNum.EndNum;
+            return fpdmhm;
         }
 
         public override List<InvVolumeApp> GetFpStock()
@@ -628,9 +628,9 @@ using Newtonsoft.Json;
                 exception.Fpxx = fpxx;
                 throw exception;
             }
-            Fpxx fpxx1 = ConvertToFpxx(fp);
-            fpxx1.Fplx = fplx;
-            return fpxx1;
+            Fpxx result = ConvertToFpxx(fp);
+            result.Fplx = fplx;
+            return result;
         }
 
         /// <summary>
@@ -779,8 +779,8 @@ using Newtonsoft.Json;
         public override Fpxx GetFpFromDevice(string fpdm, string fphm, Contract.Models.FPLX fplx)
         {
             // The contract kind is converted to the YYTC numbering before the device lookup.
-            var fplx1 = ConvertFplx((int)fplx);
-            Fpxx fpxx = ConvertToFpxx(this.yytaxCard.GetFpFromDevice(fpdm, fphm, (YYTC.FPLX)fplx1));
+            var deviceFplx = ConvertFplx((int)fplx);
+            Fpxx fpxx = ConvertToFpxx(this.yytaxCard.GetFpFromDevice(fpdm, fphm, (YYTC.FPLX)deviceFplx));
             // The device may return no invoice. In that case null is passed through without
             // setting Fplx.
             if (fpxx == null)

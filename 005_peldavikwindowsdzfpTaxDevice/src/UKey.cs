@@ -53,7 +53,7 @@ namespace peldavik.windows.dzfp.TaxDevice
             }
         }
 
-        private Hxzt.Ukey GetBW()
+        private Hxzt.Ukey GetUkey()
         {
             return Hxzt.Ukey.CreateInstance(string.Empty);
         }
@@ -63,7 +63,7 @@ namespace peldavik.windows.dzfp.TaxDevice
          /// </summary>
         public override string TaxSoftFolder
         {
-            get { return GetBW().Directory; }
+            get { return GetUkey().Directory; }
         }
 
         public override void CancelXXB(string xxbbh)
@@ -103,15 +103,15 @@ namespace peldavik.windows.dzfp.TaxDevice
                             {
                                 // Only the first 12 bytes of the 20-byte buffer are read as the
                                 // ID, as ASCII.
-                                byte[] des = new byte[20];
-                                var tempstr = UK_OpenApp(0, des);
+                                byte[] idBytes = new byte[20];
+                                var openResult = UK_OpenApp(0, idBytes);
                                 // On a non-zero return nothing is cached, so the next get tries
                                 // the device again; the null or empty cached value is what is
                                 // returned now.
-                                if (0 == tempstr)
+                                if (0 == openResult)
                                 {
-                                    var str = System.Text.Encoding.ASCII.GetString(des, 0, 12);
-                                    _taxDeviceID = str;
+                                    var deviceId = System.Text.Encoding.ASCII.GetString(idBytes, 0, 12);
+                                    _taxDeviceID = deviceId;
                                     return _taxDeviceID;
 
                                 }
@@ -151,7 +151,7 @@ namespace peldavik.windows.dzfp.TaxDevice
             // SKPKL is set before the key instance is created, so Nsrsbh can use it as soon as
             // this returns.
             this.SKPKL = setting.password;
-            var ht = new Dictionary<string, object>() {
+            var dic = new Dictionary<string, object>() {
                 { "directory",setting.directory},
                 { "password", setting.password},
                 { "certPassword", setting.certPassword},
@@ -184,25 +184,25 @@ namespace peldavik.windows.dzfp.TaxDevice
                 { "printerTopMarginZPQD", setting.ZPQDrinterConfig.TopMargin},
             };
             this.CAPassword = setting.certPassword;
-            yytaxCard = YYTK.YYTaxKey.CreateInstance(ht);
+            yytaxCard = YYTK.YYTaxKey.CreateInstance(dic);
         }
 
         public override string DownloadXXB(DateTime beginDate, DateTime endDate, string xxbbh)
         {
             logger.Info($"下载红字信息表起始日期：{beginDate}，终止日期：{endDate}");
-            string startBW = string.Empty;
-            string endBW = string.Empty;
+            string beginDay = string.Empty;
+            string endDay = string.Empty;
 
             // Dates are sent only when no form number is given; with a number both date strings
             // stay empty and the lookup is by number alone.
             if (string.IsNullOrEmpty(xxbbh))
             {
                 // The key expects dates as yyyyMMdd, for example 2024-03-05 becomes "20240305".
-                startBW = beginDate.ToString("yyyyMMdd");
-                endBW = endDate.ToString("yyyyMMdd");
+                beginDay = beginDate.ToString("yyyyMMdd");
+                endDay = endDate.ToString("yyyyMMdd");
             }
 
-            var result = yytaxCard.DownloadXXB(startBW, endBW, xxbbh);
+            var result = yytaxCard.DownloadXXB(beginDay, endDay, xxbbh);
             logger.Info("下载红字信息表结果：" + result);
             return result;
         }
@@ -246,23 +246,23 @@ namespace peldavik.windows.dzfp.TaxDevice
             return ConvertToInvVolumeApp(invVolumes);
 
         }
-        private List<InvVolumeApp> ConvertToInvVolumeApp(List<YYTK.InvVolumeApp> invVolumeAppsBW)
+        private List<InvVolumeApp> ConvertToInvVolumeApp(List<YYTK.InvVolumeApp> keyVolumes)
         {
             var resultList = new List<InvVolumeApp>();
-            foreach (var invVolumeBW in invVolumeAppsBW)
+            foreach (var keyVolume in keyVolumes)
             {
                 InvVolumeApp invVolume = new InvVolumeApp();
                 // The first unused number is the start number plus the purchased count minus the
                 // remaining count, for example 1000 + 50 - 20 = 1030.
-                invVolume.FPHMStart = (int.Parse(invVolumeBW.qshm) + int.Parse(invVolumeBW.fpfs) - int.Parse(invVolumeBW.syfs)).ToString();
-                invVolume.FPHMEnd = invVolumeBW.zzhm;
-                invVolume.RemainNums = int.Parse(invVolumeBW.syfs);
+                invVolume.FPHMStart = (int.Parse(keyVolume.qshm) + int.Parse(keyVolume.fpfs) - int.Parse(keyVolume.syfs)).ToString();
+                invVolume.FPHMEnd = keyVolume.zzhm;
+                invVolume.RemainNums = int.Parse(keyVolume.syfs);
                 // The purchase date must be exactly yyyyMMdd or ParseExact throws and the whole
                 // conversion fails.
-                DateTime purchaseDate = System.DateTime.ParseExact(invVolumeBW.lgrq, "yyyyMMdd", CultureInfo.CurrentCulture);
+                DateTime purchaseDate = System.DateTime.ParseExact(keyVolume.lgrq, "yyyyMMdd", CultureInfo.CurrentCulture);
                 invVolume.PurchaseDate = purchaseDate;
-                invVolume.PurchaseNums = int.Parse(invVolumeBW.fpfs);
-                switch (invVolumeBW.fplxdm)
+                invVolume.PurchaseNums = int.Parse(keyVolume.fpfs);
+                switch (keyVolume.fplxdm)
                 {
                     case "004":
                         invVolume.FPLX = "增值税专用发票";
@@ -288,10 +288,10 @@ namespace peldavik.windows.dzfp.TaxDevice
                     // Unknown type codes give an empty type name rather than an error.
                     default: invVolume.FPLX = ""; break;
                 }
-                invVolume.InvLimit = double.Parse(invVolumeBW.dzkpxe);
+                invVolume.InvLimit = double.Parse(keyVolume.dzkpxe);
                 invVolume.SaledDate = "";
                 invVolume.Status = '\0';
-                invVolume.FPDM = invVolumeBW.fpdm;
+                invVolume.FPDM = keyVolume.fpdm;
                 resultList.Add(invVolume);
             }
             return resultList;
@@ -321,26 +321,26 @@ namespace peldavik.windows.dzfp.TaxDevice
 
         public override Fpxx OpenInvoice(string xml, FPLX fplx)
         {
-            YYTK.Fpxx f = new YYTK.Fpxx();
+            YYTK.Fpxx fp = new YYTK.Fpxx();
             try
             {
                 switch (fplx)
                 {
                     case FPLX.ZZSZYFP:
-                        f = yytaxCard.InvoiceDZ(xml);
+                        fp = yytaxCard.InvoiceDZ(xml);
                         break;
                     case FPLX.JDCPTFP:
-                        f = yytaxCard.InvoiceDZZY(xml);
+                        fp = yytaxCard.InvoiceDZZY(xml);
                         break;
                     case FPLX.ZZSPTFP:
-                        f = yytaxCard.InvoicePT(xml);
+                        fp = yytaxCard.InvoicePT(xml);
                         break;
 
                     case FPLX.YDZYFP:
-                        f = yytaxCard.InvoiceZY(xml);
+                        fp = yytaxCard.InvoiceZY(xml);
                         break;
                     case FPLX.JSZYFP:
-                        f = this.yytaxCard.InvoiceJS(xml);
+                        fp = this.yytaxCard.InvoiceJS(xml);
                         break;
                     default:
                         throw new Exception("暂不支持此票种开票：" + fplx.ToString());
@@ -356,7 +356,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                 fpxx.Fplx = fplx;
                 throw databaseEx;
             }
-            var resultFpxx = this.ConvertToFpxx(f);
+            var resultFpxx = this.ConvertToFpxx(fp);
             resultFpxx.Fplx = fplx;
             return resultFpxx;
         }
@@ -488,65 +488,65 @@ namespace peldavik.windows.dzfp.TaxDevice
         public override Fpxx ConvertToFpxx<T>(T t)
         {
             // Returns null when the input is not a YYTK.Fpxx.
-            var bwfp = t as YYTK.Fpxx;
+            var keyFp = t as YYTK.Fpxx;
             if (t as YYTK.Fpxx == null)
             {
                 return null;
             }
-            if (bwfp == null)
+            if (keyFp == null)
             {
                 return null;
             }
             Fpxx fpxx = new Fpxx();
-            fpxx.FPDM = bwfp.fpdm;
-            fpxx.FPHM = bwfp.fphm;
-            fpxx.FPMW = bwfp.mw;
-            fpxx.BZ = bwfp.bz;
-            fpxx.JQBH = bwfp.Skpbh;
-            fpxx.JYM = bwfp.jym;
+            fpxx.FPDM = keyFp.fpdm;
+            fpxx.FPHM = keyFp.fphm;
+            fpxx.FPMW = keyFp.mw;
+            fpxx.BZ = keyFp.bz;
+            fpxx.JQBH = keyFp.Skpbh;
+            fpxx.JYM = keyFp.jym;
             // Convert.ToDateTime uses the current culture, so the key's date format must parse
             // under it.
-            fpxx.KPRQ = Convert.ToDateTime(bwfp.KPRQ);
-            fpxx.FHR = bwfp.fhr;
-            fpxx.GFDZDH = bwfp.gfdzdh;
-            fpxx.GFMC = bwfp.gfmc;
-            fpxx.GFSH = bwfp.gfsh;
-            fpxx.GFYHZH = bwfp.gfyhzh;
+            fpxx.KPRQ = Convert.ToDateTime(keyFp.KPRQ);
+            fpxx.FHR = keyFp.fhr;
+            fpxx.GFDZDH = keyFp.gfdzdh;
+            fpxx.GFMC = keyFp.gfmc;
+            fpxx.GFSH = keyFp.gfsh;
+            fpxx.GFYHZH = keyFp.gfyhzh;
             // Empty amounts become 0 instead of failing to convert.
-            fpxx.JE = Convert.ToDouble(string.IsNullOrEmpty(bwfp.je) ? "0" : bwfp.je);
-            fpxx.SE = Convert.ToDouble(string.IsNullOrEmpty(bwfp.se) ? "0" : bwfp.se);
-            fpxx.KPR = bwfp.kpr;
-            fpxx.SKR = bwfp.skr;
-            fpxx.XFDZDH = bwfp.xfdzdh;
-            fpxx.XFMC = bwfp.xfmc;
-            fpxx.XFSH = bwfp.xfsh;
-            fpxx.XFYHZH = bwfp.xfyhzh;
-            fpxx.BLUEFPDM = bwfp.blueFpdm;
-            fpxx.BLUEFPHM = bwfp.blueFphm;
-            fpxx.XFDZ = bwfp.xfdz;
-            fpxx.XFDH = bwfp.xfdh;
-            fpxx.XFYH = bwfp.xfyh;
-            fpxx.XFZH = bwfp.xfzh;
-            fpxx.CLLX = bwfp.cllx;
-            fpxx.CPXH = bwfp.cpxh;
-            fpxx.ZYSPMC = bwfp.zyspmc;
-            fpxx.CD = bwfp.cd;
-            fpxx.CLSBDH = bwfp.clsbdh;
-            fpxx.FDJHM = bwfp.fdjhm;
-            fpxx.JKZMSH = bwfp.jkzmsh;
-            fpxx.SJDH = bwfp.sjdh;
-            fpxx.XCRS = bwfp.xcrs;
-            fpxx.DW = bwfp.dw;
-            fpxx.HGZH = bwfp.hgzh;
+            fpxx.JE = Convert.ToDouble(string.IsNullOrEmpty(keyFp.je) ? "0" : keyFp.je);
+            fpxx.SE = Convert.ToDouble(string.IsNullOrEmpty(keyFp.se) ? "0" : keyFp.se);
+            fpxx.KPR = keyFp.kpr;
+            fpxx.SKR = keyFp.skr;
+            fpxx.XFDZDH = keyFp.xfdzdh;
+            fpxx.XFMC = keyFp.xfmc;
+            fpxx.XFSH = keyFp.xfsh;
+            fpxx.XFYHZH = keyFp.xfyhzh;
+            fpxx.BLUEFPDM = keyFp.blueFpdm;
+            fpxx.BLUEFPHM = keyFp.blueFphm;
+            fpxx.XFDZ = keyFp.xfdz;
+            fpxx.XFDH = keyFp.xfdh;
+            fpxx.XFYH = keyFp.xfyh;
+            fpxx.XFZH = keyFp.xfzh;
+            fpxx.CLLX = keyFp.cllx;
+            fpxx.CPXH = keyFp.cpxh;
+            fpxx.ZYSPMC = keyFp.zyspmc;
+            fpxx.CD = keyFp.cd;
+            fpxx.CLSBDH = keyFp.clsbdh;
+            fpxx.FDJHM = keyFp.fdjhm;
+            fpxx.JKZMSH = keyFp.jkzmsh;
+            fpxx.SJDH = keyFp.sjdh;
+            fpxx.XCRS = keyFp.xcrs;
+            fpxx.DW = keyFp.dw;
+            fpxx.HGZH = keyFp.hgzh;
             List<Dictionary<SPXX, string>> mxlist;
             // The detail list is used when it has entries; otherwise the line items are used.
-            if (bwfp.Qdxx != null && bwfp.Qdxx.Count > 0)
+            if (keyFp.Qdxx != null && keyFp.Qdxx.Count > 0)
             {
-                mxlist = bwfp.Qdxx;
+                mxlist = keyFp.Qdxx;
             }
             else
             {
-                mxlist = bwfp.Mxxx;
+                mxlist = keyFp.Mxxx;
             }
             fpxx.MXXX = new List<item>();
             for (var i = 0; i < mxlist.Count; i++)
@@ -576,9 +576,9 @@ namespace peldavik.windows.dzfp.TaxDevice
                 }
                 fpxx.MXXX.Add(mxItem);
             }
-            fpxx.TQM = bwfp.tqm;
+            fpxx.TQM = keyFp.tqm;
             // Only the two electronic types are marked as having an OFD file.
-            if (bwfp.fplx == YYTK.FPLX.ELECTRONIC || bwfp.fplx == YYTK.FPLX.ELECTRONIC_PT)
+            if (keyFp.fplx == YYTK.FPLX.ELECTRONIC || keyFp.fplx == YYTK.FPLX.ELECTRONIC_PT)
             {
                 fpxx.IsHasofd = true;
             }
@@ -648,13 +648,13 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             // The type is converted to the key's invoice type before the offline queries.
             var invoiceType = BWTaxCard.ConvertToBWInoviceType(fplx);
-            var card = this.yytaxCard.GetFirstOffLineInv(invoiceType);
+            var keyDetail = this.yytaxCard.GetFirstOffLineInv(invoiceType);
             return new InvSimpleDetail()
             {
-                Index = card.Index,
-                OffTime = card.OffTime,
-                TypeCode = card.TypeCode,
-                InvNo = card.InvNo
+                Index = keyDetail.Index,
+                OffTime = keyDetail.OffTime,
+                TypeCode = keyDetail.TypeCode,
+                InvNo = keyDetail.InvNo
             };
         }
 
@@ -691,8 +691,8 @@ namespace peldavik.windows.dzfp.TaxDevice
         //根据票种获取终端脱机时间
         public override int GetOffLineTime(FPLX fplx)
         {
-            var btFplxDm = BWTaxCard.ConvertBWFPLXDM(fplx);
-            return this.yytaxCard.GetOffLineTime(btFplxDm);
+            var fplxDm = BWTaxCard.ConvertBWFPLXDM(fplx);
+            return this.yytaxCard.GetOffLineTime(fplxDm);
         }
 
         public override int GetOfflineInvoiceNum()
