@@ -194,8 +194,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                 appInfo.FPHMEnd = invVolumeAppBW.zzhm;
                 appInfo.RemainNums = int.Parse(invVolumeAppBW.syfs);
                 // lgrq must be exactly yyyyMMdd or ParseExact throws.
-                DateTime dt = DateTime.ParseExact(invVolumeAppBW.lgrq, "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
-                appInfo.PurchaseDate = dt;
+                appInfo.PurchaseDate = DateTime.ParseExact(invVolumeAppBW.lgrq, "yyyyMMdd", System.Globalization.CultureInfo.CurrentCulture);
                 appInfo.PurchaseNums = int.Parse(invVolumeAppBW.fpfs);
                 switch (invVolumeAppBW.fplxdm)
                 {
@@ -760,14 +759,13 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             var fplxdm = ConvertToBWInoviceType(fplx);
             var detailBw = this.yytaxCard.GetFirstOffLineInv(fplxdm);
-            InvSimpleDetail detail = new InvSimpleDetail
+            return new InvSimpleDetail
             {
                 Index = detailBw.Index,
                 OffTime = detailBw.OffTime,
                 TypeCode = detailBw.TypeCode,
                 InvNo = detailBw.InvNo
             };
-            return detail;
         }
 
         private OfflineInvAmount ConvertOfflineInvAmount(EVNOLIO.OfflineInvAmount offline)
@@ -829,8 +827,7 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             // Not an instance call, so it works before InitSetting has run.
             EVNOLIO.Swjg swjg = EVNOLIO.YYTaxDevice.GetSwjgInfo(capwd);
-            var swjgInfo = new SwjgInfo { SwjgDm = swjg.DM, SwjgName = swjg.MC };
-            return swjgInfo;
+            return new SwjgInfo { SwjgDm = swjg.DM, SwjgName = swjg.MC };
         }
 
         public override void SetSoftFolder(string softfolder)

@@ -46,7 +46,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                 if (string.IsNullOrEmpty(_nsrsbh))
                 {
 
-                    _nsrsbh = YYTK.YYTaxKey.GetNsrsbh(this.SKPKL); ;
+                    _nsrsbh = YYTK.YYTaxKey.GetNsrsbh(this.SKPKL);
                 }
 
                 return _nsrsbh;
@@ -122,7 +122,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                             break;
                         // Any other wait result, such as WAIT_FAILED, is raised as an error
                         // instead of returning an ID.
-                        default: CloseHandle(mutex); throw new Exception("WaitForSingleObject returns " + ret); ;
+                        default: CloseHandle(mutex); throw new Exception("WaitForSingleObject returns " + ret);
                     }
                 }
                 return this._taxDeviceID;
@@ -229,8 +229,7 @@ namespace peldavik.windows.dzfp.TaxDevice
         }
         private CurrentFPDMHM YYTKInvcodeConvert(YYTK.InvCodeNum invCode)
         {
-            var inv = new CurrentFPDMHM { InvTypeCode = invCode.InvTypeCode, InvNum = invCode.InvNum };
-            return inv;
+            return new CurrentFPDMHM { InvTypeCode = invCode.InvTypeCode, InvNum = invCode.InvNum };
 
         }
         public override List<InvVolumeApp> GetFpStock()
@@ -489,10 +488,6 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             // Returns null when the input is not a YYTK.Fpxx.
             var keyFp = t as YYTK.Fpxx;
-            if (t as YYTK.Fpxx == null)
-            {
-                return null;
-            }
             if (keyFp == null)
             {
                 return null;
