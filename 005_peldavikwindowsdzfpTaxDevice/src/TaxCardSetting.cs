@@ -40,7 +40,7 @@ namespace peldavik.windows.dzfp.TaxDevice
         public string kpzdbs;
 
         /// <summary>
-        /// 税率
+        /// 税控钥匙口令
         /// </summary>
         public string skyskl;
         /// <summary>
