@@ -170,11 +170,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 }
                 else {
                     var filter = selectItem.Taxmeches.Where(p => setting.EquipmentCodeList.Contains(p.Mechcode)).ToList();
-                    var s = SelectedBiStation.Taxmeches;
+                    var stationTaxmeches = SelectedBiStation.Taxmeches;
                    
                     foreach (var item in filter)
                     {
-                        if (s.Where(x=>(x.DisplayName== item.DisplayName)).Count() > 0) { results.Add(item); }
+                        if (stationTaxmeches.Where(x=>(x.DisplayName== item.DisplayName)).Count() > 0) { results.Add(item); }
                     }
                 }
             }
@@ -433,19 +433,19 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             //选择安全接入服务器
             string file = AppDomain.CurrentDomain.BaseDirectory + @"AQJR.ini";
             logger.Info("读取税局配置文件：" + file);
-            var dic = GetMapFile(file);
-            AppConfigHelper.GetInstance().DicDomains = dic;
-            AQJR = new ObservableCollection<string>(dic.Keys.ToList());
+            var domains = GetMapFile(file);
+            AppConfigHelper.GetInstance().DicDomains = domains;
+            AQJR = new ObservableCollection<string>(domains.Keys.ToList());
             // 按现在的需求是根据选择的企业所在的地域，来自动分配对应的服务器域名地址
             string key = AreaUtils.getAreaNameByNsrsbh(AppConfigHelper.GetInstance().Setting.Nsrsbh);
-            if (!dic.ContainsKey(key))
+            if (!domains.ContainsKey(key))
             {
                 DialogHelper.ShowOK("未查找到税号所在地区的税局域名2", "提示");
                 return;
             }
             SelectedAQJR = key;
             //启用当前选择税号，更新域名
-            var aqjrStr = dic[key];
+            var aqjrStr = domains[key];
             var aqjrArr = aqjrStr.Split(':');
             AppConfigHelper.GetInstance().Domain = aqjrArr[0] + ":" + aqjrArr[1];
             if (aqjrArr.Length < 3)
@@ -746,15 +746,15 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                         // If the current invoice code or number cannot be read, the warning is
                         // skipped and the status stays unopened, so it is tried again on the next
                         // start.
-                        var cufpdmhm = GetCurFpInfoProcessor.GetCurrentFPDMHM(Convert.ToInt32(status.Fplx));
-                        if (string.IsNullOrEmpty(cufpdmhm.InvTypeCode) || string.IsNullOrEmpty(cufpdmhm.InvNum)) {
+                        var currentFpdmhm = GetCurFpInfoProcessor.GetCurrentFPDMHM(Convert.ToInt32(status.Fplx));
+                        if (string.IsNullOrEmpty(currentFpdmhm.InvTypeCode) || string.IsNullOrEmpty(currentFpdmhm.InvNum)) {
                             logger.Info("预览当前代码号码失败，未能弹出打印预警提示");
                             return;
                         }
                         UICaller.Invoke(new UICaller.UpdateUIMethod(() =>
                         {
-                            var frm = new InviocePrintWarning(status.Fplx, cufpdmhm);
-                            frm.ShowDialog();
+                            var warning = new InviocePrintWarning(status.Fplx, currentFpdmhm);
+                            warning.ShowDialog();
                         }));
                         status.IsInoiceOpened = true;
                         DataRepair.SaveInvoiceStatus(status);
@@ -866,8 +866,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
         private void IsZDYT() {
             var machs = new List<Taxmech>();
-            var ht = SelectedBiStation.Taxmeches;
-            if (ht != null) machs.AddRange(ht);
+            var stationTaxmeches = SelectedBiStation.Taxmeches;
+            if (stationTaxmeches != null) machs.AddRange(stationTaxmeches);
 
             if (isZalvolia)
             {

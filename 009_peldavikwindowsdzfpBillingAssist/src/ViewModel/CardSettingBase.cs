@@ -259,11 +259,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     // Blocks here until a message arrives, so this loop holds one thread-pool
                     // thread for the life of the process and handles queued messages one at a
                     // time, in arrival order.
-                    object[] enumerable = MessageListener.message.Take();
+                    object[] message = MessageListener.message.Take();
                     logger.Info(string.Format("取消息,threaid：{0}", Thread.CurrentThread.ManagedThreadId));
                     string command = string.Empty;
                     IAck ackSender = null;
-                    MessageListener.GetRequestAndAck(enumerable, out command, out ackSender);
+                    MessageListener.GetRequestAndAck(message, out command, out ackSender);
                     MessageDispatchServer messageDispatchServer = new MessageDispatchServer();
                     messageDispatchServer.Client_OnCommandReceived(command, ackSender);
                 }
@@ -279,11 +279,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         /// </summary>
         public void InitlizeTaxInfo(string swjgdm)
         {
-            string tottfilePath = AppDomain.CurrentDomain.BaseDirectory + @"config\config.txt";
-            AppConfigHelper.GetInstance().ConfigFile = GetMapFile(tottfilePath);
+            string filePath = AppDomain.CurrentDomain.BaseDirectory + @"config\config.txt";
+            AppConfigHelper.GetInstance().ConfigFile = GetMapFile(filePath);
 
             string UploadFilePath = AbstractTaxDevice.GetTaxDevice().UpLoadTaxAddressConfig;
-            tottfilePath = AppDomain.CurrentDomain.BaseDirectory + UploadFilePath;
+            filePath = AppDomain.CurrentDomain.BaseDirectory + UploadFilePath;
             string TaxAreaName = AreaUtils.GetAreaNameBySWJGDM(swjgdm);
             string nsrsbh = AbstractTaxDevice.GetTaxDevice().Nsrsbh;
             // When the tax-office code maps to no area name, the area falls back to the one
@@ -294,15 +294,15 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
             // GetTaxAddress also replaces AQJR with the keys of the file it reads. The BSWJURL.ini
             // call below therefore leaves AQJR set to that file's areas.
-            var taxAddrInfo = GetTaxAddress(tottfilePath, TaxAreaName);
-            var domain = GetMapFile(tottfilePath);
+            var taxAddrInfo = GetTaxAddress(filePath, TaxAreaName);
+            var domain = GetMapFile(filePath);
             AppConfigHelper.GetInstance().DicDomains = domain;
             SelectedAQJR = TaxAreaName;
             logger.Info(TaxAreaName + "获取到的服务器上传地址为" + taxAddrInfo.Address);
             AppConfigHelper.GetInstance().Domain = taxAddrInfo.Address;
             AppConfigHelper.GetInstance().Port = taxAddrInfo.Port;
-            tottfilePath = AppDomain.CurrentDomain.BaseDirectory + "BSWJURL.ini";
-            var taxOfdInfo = GetTaxAddress(tottfilePath, TaxAreaName);
+            filePath = AppDomain.CurrentDomain.BaseDirectory + "BSWJURL.ini";
+            var taxOfdInfo = GetTaxAddress(filePath, TaxAreaName);
             AppConfigHelper.GetInstance().OFDUrlAddress = taxOfdInfo.Address;
             AppConfigHelper.GetInstance().OFDUrlPort = taxOfdInfo.Port;
         }
@@ -1380,7 +1380,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             CancellationTokenSource allSource = CancellationTokenSource.CreateLinkedTokenSource(token.Token, doStartServiceSource.Token);
             // True when the station only verifies and does not issue invoices (BKP false, BRZ
             // true). In that mode the tax-device checks are skipped later on.
-            bool isNoAplyTax = !BKP && BRZ;//请求税号信息
+            bool isBranchConfig = !BKP && BRZ;//请求税号信息
             // The local server is only needed for verification (BRZ). When it is missing, the user
             // gets a modal download dialog on the UI thread before the start work is queued.
             if (!ConfigFileHelper.IsExistLocalHost() && BRZ)
@@ -1403,8 +1403,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 {
                     doStartServiceSource.Cancel();
                     logger.Info("DoApplySettings faulted");
-                    Exception execption = t.Exception.InnerException;
-                    logger.Error($"DoApplySettings Message: {execption.Message}{Environment.NewLine}StackTrace: {execption.StackTrace}{Environment.NewLine}InnerException: {execption.InnerException?.ToString()}");
+                    Exception exception = t.Exception.InnerException;
+                    logger.Error($"DoApplySettings Message: {exception.Message}{Environment.NewLine}StackTrace: {exception.StackTrace}{Environment.NewLine}InnerException: {exception.InnerException?.ToString()}");
                     IndicateStoppedService();
                     return CHECK_FAILED;
                 }
@@ -1423,8 +1423,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             {
                 if (t.IsFaulted)
                 {
-                    Exception execption = t.Exception.InnerException;
-                    logger.Error($"DoStartService continue Message: {execption.Message}{Environment.NewLine}StackTrace: {execption.StackTrace}{Environment.NewLine}InnerException: {execption.InnerException?.ToString()}");
+                    Exception exception = t.Exception.InnerException;
+                    logger.Error($"DoStartService continue Message: {exception.Message}{Environment.NewLine}StackTrace: {exception.StackTrace}{Environment.NewLine}InnerException: {exception.InnerException?.ToString()}");
                     SetStatus(t.Exception.InnerExceptions[0].Message);
                     ResetUiWhenServiceChange(CHECK_FAILED);
                     IndicateStoppedService();
@@ -1569,9 +1569,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     throw new Exception("选择的税控设备数量为空，请重新选择");
                 }
                 var taxmechCodeList = SelectedTaxmeches.Select(x => x.Mechcode).ToList();
-                foreach (var taxmech in taxmechCodeList)
+                foreach (var mechcode in taxmechCodeList)
                 {
-                    var service = new RabbitMqService(taxmech, ProgramHelper.GetPublishedVersion().ToString());
+                    var service = new RabbitMqService(mechcode, ProgramHelper.GetPublishedVersion().ToString());
                     listService.Add(service);
                     mqinitServices.Add(service);
                 }
@@ -1667,8 +1667,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         {
             // Verification-only stations skip the device check, but every station still needs at
             // least one selected device.
-            bool isNoAplyTax = !BKP && BRZ; ;//请求税号信息
-            if (!isNoAplyTax && isUnknownDevice())
+            bool isBranchConfig = !BKP && BRZ; ;//请求税号信息
+            if (!isBranchConfig && isUnknownDevice())
             {
                 SetStatus("无法检测到税控盘");
                 DialogHelper.ShowOK("无法检测到税控盘", "服务检查");
@@ -1742,8 +1742,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
             // Without invoicing rights the tax device is never opened, so InitDevice runs only
             // when this station issues invoices.
-            bool isNoAplyTax = !BKP && BRZ;//请求税号信息
-            if (!isNoAplyTax && !InitDevice())
+            bool isBranchConfig = !BKP && BRZ;//请求税号信息
+            if (!isBranchConfig && !InitDevice())
             {
                 return CHECK_FAILED;
             }
@@ -1878,10 +1878,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     throw new Exception("选择的税控设备数量为空，请重新选择");
                 }
                 var taxmechCodeList = SelectedTaxmeches.Select(x => x.Mechcode).ToList();
-                foreach (var taxmech in taxmechCodeList)
+                foreach (var mechcode in taxmechCodeList)
                 {
-                    var OutPutInstantMessageService = new OutPutInstantMessageService(taxmech);
-                    listService.Add(OutPutInstantMessageService);
+                    var outputService = new OutPutInstantMessageService(mechcode);
+                    listService.Add(outputService);
                 }
                 return new CompositeService(listService);
             }
@@ -1975,10 +1975,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 {
 
                     var taxmechList = selectItem.Taxmeches.Where(p => setting.EquipmentCodeList.Contains(p.Mechcode)).ToList();
-                    var mtaxList = SelectedBiStation.Taxmeches;
+                    var stationTaxmeches = SelectedBiStation.Taxmeches;
                     foreach (var item in taxmechList)
                     {
-                        int count = mtaxList.Where(x => x.DisplayName == item.DisplayName).Count();
+                        int count = stationTaxmeches.Where(x => x.DisplayName == item.DisplayName).Count();
                         if (count > 0)
                         {
                             selectedTaxmech.Add(item);
@@ -2010,13 +2010,13 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             // newskkp.exe takes precedence over kp.exe. An empty string means neither file exists.
             if (File.Exists(softNewPath))
             {
-                FileVersionInfo fi = FileVersionInfo.GetVersionInfo(softNewPath);
-                return String.Format("{0}.{1}.{2}.{3}", fi.FileMajorPart, fi.FileMinorPart, fi.FileBuildPart, fi.FilePrivatePart);
+                FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(softNewPath);
+                return String.Format("{0}.{1}.{2}.{3}", versionInfo.FileMajorPart, versionInfo.FileMinorPart, versionInfo.FileBuildPart, versionInfo.FilePrivatePart);
             }
             if (File.Exists(softPath))
             {
-                FileVersionInfo fi = FileVersionInfo.GetVersionInfo(softPath);
-                return String.Format("{0}.{1}.{2}.{3}", fi.FileMajorPart, fi.FileMinorPart, fi.FileBuildPart, fi.FilePrivatePart);
+                FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(softPath);
+                return String.Format("{0}.{1}.{2}.{3}", versionInfo.FileMajorPart, versionInfo.FileMinorPart, versionInfo.FileBuildPart, versionInfo.FilePrivatePart);
             }
 
             return string.Empty;
@@ -2095,10 +2095,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                         var str = line.ToString();
                         if (!string.IsNullOrWhiteSpace(str) && !str.Trim().StartsWith(";"))
                         {
-                            string[] s = str.Split('=');
+                            string[] keyValue = str.Split('=');
                             // The split is on every '='. Only the first two parts are kept, so a
                             // value that itself contains '=' is cut off at that point.
-                            map.Add(s[0].Trim(), s[1].Trim());
+                            map.Add(keyValue[0].Trim(), keyValue[1].Trim());
                         }
 
                     }
@@ -2179,16 +2179,16 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     var status = DataRepair.GetLastInoiceStatus();
                     if (status != null && status.IsInoiceOpened == false)
                     {
-                        var cufpdmhm = GetCurFpInfoProcessor.GetCurrentFPDMHM(Convert.ToInt32(status.Fplx));
-                        if (string.IsNullOrEmpty(cufpdmhm.InvTypeCode) || string.IsNullOrEmpty(cufpdmhm.InvNum))
+                        var currentFpdmhm = GetCurFpInfoProcessor.GetCurrentFPDMHM(Convert.ToInt32(status.Fplx));
+                        if (string.IsNullOrEmpty(currentFpdmhm.InvTypeCode) || string.IsNullOrEmpty(currentFpdmhm.InvNum))
                         {
                             logger.Info("预览当前代码号码失败，未能弹出打印预警提示");
                             return;
                         }
                         UICaller.Invoke(() =>
                         {
-                            InviocePrintWarning inviocePrintWarning = new InviocePrintWarning(status.Fplx, cufpdmhm);
-                            inviocePrintWarning.ShowDialog();
+                            InviocePrintWarning warning = new InviocePrintWarning(status.Fplx, currentFpdmhm);
+                            warning.ShowDialog();
                         });
                         status.IsInoiceOpened = true;
                         DataRepair.SaveInvoiceStatus(status);

@@ -150,22 +150,22 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
             else
             {
-                CommonOpenFileDialog odlg = new CommonOpenFileDialog();
-                odlg.IsFolderPicker = true;
-                odlg.Multiselect = false;
-                odlg.EnsurePathExists = true;
+                CommonOpenFileDialog folderDialog = new CommonOpenFileDialog();
+                folderDialog.IsFolderPicker = true;
+                folderDialog.Multiselect = false;
+                folderDialog.EnsurePathExists = true;
                 // EnsureFileExists together with IsFolderPicker requires the picked folder to
                 // exist.
-                odlg.EnsureFileExists = true;
-                odlg.ShowPlacesList = true;
+                folderDialog.EnsureFileExists = true;
+                folderDialog.ShowPlacesList = true;
                 if (path != null)
                 {
-                    odlg.InitialDirectory = path;
-                    odlg.DefaultDirectory = path;
+                    folderDialog.InitialDirectory = path;
+                    folderDialog.DefaultDirectory = path;
                 }
-                if (odlg.ShowDialog() == CommonFileDialogResult.Ok)
+                if (folderDialog.ShowDialog() == CommonFileDialogResult.Ok)
                 {
-                    return odlg.FileName;
+                    return folderDialog.FileName;
                 }
                 return null;
             }
@@ -460,13 +460,13 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
         private bool BeginApplySettings()
         {
-            var isBkpAndBRZ = false;
+            var isBranchConfig = false;
 
             // A station that only authenticates saves just the taxpayer ID and skips every folder
             // and key check.
             if (!BKP && BRZ)
             {
-                isBkpAndBRZ = true;
+                isBranchConfig = true;
             }
 
             if (bPrint)
@@ -480,10 +480,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
             var invoiceSetting = GetInvoiceSetting();
 
-            var skpbm = AppConfigHelper.GetInstance().Skpbh;
-            invoiceSetting.Skpbh = skpbm;
+            var skpbh = AppConfigHelper.GetInstance().Skpbh;
+            invoiceSetting.Skpbh = skpbh;
 
-            if (isBkpAndBRZ)
+            if (isBranchConfig)
             {
                 AppConfigHelper.GetInstance().Setting.Nsrsbh = SelectedBiStation.Nsrsbh;
                 AppConfigHelper.GetInstance().SaveSettings(AppConfigHelper.GetInstance().Setting, false);
@@ -594,13 +594,13 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
         private bool CheckBeforeStartService()
         {
-            var isBkpAndBRZ = false;
+            var isBranchConfig = false;
             if (!BKP && BRZ)
             {
-                isBkpAndBRZ = true;
+                isBranchConfig = true;
             }
 
-            if (!isBkpAndBRZ)
+            if (!isBranchConfig)
             {
                 if (isUnknownDevice())
                 {
@@ -682,19 +682,19 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     // right after the dialog.
                     if (status != null && !status.IsInoiceOpened)
                     {
-                        CurrentFPDMHM cufpdmhm = Business.GetCurFpInfo.GetCurFpInfoProcessor.GetCurrentFPDMHM(Convert.ToInt32(status.Fplx));
+                        CurrentFPDMHM currentFpdmhm = Business.GetCurFpInfo.GetCurFpInfoProcessor.GetCurrentFPDMHM(Convert.ToInt32(status.Fplx));
 
                         // Without a current invoice code and number, the warning is skipped and
                         // only logged.
-                        if (string.IsNullOrEmpty(cufpdmhm.InvTypeCode) || string.IsNullOrEmpty(cufpdmhm.InvNum))
+                        if (string.IsNullOrEmpty(currentFpdmhm.InvTypeCode) || string.IsNullOrEmpty(currentFpdmhm.InvNum))
                         {
                             logger.Info("预览当前代码号码失败，未能弹出打印预警提示");
                             return;
                         }
                         UICaller.Invoke(() =>
                     {
-                        var invioce_warning = new InviocePrintWarning(status.Fplx, cufpdmhm);
-                        invioce_warning.ShowDialog();
+                        var warning = new InviocePrintWarning(status.Fplx, currentFpdmhm);
+                        warning.ShowDialog();
                     });
                         status.IsInoiceOpened = true;
                         DataRepair.SaveInvoiceStatus(status);
@@ -744,17 +744,17 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
         private void IsZDYT()
         {
-            var Taxmeches1 = new List<Taxmech>();
-            var Taxmeches2 = SelectedBiStation.Taxmeches;
-            if (Taxmeches2 != null)
-                Taxmeches1.AddRange(Taxmeches2);
+            var taxmeches = new List<Taxmech>();
+            var stationTaxmeches = SelectedBiStation.Taxmeches;
+            if (stationTaxmeches != null)
+                taxmeches.AddRange(stationTaxmeches);
             //开票点开票方式选择为混合模式, bkpAndBRZ = true / 只开票， bkp = true , brz = false/ 只认证,bkp=false,brz=true
             if (isZalvolia)
             {
                 // In this mode the station counts as authenticating if any mechanism has
                 // Authentication "1".
-                var Authentication = Taxmeches1?.Find(p => !string.IsNullOrEmpty(p.Authentication) && p.Authentication.Equals("1", StringComparison.OrdinalIgnoreCase));
-                BRZ = Authentication != null; //认证服务
+                var authTaxmech = taxmeches?.Find(p => !string.IsNullOrEmpty(p.Authentication) && p.Authentication.Equals("1", StringComparison.OrdinalIgnoreCase));
+                BRZ = authTaxmech != null; //认证服务
             }
 
             OnKPOrRzInfoModify(SelectedBiStation);
@@ -783,8 +783,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             }
             else
             {
-                var Authentication = GetSelectedAuthTaxmech();
-                BRZ = Authentication != null; //认证服务
+                var authTaxmech = GetSelectedAuthTaxmech();
+                BRZ = authTaxmech != null; //认证服务
 
             }
 
@@ -860,17 +860,17 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
         private Taxmech GetSelectedAuthTaxmech()
         {
-            var Taxmeches1 = new List<Taxmech>();
-            var Taxmeches2 = SelectedBiStation.Taxmeches;
-            if (Taxmeches2 != null)
-                foreach (Taxmech taxex in Taxmeches2)
+            var taxmeches = new List<Taxmech>();
+            var stationTaxmeches = SelectedBiStation.Taxmeches;
+            if (stationTaxmeches != null)
+                foreach (Taxmech taxmech in stationTaxmeches)
                 {
-                    Taxmeches1.Add(taxex);
+                    taxmeches.Add(taxmech);
                 }
 
             // Returns the first mechanism marked for authentication, or null when there is none.
-            var Authentication = Taxmeches1?.Find(p => !string.IsNullOrEmpty(p.Authentication) && p.Authentication.Equals("1", StringComparison.OrdinalIgnoreCase));
-            return Authentication;
+            var authTaxmech = taxmeches?.Find(p => !string.IsNullOrEmpty(p.Authentication) && p.Authentication.Equals("1", StringComparison.OrdinalIgnoreCase));
+            return authTaxmech;
         }
         #endregion
 
