@@ -30,12 +30,12 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
         protected string _domain;
         protected NLog.Logger logger = LogManager.GetCurrentClassLogger();
-        public AbstractLogin(string domoin)
+        public AbstractLogin(string domain)
         {
 
             // Every construction overwrites the global domain, including the probe instance built
             // in GetLoginHelper.
-            AppConfigHelper.GetInstance().RealDomainUrl = domoin;
+            AppConfigHelper.GetInstance().RealDomainUrl = domain;
         }
 
         /// <summary>

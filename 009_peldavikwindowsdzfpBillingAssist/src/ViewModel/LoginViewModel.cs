@@ -63,7 +63,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 		/// <summary>
 		/// 用户列表储存
 		/// </summary>
-		List<AccountInfo> UserCounts;
+		List<AccountInfo> UserAccounts;
 
 		Window window;
 
@@ -222,14 +222,14 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 						logger.Info("获取到版本为" + realversion);
 						logger.Info("获取到下载链接为" + realDownload);
 						UpdateResponseInfo updateResponse = new UpdateResponseInfo();
-						bool NeedUpdate = PrivateApi.RequestUpdate(realversion, realDownload, updateResponse);
+						bool needUpdate = PrivateApi.RequestUpdate(realversion, realDownload, updateResponse);
 
-						if (settings.LoginOnAppStart && !NeedUpdate)
+						if (settings.LoginOnAppStart && !needUpdate)
 						{
 							IsLoading = true;
 							loginWorker.RunWorkerAsync();
 						}
-						if (NeedUpdate)
+						if (needUpdate)
 						{
 							Application.Current.Dispatcher.Invoke(
 								new System.Action(
@@ -288,10 +288,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 			//如果用户使用的是友帐本版本，则修改请求路径
 			 isyyuap = IsZalvoliaHelper.IsYB();
 
-			string uritype = string.Empty;
-			uritype = "NetConfig.txt";
+			string netConfigFile = string.Empty;
+			netConfigFile = "NetConfig.txt";
 			
-			AppConfigHelper.GetInstance().NetAddr = NetConfigHelper.GetMapFile(uritype);
+			AppConfigHelper.GetInstance().NetAddr = NetConfigHelper.GetMapFile(netConfigFile);
         }
 		void LoginWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
@@ -477,34 +477,34 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 			account.UserName = userinfo.Usercode;
 			account.Password = userinfo.Password;
 
-			if (UserCounts == null)
+			if (UserAccounts == null)
 			{
-				UserCounts = new List<AccountInfo>();
+				UserAccounts = new List<AccountInfo>();
 			}
 
-			if (!UserCounts.Any(x => x.UserName == account.UserName))
+			if (!UserAccounts.Any(x => x.UserName == account.UserName))
 			{
-				UserCounts.Add(account);
+				UserAccounts.Add(account);
 			}
-			ConfigFileHelper.SaveConfig<List<AccountInfo>>("AccountInfo.json", UserCounts);
+			ConfigFileHelper.SaveConfig<List<AccountInfo>>("AccountInfo.json", UserAccounts);
 
 		}
 
 		private RsaKeyParameters MakeKey(string modulusHexString, string exponentHexString, bool isPrivateKey)
 		{
-			var mod = new BigInteger(modulusHexString, 16);
-			var exp = new BigInteger(exponentHexString, 16);
-			return new RsaKeyParameters(isPrivateKey, mod, exp);
+			var modulus = new BigInteger(modulusHexString, 16);
+			var exponent = new BigInteger(exponentHexString, 16);
+			return new RsaKeyParameters(isPrivateKey, modulus, exponent);
 		}
 
-		private string EncryptBeforeLogin(string module, string exponent, string pwd)
+		private string EncryptBeforeLogin(string modulus, string exponent, string pwd)
 		{
 
-			var pk = MakeKey(module, exponent,false);
-			var e = new RsaEngine();
-			e.Init(true, pk);
+			var publicKey = MakeKey(modulus, exponent,false);
+			var engine = new RsaEngine();
+			engine.Init(true, publicKey);
 			var data = Encoding.UTF8.GetBytes(pwd);
-			data = e.ProcessBlock(data, 0, data.Length);
+			data = engine.ProcessBlock(data, 0, data.Length);
 			return BitConverter.ToString(data).Replace("-", "").ToLower();
 		}
 
@@ -582,10 +582,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 			ConfigFileHelper.SaveConfig<UserInfo>("userinfo.json", userinfo);
 			System.Net.ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback((sender1, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None);
 			var baseQueryUrl = domainUrl + "/" + AppConfigHelper.GetInstance().NetAddr["loginPubkey"].Url;
-			var queryrespon = NetHelper.HttpWebRequestByGet<PubKeyParam>(baseQueryUrl);
-			if (queryrespon == null || !queryrespon.Code.Equals("0000"))
+			var pubkeyResponse = NetHelper.HttpWebRequestByGet<PubKeyParam>(baseQueryUrl);
+			if (pubkeyResponse == null || !pubkeyResponse.Code.Equals("0000"))
 			{
-				throw new LoginFailedException("登录错误",queryrespon?.Msg);
+				throw new LoginFailedException("登录错误",pubkeyResponse?.Msg);
 			}
 
 			#region 审核人进行实名认证
@@ -597,15 +597,15 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 			}
 			#endregion
 
-			var module = queryrespon.Datas.Modules;
-			var exponent = queryrespon.Datas.Exponent;
+			var modulus = pubkeyResponse.Datas.Modules;
+			var exponent = pubkeyResponse.Datas.Exponent;
 
 			LoginMsg loginMsg = new LoginMsg()
 			{
 				Srcapp = "client_app",
 				Account = UserName,
 				Usertype = LoginUserType.PersonandCompany,
-				Password = EncryptBeforeLogin(module, exponent, pwd),
+				Password = EncryptBeforeLogin(modulus, exponent, pwd),
 				IsHashed = "N"
 			};
 			loginhelper = AbstractLogin.GetLoginHelper(domainUrl);
@@ -667,8 +667,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 							new System.Action(
 								delegate
 								{
-									var remaintimes = new RemainTimesView(remain);
-									remaintimes.ShowDialog();
+									var remainTimesView = new RemainTimesView(remain);
+									remainTimesView.ShowDialog();
 								}
 							)
 						);
@@ -680,8 +680,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 							new System.Action(
 								delegate
 								{
-									var remaintimes = new RemainTimesView(remain);
-									remaintimes.ShowDialog();
+									var remainTimesView = new RemainTimesView(remain);
+									remainTimesView.ShowDialog();
 								}
 							)
 						);
@@ -730,11 +730,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 			return corplist;
 		}
 
-		public static SwitchCorpResult SwitchCorp(string coropid)
+		public static SwitchCorpResult SwitchCorp(string corpid)
 		{
 
 			var url = Path.Combine(domainUrl, loginhelper.SwithcCorpUrl).Replace("\\", "/") + "?token=" + AppConfigHelper.GetInstance().Token;
-			var reqBody = new SwitchcorpMsg(coropid);
+			var reqBody = new SwitchcorpMsg(corpid);
 			var resp = NetHelper.HttpWebRequestByPost<SwitchCorpResult>(url, JsonConvert.SerializeObject(reqBody));
 
 			if (resp == null || !resp.Code.Equals("0000"))
@@ -749,12 +749,12 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 		public static void Tokenvalidate(string token)
 		{
 			//验证token信息
-			var tokenkeyurl = Path.Combine(AppConfigHelper.GetInstance().RealDomainUrl, loginhelper.TokenvalidateUrl).Replace("\\", "/");
-			var taxRequestHead = new TokenValidateMsg(token);
-			var vertifyresp = NetHelper.HttpWebRequestByPost<string>(tokenkeyurl, JsonConvert.SerializeObject(taxRequestHead));
-			if (vertifyresp == null || !vertifyresp.Code.Equals("0000"))
+			var tokenValidateUrl = Path.Combine(AppConfigHelper.GetInstance().RealDomainUrl, loginhelper.TokenvalidateUrl).Replace("\\", "/");
+			var requestBody = new TokenValidateMsg(token);
+			var verifyResponse = NetHelper.HttpWebRequestByPost<string>(tokenValidateUrl, JsonConvert.SerializeObject(requestBody));
+			if (verifyResponse == null || !verifyResponse.Code.Equals("0000"))
 			{
-				throw new LoginFailedException("登录错误", vertifyresp?.Msg);
+				throw new LoginFailedException("登录错误", verifyResponse?.Msg);
 			}
 		}
 
@@ -857,10 +857,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
 		void InitlizeAccount()
 		{
-			UserCounts = ConfigFileHelper.ReadConfig<List<AccountInfo>>("AccountInfo.json");
-			if (UserCounts != null)
+			UserAccounts = ConfigFileHelper.ReadConfig<List<AccountInfo>>("AccountInfo.json");
+			if (UserAccounts != null)
 			{
-				foreach (var u in UserCounts)
+				foreach (var u in UserAccounts)
 				{
 					AccountInfos.Add(u);
 				}
@@ -902,10 +902,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 			{
 				Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true)?.DeleteValue("SyvoLin", false);
 				RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-				var subkey = Assembly.GetEntryAssembly().Location;
+				var entryLocation = Assembly.GetEntryAssembly().Location;
 				var assemblyName = Assembly.GetExecutingAssembly().GetName().Name;
 
-				if (settings.StartUpOnAppSystemStart && subkey != null)
+				if (settings.StartUpOnAppSystemStart && entryLocation != null)
 				{
 					var path = System.Windows.Forms.Application.ExecutablePath;
 					rk?.SetValue(assemblyName, path, RegistryValueKind.ExpandString);

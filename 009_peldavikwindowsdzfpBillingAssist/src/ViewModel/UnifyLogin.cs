@@ -61,24 +61,24 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         public override SwitchCorpResult SwitchCorp(string corpid)
         {  //设置服务器地址和token
             var switchresult = LoginViewModel.SwitchCorp(corpid);
-            var _domain = switchresult.DomainUrl;
-            string _token = switchresult.Token;
+            var domain = switchresult.DomainUrl;
+            string token = switchresult.Token;
             // The token is stored once the domain is checked too, so a missing domain leaves the
             // old token with the old domain.
-            if (string.IsNullOrEmpty(_token))
+            if (string.IsNullOrEmpty(token))
             {
                 throw new LoginFailedException("服务器错误", "服务器返回token名错误");
             }
-            if (string.IsNullOrEmpty(_domain))
+            if (string.IsNullOrEmpty(domain))
             {
                 throw new LoginFailedException("服务器错误", "服务器返回域名错误");
             }
-            AppConfigHelper.GetInstance().Token = _token;
-            AppConfigHelper.GetInstance().RealDomainUrl = _domain;
+            AppConfigHelper.GetInstance().Token = token;
+            AppConfigHelper.GetInstance().RealDomainUrl = domain;
             AppConfigHelper.GetInstance().VerfyUrl = switchresult.VerifyUrl;
             // The socket address is derived from the new domain so later connections follow the
             // switched company.
-            AppConfigHelper.GetInstance().SocketAddress = AppConfigHelper.GetServerAddr(_domain);
+            AppConfigHelper.GetInstance().SocketAddress = AppConfigHelper.GetServerAddr(domain);
             return switchresult;
         }
 

@@ -46,7 +46,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
         public static readonly DependencyProperty PasswordValProperty =
             DependencyProperty.Register("PasswordVal", typeof(string), typeof(Login), new PropertyMetadata(""));
         UserInfo userInfoInConfig;
-        List<AccountInfo> UserCounts = null;
+        List<AccountInfo> UserAccounts = null;
         public bool isHashedPassword = false;
         static bool isyyuap = false;
         static bool isdiwork = false;
@@ -62,12 +62,12 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
 
             InitializeComponent();
             DataContext = this;
-            UserCounts = ConfigFileHelper.ReadConfig<List<AccountInfo>>("AccountInfo.json");
-            if (UserCounts == null)
+            UserAccounts = ConfigFileHelper.ReadConfig<List<AccountInfo>>("AccountInfo.json");
+            if (UserAccounts == null)
             {
-                UserCounts = new List<AccountInfo>();
+                UserAccounts = new List<AccountInfo>();
             }
-            AccountCombox.Source = UserCounts;
+            AccountCombox.Source = UserAccounts;
             var userinfo = ConfigFileHelper.ReadConfig<UserInfo>("userinfo.json");
             Rememberusername.IsChecked = true;
             if (userinfo != null)
@@ -119,15 +119,15 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
                 Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true)?.DeleteValue("YYEinvoiceClient", false);
                 Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 string fullpath = Assembly.GetEntryAssembly().Location;
-                string RegistryName = Assembly.GetExecutingAssembly().GetName().Name;
+                string registryName = Assembly.GetExecutingAssembly().GetName().Name;
                 if (setting.StartUpOnAppSystemStart && fullpath != null)
                 {
-                    string expath = System.Windows.Forms.Application.ExecutablePath;
-                    rk?.SetValue(RegistryName, expath, Microsoft.Win32.RegistryValueKind.ExpandString);
+                    string exePath = System.Windows.Forms.Application.ExecutablePath;
+                    rk?.SetValue(registryName, exePath, Microsoft.Win32.RegistryValueKind.ExpandString);
                 }
                 else
                 {
-                    rk?.DeleteValue(RegistryName, false);
+                    rk?.DeleteValue(registryName, false);
                 }
             }
             catch (Exception e)
@@ -179,11 +179,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             var userinfo = ConfigFileHelper.ReadConfig<UserInfo>("userinfo.json");
             accountInfo.UserName = userinfo.Usercode;
             accountInfo.Password = userinfo.Password;
-            if (!UserCounts.Any(x => x.UserName == accountInfo.UserName))
+            if (!UserAccounts.Any(x => x.UserName == accountInfo.UserName))
             {
-                UserCounts.Add(accountInfo);                
+                UserAccounts.Add(accountInfo);                
             }
-            ConfigFileHelper.SaveConfig("AccountInfo.json", UserCounts);
+            ConfigFileHelper.SaveConfig("AccountInfo.json", UserAccounts);
         }
 
         /// <summary>
@@ -212,9 +212,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        var domodel = new UpdateDialog(updateResponse);
+                        var updateDialog = new UpdateDialog(updateResponse);
 
-                        Asset.DialogHost.ShowHost(domodel, "Continer");
+                        Asset.DialogHost.ShowHost(updateDialog, "Continer");
                     }));
 
                 }
@@ -234,11 +234,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             string pwdDefault = loginParam.DefaultPassword;
             bool rememberUserCode = loginParam.rememberUserCode;
             bool rememberPassword = loginParam.rememberPassword;
-            var crts = Environment.GetCommandLineArgs();//命令行参数
-            if (crts.Length > 1)
+            var commandLineArgs = Environment.GetCommandLineArgs();//命令行参数
+            if (commandLineArgs.Length > 1)
             {
-                var ags = Newtonsoft.Json.JsonConvert.DeserializeObject<ProgramHelper.Args>(crts[1]);
-                if (ags.Restart && pwd.Length == 0)
+                var restartArgs = Newtonsoft.Json.JsonConvert.DeserializeObject<ProgramHelper.Args>(commandLineArgs[1]);
+                if (restartArgs.Restart && pwd.Length == 0)
                 {
                     logger.Info("重启未记住密码，使用默认记录密码");
                     pwd = pwdDefault;
@@ -266,13 +266,13 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
 
             if (!isHashedPassword)
             {
-                using (var sc = new SHA1Managed())
+                using (var sha1 = new SHA1Managed())
                 {
-                    pwd = BitConverter.ToString(sc.ComputeHash(Encoding.UTF8.GetBytes(pwd))).Replace("-", "").ToLower();
+                    pwd = BitConverter.ToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(pwd))).Replace("-", "").ToLower();
                 }
-                char[] arr = pwd.ToCharArray();
-                Array.Reverse(arr);
-                pwd = new string(arr);
+                char[] chars = pwd.ToCharArray();
+                Array.Reverse(chars);
+                pwd = new string(chars);
             }
 
 
@@ -424,10 +424,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             Dispatcher.Invoke(new Action(() =>
             {
 
-                var domodel = new SelectCorp(corplist);
+                var selectCorp = new SelectCorp(corplist);
                 AutoResetEvent autoResetEvent = new AutoResetEvent(false);
 
-                Asset.DialogHost.ShowHost(domodel, "Continer");
+                Asset.DialogHost.ShowHost(selectCorp, "Continer");
             }));
             CorpInfo corpInfo = AppConfigHelper.GetInstance().Corpinfo;
             if (corpInfo == null)
@@ -458,11 +458,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
         {
             RsaKeyParameters publicKey = MakeKey(module, exponent, false);
 
-            RsaEngine encEng = new RsaEngine();
-            encEng.Init(true, publicKey);
+            RsaEngine engine = new RsaEngine();
+            engine.Init(true, publicKey);
 
             byte[] enc = Encoding.UTF8.GetBytes(pwd);
-            enc = encEng.ProcessBlock(enc, 0, enc.Length);
+            enc = engine.ProcessBlock(enc, 0, enc.Length);
             return BitConverter.ToString(enc).Replace("-", "").ToLower();
 
         }
@@ -578,10 +578,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             UpdateCheckInfo info = null;
             if (ApplicationDeployment.IsNetworkDeployed)
             {
-                var ad = ApplicationDeployment.CurrentDeployment;
+                var deployment = ApplicationDeployment.CurrentDeployment;
                 try
                 {
-                    info = ad.CheckForDetailedUpdate();
+                    info = deployment.CheckForDetailedUpdate();
 
                 }
                 catch (DeploymentDownloadException dde)
@@ -620,7 +620,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
                     {
                         try
                         {
-                            ad.Update();
+                            deployment.Update();
                             Asset.Controls.DialogHelper.ShowOK("该应用程序已升级，现在将重新启动。", "提示");
                             System.Windows.Forms.Application.Restart();
                         }
@@ -709,9 +709,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             BigInteger modulus = new BigInteger(modulusHexString, 16);
             BigInteger exponent = new BigInteger(exponentHexString, 16);
 
-            RsaKeyParameters keypar = new RsaKeyParameters(isPrivateKey, modulus, exponent);
+            RsaKeyParameters keyParameters = new RsaKeyParameters(isPrivateKey, modulus, exponent);
 
-            return keypar;
+            return keyParameters;
         }
 
         /// <summary>
@@ -753,7 +753,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             var request = new RestRequest("invoiceclient-web/privateApi/print-config/save", Method.POST);
             request.AddHeader("sign", SignUtils.Sign());
             request.AddParameter("application/json", content, ParameterType.RequestBody);
-            NetHelper.Request<NetReturnStruct>(request, out var temp, 2);
+            NetHelper.Request<NetReturnStruct>(request, out var response, 2);
         }
 
         private bool onLogon()
@@ -762,9 +762,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             {
                 RestRequest request = new RestRequest("invoiceclient-web/privateApi/print-configs", Method.GET);
                 request.AddHeader("sign", SignUtils.Sign());
-                NetHelper.Request<List<PrinterSetting>>(request, out var temp, 2);
-                if (temp == null) temp = new List<PrinterSetting>();
-                AppConfigHelper.GetInstance().PrinterSettings = temp;
+                NetHelper.Request<List<PrinterSetting>>(request, out var printerSettings, 2);
+                if (printerSettings == null) printerSettings = new List<PrinterSetting>();
+                AppConfigHelper.GetInstance().PrinterSettings = printerSettings;
             }
             catch (Exception e)
             {
