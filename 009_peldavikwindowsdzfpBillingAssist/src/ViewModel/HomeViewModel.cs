@@ -58,10 +58,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         InvoiceHomeView invoiceHome = new InvoiceHomeView();
         SettingHomeView settingHomeView = new SettingHomeView();
         AuthHomeView authHomeView = new AuthHomeView();
-        peldavik.windows.dzfp.BillingAssistant.Views.Components.AuthenticationView authcaView = new peldavik.windows.dzfp.BillingAssistant.Views.Components.AuthenticationView();
+        peldavik.windows.dzfp.BillingAssistant.Views.Components.AuthenticationView authenticationView = new peldavik.windows.dzfp.BillingAssistant.Views.Components.AuthenticationView();
         Views.Components.InvoiceHis invoiceHis = new Views.Components.InvoiceHis();
         peldavik.windows.dzfp.BillingAssistant.Views.Components.InvoiceApply invoiceApply = new peldavik.windows.dzfp.BillingAssistant.Views.Components.InvoiceApply() ;
-        PrintLogView PrintLog = new PrintLogView();
+        PrintLogView printLogView = new PrintLogView();
         StockView stockView = new StockView();
 
 
@@ -72,45 +72,45 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
 
 
-        FrameworkElement _currnetPage;
+        FrameworkElement _currentPage;
         public FrameworkElement CurrentPage {
-            get => _currnetPage;
+            get => _currentPage;
             set
             {
-                _currnetPage = value;
+                _currentPage = value;
                 RaisePropertyChanged(() => CurrentPage);
             }
         }
 
-        FrameworkElement _currnetInvoicePage;
+        FrameworkElement _currentInvoicePage;
         public FrameworkElement CurrentInvoicePage
         {
-            get => _currnetInvoicePage;
+            get => _currentInvoicePage;
             set
             {
-                _currnetInvoicePage = value;
+                _currentInvoicePage = value;
                 RaisePropertyChanged(() => CurrentInvoicePage);
             }
         }
 
-        FrameworkElement _currnetSettingPage;
+        FrameworkElement _currentSettingPage;
         public FrameworkElement CurrentSettingPage
         {
-            get => _currnetSettingPage;
+            get => _currentSettingPage;
             set
             {
-                _currnetSettingPage = value;
+                _currentSettingPage = value;
                 RaisePropertyChanged(() => CurrentSettingPage);
             }
         }
 
-        FrameworkElement _currnetAuthPage;
+        FrameworkElement _currentAuthPage;
         public FrameworkElement CurrentAuthPage
         {
-            get => _currnetAuthPage;
+            get => _currentAuthPage;
             set
             {
-                _currnetAuthPage = value;
+                _currentAuthPage = value;
                 RaisePropertyChanged(() => CurrentAuthPage);
             }
         }
@@ -192,7 +192,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         {
             if (type == "Auth")
             {
-                CurrentAuthPage = authcaView;
+                CurrentAuthPage = authenticationView;
             }
             // Any type other than "Auth" keeps the current page but still rebinds its DataContext
             // to cardSetting.
@@ -213,7 +213,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     CurrentInvoicePage = stockView;
                     break;
                 case "PrintLog":
-                    CurrentInvoicePage = PrintLog;
+                    CurrentInvoicePage = printLogView;
                     return;
             }
             //修复框架bug,延长绑定时间
@@ -440,7 +440,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         private void InitTbi(Window window)
         {
             //最小化状态双击打开旧窗口
-            var icon_cmd = new RelayCommand(() =>
+            var showWindowCommand = new RelayCommand(() =>
             {
                 window.WindowState = WindowState.Normal;
                 window.Show();
@@ -499,8 +499,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 ToolTipText = $"云帆开票助手",
                 Icon = Properties.Resources.LOGO,
                 ContextMenu = contextMenu,
-                LeftClickCommand = icon_cmd,
-                DoubleClickCommand = icon_cmd
+                LeftClickCommand = showWindowCommand,
+                DoubleClickCommand = showWindowCommand
             };
             // Subscribing here, rather than in the constructor, means pop-up messages raised
             // before the tray exists reach no handler in this class.
@@ -750,7 +750,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             CurrentInvoicePage.DataContext = cardSetting;
             CurrentSettingPage = invoiceGroup;
             CurrentSettingPage.DataContext = cardSetting;
-            CurrentAuthPage = authcaView;
+            CurrentAuthPage = authenticationView;
             CurrentAuthPage.DataContext = cardSetting;
         }
 

@@ -75,7 +75,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             {
                 // Writes the checkbox value to the same file name the constructor reads back, so
                 // both must stay in step.
-                return new RelayCommand<bool>((sender) => { ConfigFileHelper.SaveConfig("ShouldRemindRealNameAuth.json", sender); });
+                return new RelayCommand<bool>((noRemind) => { ConfigFileHelper.SaveConfig("ShouldRemindRealNameAuth.json", noRemind); });
             }
         }
         public Visibility DatePreviousVis

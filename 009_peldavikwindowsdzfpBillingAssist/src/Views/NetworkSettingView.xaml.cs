@@ -26,7 +26,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
 
             // The Settings resource declared in XAML is the object the controls bind to. It is
             // filled in place, so the bindings stay attached.
-            var _settings = Resources["Settings"] as Settings;
+            var boundSettings = Resources["Settings"] as Settings;
             try
             {
                 var addr = InitServerAddressHelper.GetServerDddr();
@@ -38,19 +38,19 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             // Each value is copied from the stored configuration into the bound resource. A new
             // Settings field is not shown unless it is added to this list.
             var settings = AppConfigHelper.GetInstance().GetSettings();
-            if (_settings != null)
+            if (boundSettings != null)
             {
-                _settings.IpAddress = settings.IpAddress;
-                _settings.Port = settings.Port;
-                _settings.UpdateUrl = settings.UpdateUrl;
-                _settings.StartUpOnAppSystemStart = settings.StartUpOnAppSystemStart;
-                _settings.StartServiceOnLogin = settings.StartServiceOnLogin;
-                _settings.LoginOnAppStart = settings.LoginOnAppStart;
-                _settings.ApplyTaxIncluded = settings.ApplyTaxIncluded;
-                _settings.UpOfdUrl = settings.UpOfdUrl;
-                _settings.IsCustomized = settings.IsCustomized;
-                _settings.IsWriteHXDB = settings.IsWriteHXDB;
-                _settings.BackupAddress = settings.BackupAddress;
+                boundSettings.IpAddress = settings.IpAddress;
+                boundSettings.Port = settings.Port;
+                boundSettings.UpdateUrl = settings.UpdateUrl;
+                boundSettings.StartUpOnAppSystemStart = settings.StartUpOnAppSystemStart;
+                boundSettings.StartServiceOnLogin = settings.StartServiceOnLogin;
+                boundSettings.LoginOnAppStart = settings.LoginOnAppStart;
+                boundSettings.ApplyTaxIncluded = settings.ApplyTaxIncluded;
+                boundSettings.UpOfdUrl = settings.UpOfdUrl;
+                boundSettings.IsCustomized = settings.IsCustomized;
+                boundSettings.IsWriteHXDB = settings.IsWriteHXDB;
+                boundSettings.BackupAddress = settings.BackupAddress;
             }
         }
         public void RefreshEnable()
@@ -73,11 +73,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
         {
             try
             {
-                var key1 = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+                var runKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 // Any existing value named SyvoLin is removed first. Passing false means no
                 // exception is thrown when the value is absent.
-                key1?.DeleteValue("SyvoLin", false);
-                key1?.Close();
+                runKey?.DeleteValue("SyvoLin", false);
+                runKey?.Close();
 
                 var key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 var rebootRegeditPath = System.Reflection.Assembly.GetEntryAssembly().Location;//获取.exe文件路径
@@ -115,11 +115,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
         /// </summary>
         private void SaveConfirm(object sender, RoutedEventArgs e)
         {
-            var _settings = Resources["Settings"] as Settings;
-            _settings.IpAddress = _settings.IpAddress.Trim();
-            _settings.Port = _settings.Port.Trim();
-            AppConfigHelper.GetInstance().SaveSettings(_settings);
-            SetStartup(_settings);
+            var boundSettings = Resources["Settings"] as Settings;
+            boundSettings.IpAddress = boundSettings.IpAddress.Trim();
+            boundSettings.Port = boundSettings.Port.Trim();
+            AppConfigHelper.GetInstance().SaveSettings(boundSettings);
+            SetStartup(boundSettings);
             DialogHost.Close(this);
         }
     }
