@@ -298,17 +298,16 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 // The operator list is reloaded in both cases.
                 if (overwriteUISetting)
                 {
-                    var copy = czyList;
                     // A null or empty operator list leaves the current Czy entries and SelectedCzy
                     // as they are.
-                    if (copy != null && copy.Count > 0)
+                    if (czyList != null && czyList.Count > 0)
                     {
                         Czy.Clear();
-                        copy.ForEach(x =>
+                        czyList.ForEach(x =>
                         {
                             Czy.Add(x);
                         });                       
-                        SelectedCzy = copy[0];
+                        SelectedCzy = czyList[0];
                     }
                     //查询控件类型 
                     var offsetPT = AppConfigHelper.GetInstance().GetPrinterOffset(bw.PTPrinterName);
@@ -328,15 +327,14 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 }
                 else
                 {
-                    var copy = czyList;
-                    if (copy!=null&&copy.Count>0)
+                    if (czyList!=null&&czyList.Count>0)
                     {
                         Czy.Clear();
-                        copy.ForEach(x =>
+                        czyList.ForEach(x =>
                         {
                             Czy.Add(x);
                         });
-                        SelectedCzy = copy[0];
+                        SelectedCzy = czyList[0];
                     }
                     // When the UI settings are kept, a margin is filled from the billing software
                     // only if it is still blank. No printer offset is added on this path, and
@@ -384,8 +382,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         /// <param name="setting"></param>
         private void UpdateUIByConfig(InvoiceSetting setting)
         {
-            // The printer layout is taken from the setting passed in, not from this local value.
-            var printSetting = AppConfigHelper.GetInstance().Setting.PrintSetting;
             SelectedCzy = setting.Czy;
             InitlizePrintSetting(setting.PrintSetting);
             ServicePath = setting.ServicePath;
@@ -751,11 +747,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                             logger.Info("预览当前代码号码失败，未能弹出打印预警提示");
                             return;
                         }
-                        UICaller.Invoke(new UICaller.UpdateUIMethod(() =>
+                        UICaller.Invoke(() =>
                         {
                             var warning = new InviocePrintWarning(status.Fplx, currentFpdmhm);
                             warning.ShowDialog();
-                        }));
+                        });
                         status.IsInoiceOpened = true;
                         DataRepair.SaveInvoiceStatus(status);
                     }
@@ -983,7 +979,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             IndicateStopService();
             // The stop work runs on a worker thread. The stop hook and the UI reset run only if it
             // did not fault, so a failed stop leaves the service controls as they are.
-            Task t = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 DoStopService();
             })

@@ -195,7 +195,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 // true, because nothing resets it on failure.
                 IsLoading = true;
                 AbstractTaxDevice taxDevice = AbstractTaxDevice.GetTaxDevice();
-                TaxcardPWDSetting taxcardPwd = AppConfigHelper.GetInstance().TaxcardPwd;
                 taxDevice.InitSetting(CreateSetting());
                 List<InvVolumeApp> list = taxDevice.GetFpStock();
                 // Only volumes with stock left are shown, ordered by invoice type.
@@ -1387,8 +1386,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             {
                 UICaller.Invoke(() =>
                 {
-                    var d = new DownLoadLocalServer();
-                    d.ShowDialog();
+                    new DownLoadLocalServer().ShowDialog();
                 });
             }
             Task.Factory.StartNew(() =>
@@ -1556,7 +1554,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             {
                 logger.Info("重启服务");
                 mqinitServices.Clear();
-                var setting = AppConfigHelper.GetInstance().Setting;
                 var mqService = new RabbitMqService(AppConfigHelper.GetInstance().Setting.EquipmentCode, "1.0.0.0");
                 // The tax software's result files are watched whatever the channel.
                 _fileListenerService = new CompositeService(new List<IService> { new EinvoiceFileListenerService(mqService), new PaperInvoiceFileListenerService(mqService) });
@@ -1645,8 +1642,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             try
             {
                 logger.Info("重启监控服务");
-                var monitor = new MonitorService();
-                return monitor;
+                return new MonitorService();
             }
             catch (Exception e)
             {
@@ -1855,8 +1851,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             try
             {
                 logger.Info("生成实时消息服务");
-                InstantMessageService _InstantMessageService = new InstantMessageService();
-                return _InstantMessageService;
+                return new InstantMessageService();
             }
             catch (Exception e)
             {
@@ -2092,10 +2087,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     string line;
                     while ((line = sr.ReadLine()) != null)
                     {
-                        var str = line.ToString();
-                        if (!string.IsNullOrWhiteSpace(str) && !str.Trim().StartsWith(";"))
+                        if (!string.IsNullOrWhiteSpace(line) && !line.Trim().StartsWith(";"))
                         {
-                            string[] keyValue = str.Split('=');
+                            string[] keyValue = line.Split('=');
                             // The split is on every '='. Only the first two parts are kept, so a
                             // value that itself contains '=' is cut off at that point.
                             map.Add(keyValue[0].Trim(), keyValue[1].Trim());
@@ -2301,13 +2295,13 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         {
             // bPrint and SelectedPT are bound to the UI, so they are read on the UI thread. The
             // printer is logged only when printing is on.
-            UICaller.Invoke(new UICaller.UpdateUIMethod(() =>
+            UICaller.Invoke(() =>
             {
                 if (bPrint)
                 {
                     LogContext.Instance.Holder.PrinterName = SelectedPT;
                 }
-            }));
+            });
 
             // deviceType must be set by the derived class beforehand. Otherwise the default branch
             // logs that the device type is unknown.

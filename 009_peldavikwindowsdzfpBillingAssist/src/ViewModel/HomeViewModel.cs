@@ -378,8 +378,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     ProgressVis = true;
                     // The value must parse as a number in the current culture, otherwise
                     // double.Parse throws on the UI thread.
-                    var newpercent = double.Parse(percent) ;
-                    ProgressValue = newpercent;
+                    ProgressValue = double.Parse(percent);
                 }));
             }
         }
@@ -605,8 +604,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
                 try
                 {
-                    // This reads the tray icon's visibility, but the value is not used.
-                    var show = _tbi.Visibility;
                     _tbi.ShowBalloonTip(title, msg, BalloonIcon.Info);
                 }
                 catch (Exception ex)
@@ -643,7 +640,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             // user is notified instead of being queued.
             Messenger.Default.Register<peldavik.windows.dzfp.Contract.Models.InvoiceApply>(this, "PrintList", (apply) =>
             {
-                var test = apply;
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     object lockedObj = ReceiveMsgFactory.lockPrintjob;//此类在业务类库中
@@ -656,19 +652,19 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
                             BatchPrintView batchPrintView = new BatchPrintView();
 
-                            (batchPrintView.DataContext as BatchPrintViewModel).PrintPaperList(test);
+                            (batchPrintView.DataContext as BatchPrintViewModel).PrintPaperList(apply);
 
                             DialogHost.ShowHost(batchPrintView, "Root");
                         }
                         else
                         {
                             var tipMsg = "存在其他打印任务，本次打印取消";
-                            logger.Info(test.Fpqqlsh + ":" + tipMsg);
+                            logger.Info(apply.Fpqqlsh + ":" + tipMsg);
                             NoticeEventClass.ShowPopMsg(tipMsg, "提示");
                         }
                         // This log line is written even when the print was skipped because the
                         // lock was busy.
-                        logger.Info("发票批量完成。流水号：{0}", test.Fpqqlsh);
+                        logger.Info("发票批量完成。流水号：{0}", apply.Fpqqlsh);
                     }
                     catch (Exception ex)
                     {
@@ -912,8 +908,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         public ICommand CloseCommand => new RelayCommand<Object>((obj) =>
         {
             HomeView window = obj as HomeView;
-            var opts = new string[] { "退出", "隐藏" };
-
             // When the question returns false the window is only hidden and the application keeps
             // running in the tray.
             if (!DialogHelper.ShowQuestion("您确定要退出还是隐藏到任务栏？", "提示", true))
@@ -957,7 +951,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             Window window = obj as Window;
 
 
-            var currentThreadId = Thread.CurrentThread.ManagedThreadId;
             // Loading runs on a worker thread so the window stays responsive. Tray setup is posted
             // to the dispatcher because it needs the window handle on the UI thread. Menus are
             // added through Dispatcher.Invoke inside InitMenu. StartService is reached only after

@@ -288,8 +288,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 			//如果用户使用的是友帐本版本，则修改请求路径
 			 isyyuap = IsZalvoliaHelper.IsYB();
 
-			string netConfigFile = string.Empty;
-			netConfigFile = "NetConfig.txt";
+			string netConfigFile = "NetConfig.txt";
 			
 			AppConfigHelper.GetInstance().NetAddr = NetConfigHelper.GetMapFile(netConfigFile);
         }

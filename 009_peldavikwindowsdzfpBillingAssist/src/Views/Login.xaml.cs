@@ -425,7 +425,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             {
 
                 var selectCorp = new SelectCorp(corplist);
-                AutoResetEvent autoResetEvent = new AutoResetEvent(false);
 
                 Asset.DialogHost.ShowHost(selectCorp, "Continer");
             }));
@@ -709,9 +708,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             BigInteger modulus = new BigInteger(modulusHexString, 16);
             BigInteger exponent = new BigInteger(exponentHexString, 16);
 
-            RsaKeyParameters keyParameters = new RsaKeyParameters(isPrivateKey, modulus, exponent);
-
-            return keyParameters;
+            return new RsaKeyParameters(isPrivateKey, modulus, exponent);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.Views
             var boundSettings = Resources["Settings"] as Settings;
             try
             {
-                var addr = InitServerAddressHelper.GetServerDddr();
+                InitServerAddressHelper.GetServerDddr();
             }
             catch (Exception ex)
             {
