@@ -1006,7 +1006,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             // before the services are shut down.
             foreach (Taxmech tech in SelectedTaxmeches)
             {
-                PrivateApi.SendMechStatus(20, tech.Mechcode);
+                PrivateApi.SendMechStatus(PrivateApi.UNCONNECTED, tech.Mechcode);
             }
             ServiceEnd();
             main.RepairEnable = false;

@@ -1441,7 +1441,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 {
                     foreach (var item in SelectedTaxmeches)
                     {
-                        PrivateApi.SendMechStatus(20, item.Mechcode);//启动失败20
+                        PrivateApi.SendMechStatus(PrivateApi.UNCONNECTED, item.Mechcode);//启动失败20
                     }
                     IndicateStoppedService();
                     return;
@@ -1617,7 +1617,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 item.startRecvMsg();
 
             }
-            PrivateApi.SendMechStatus(10);//启动成功10
+            PrivateApi.SendMechStatus(PrivateApi.CONNECTED);//启动成功10
             compositeHooks.OnServiceWorking(LifeCycleArgs.Empty);
             IndicateRunningService();
             main.BringInvoiceApplyToFront();

@@ -915,7 +915,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             // the reports go out over that connection.
             foreach (Taxmech item in SelectedTaxmeches)
             {
-                PrivateApi.SendMechStatus(20, item.Mechcode);
+                PrivateApi.SendMechStatus(PrivateApi.UNCONNECTED, item.Mechcode);
             }
             ServiceDisConnect();
             main.RepairEnable = false;
