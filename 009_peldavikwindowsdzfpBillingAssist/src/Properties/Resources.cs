@@ -3,7 +3,7 @@ using System.Drawing;
 namespace peldavik.windows.dzfp.BillingAssistant.Properties
 {
     /// <summary>
-    /// The program's resources: the tray icon (LOGO.ico, embedded; a blank placeholder).
+    /// The program's resources: the tray icon (LOGO.ico, embedded).
     /// </summary>
     internal static class Resources
     {
