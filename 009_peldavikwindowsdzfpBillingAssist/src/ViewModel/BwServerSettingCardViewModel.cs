@@ -233,8 +233,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             
             // An empty string from FindDBFile means no database was found in the software folder.
             // That is reported as a mismatch between the software and the taxpayer number.
-            var db = DBHelper.FindDBFile(softwareDir);
-            if (db == "")
+            var dbFile = DBHelper.FindDBFile(softwareDir);
+            if (dbFile == "")
             {
                 var msg = FindString("NotMatched_SoftwareWithNsrsbh");
                 // BeginInvoke queues the dialog on the UI thread and returns at once, so the

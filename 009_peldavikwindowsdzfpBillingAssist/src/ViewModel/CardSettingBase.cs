@@ -306,19 +306,19 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             AppConfigHelper.GetInstance().OFDUrlPort = taxOfdInfo.Port;
         }
 
-        private TaxAddress GetTaxAddress(string configfile, string dqbm)
+        private TaxAddress GetTaxAddress(string configfile, string areaName)
         {
             logger.Info("读取税局配置文件：" + configfile);
             var domain = GetMapFile(configfile);
             AQJR = new ObservableCollection<string>(domain.Keys.ToList());
             string nsrsbh = AbstractTaxDevice.GetTaxDevice().Nsrsbh;
             // A missing area is reported and gives no address.
-            if (!domain.ContainsKey(dqbm))
+            if (!domain.ContainsKey(areaName))
             {
                 DialogHelper.ShowOK("未查找到税号所在地区的税局域名", "提示");
                 return new TaxAddress();
             }
-            string value = domain[dqbm];
+            string value = domain[areaName];
             string[] valueWithProtocol = value.Split(':');
             if (valueWithProtocol.Count() == 3)
             {
@@ -350,9 +350,9 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             AuthInfo.ConnectState = "未连接";
         }
 
-        public void ChangeAuthStatus(bool isSucess)
+        public void ChangeAuthStatus(bool isSuccess)
         {
-            if (isSucess)
+            if (isSuccess)
             {
                 AuthInfo.ConnectState = "已连接";
             }
