@@ -170,11 +170,11 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 }
                 else {
                     var filter = selectItem.Taxmeches.Where(p => setting.EquipmentCodeList.Contains(p.Mechcode)).ToList();
-                    var s = SelectedBiStation.Taxmeches;
+                    var stationTaxmeches = SelectedBiStation.Taxmeches;
                    
                     foreach (var item in filter)
                     {
-                        if (s.Where(x=>(x.DisplayName== item.DisplayName)).Count() > 0) { results.Add(item); }
+                        if (stationTaxmeches.Where(x=>(x.DisplayName== item.DisplayName)).Count() > 0) { results.Add(item); }
                     }
                 }
             }
@@ -233,8 +233,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             
             // An empty string from FindDBFile means no database was found in the software folder.
             // That is reported as a mismatch between the software and the taxpayer number.
-            var db = DBHelper.FindDBFile(softwareDir);
-            if (db == "")
+            var dbFile = DBHelper.FindDBFile(softwareDir);
+            if (dbFile == "")
             {
                 var msg = FindString("NotMatched_SoftwareWithNsrsbh");
                 // BeginInvoke queues the dialog on the UI thread and returns at once, so the
@@ -298,17 +298,16 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 // The operator list is reloaded in both cases.
                 if (overwriteUISetting)
                 {
-                    var copy = czyList;
                     // A null or empty operator list leaves the current Czy entries and SelectedCzy
                     // as they are.
-                    if (copy != null && copy.Count > 0)
+                    if (czyList != null && czyList.Count > 0)
                     {
                         Czy.Clear();
-                        copy.ForEach(x =>
+                        czyList.ForEach(x =>
                         {
                             Czy.Add(x);
                         });                       
-                        SelectedCzy = copy[0];
+                        SelectedCzy = czyList[0];
                     }
                     //查询控件类型 
                     var offsetPT = AppConfigHelper.GetInstance().GetPrinterOffset(bw.PTPrinterName);
@@ -328,15 +327,14 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 }
                 else
                 {
-                    var copy = czyList;
-                    if (copy!=null&&copy.Count>0)
+                    if (czyList!=null&&czyList.Count>0)
                     {
                         Czy.Clear();
-                        copy.ForEach(x =>
+                        czyList.ForEach(x =>
                         {
                             Czy.Add(x);
                         });
-                        SelectedCzy = copy[0];
+                        SelectedCzy = czyList[0];
                     }
                     // When the UI settings are kept, a margin is filled from the billing software
                     // only if it is still blank. No printer offset is added on this path, and
@@ -384,8 +382,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         /// <param name="setting"></param>
         private void UpdateUIByConfig(InvoiceSetting setting)
         {
-            // The printer layout is taken from the setting passed in, not from this local value.
-            var printSetting = AppConfigHelper.GetInstance().Setting.PrintSetting;
             SelectedCzy = setting.Czy;
             InitlizePrintSetting(setting.PrintSetting);
             ServicePath = setting.ServicePath;
@@ -433,19 +429,19 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             //选择安全接入服务器
             string file = AppDomain.CurrentDomain.BaseDirectory + @"AQJR.ini";
             logger.Info("读取税局配置文件：" + file);
-            var dic = GetMapFile(file);
-            AppConfigHelper.GetInstance().DicDomains = dic;
-            AQJR = new ObservableCollection<string>(dic.Keys.ToList());
+            var domains = GetMapFile(file);
+            AppConfigHelper.GetInstance().DicDomains = domains;
+            AQJR = new ObservableCollection<string>(domains.Keys.ToList());
             // 按现在的需求是根据选择的企业所在的地域，来自动分配对应的服务器域名地址
             string key = AreaUtils.getAreaNameByNsrsbh(AppConfigHelper.GetInstance().Setting.Nsrsbh);
-            if (!dic.ContainsKey(key))
+            if (!domains.ContainsKey(key))
             {
                 DialogHelper.ShowOK("未查找到税号所在地区的税局域名2", "提示");
                 return;
             }
             SelectedAQJR = key;
             //启用当前选择税号，更新域名
-            var aqjrStr = dic[key];
+            var aqjrStr = domains[key];
             var aqjrArr = aqjrStr.Split(':');
             AppConfigHelper.GetInstance().Domain = aqjrArr[0] + ":" + aqjrArr[1];
             if (aqjrArr.Length < 3)
@@ -746,16 +742,16 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                         // If the current invoice code or number cannot be read, the warning is
                         // skipped and the status stays unopened, so it is tried again on the next
                         // start.
-                        var cufpdmhm = GetCurFpInfoProcessor.GetCurrentFPDMHM(Convert.ToInt32(status.Fplx));
-                        if (string.IsNullOrEmpty(cufpdmhm.InvTypeCode) || string.IsNullOrEmpty(cufpdmhm.InvNum)) {
+                        var currentFpdmhm = GetCurFpInfoProcessor.GetCurrentFPDMHM(Convert.ToInt32(status.Fplx));
+                        if (string.IsNullOrEmpty(currentFpdmhm.InvTypeCode) || string.IsNullOrEmpty(currentFpdmhm.InvNum)) {
                             logger.Info("预览当前代码号码失败，未能弹出打印预警提示");
                             return;
                         }
-                        UICaller.Invoke(new UICaller.UpdateUIMethod(() =>
+                        UICaller.Invoke(() =>
                         {
-                            var frm = new InviocePrintWarning(status.Fplx, cufpdmhm);
-                            frm.ShowDialog();
-                        }));
+                            var warning = new InviocePrintWarning(status.Fplx, currentFpdmhm);
+                            warning.ShowDialog();
+                        });
                         status.IsInoiceOpened = true;
                         DataRepair.SaveInvoiceStatus(status);
                     }
@@ -866,8 +862,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
         private void IsZDYT() {
             var machs = new List<Taxmech>();
-            var ht = SelectedBiStation.Taxmeches;
-            if (ht != null) machs.AddRange(ht);
+            var stationTaxmeches = SelectedBiStation.Taxmeches;
+            if (stationTaxmeches != null) machs.AddRange(stationTaxmeches);
 
             if (isZalvolia)
             {
@@ -983,7 +979,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             IndicateStopService();
             // The stop work runs on a worker thread. The stop hook and the UI reset run only if it
             // did not fault, so a failed stop leaves the service controls as they are.
-            Task t = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 DoStopService();
             })
@@ -1010,7 +1006,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             // before the services are shut down.
             foreach (Taxmech tech in SelectedTaxmeches)
             {
-                PrivateApi.SendMechStatus(20, tech.Mechcode);
+                PrivateApi.SendMechStatus(PrivateApi.UNCONNECTED, tech.Mechcode);
             }
             ServiceEnd();
             main.RepairEnable = false;

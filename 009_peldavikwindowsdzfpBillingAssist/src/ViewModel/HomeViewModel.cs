@@ -58,10 +58,10 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         InvoiceHomeView invoiceHome = new InvoiceHomeView();
         SettingHomeView settingHomeView = new SettingHomeView();
         AuthHomeView authHomeView = new AuthHomeView();
-        peldavik.windows.dzfp.BillingAssistant.Views.Components.AuthenticationView authcaView = new peldavik.windows.dzfp.BillingAssistant.Views.Components.AuthenticationView();
+        peldavik.windows.dzfp.BillingAssistant.Views.Components.AuthenticationView authenticationView = new peldavik.windows.dzfp.BillingAssistant.Views.Components.AuthenticationView();
         Views.Components.InvoiceHis invoiceHis = new Views.Components.InvoiceHis();
         peldavik.windows.dzfp.BillingAssistant.Views.Components.InvoiceApply invoiceApply = new peldavik.windows.dzfp.BillingAssistant.Views.Components.InvoiceApply() ;
-        PrintLogView PrintLog = new PrintLogView();
+        PrintLogView printLogView = new PrintLogView();
         StockView stockView = new StockView();
 
 
@@ -72,45 +72,45 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
 
 
-        FrameworkElement _currnetPage;
+        FrameworkElement _currentPage;
         public FrameworkElement CurrentPage {
-            get => _currnetPage;
+            get => _currentPage;
             set
             {
-                _currnetPage = value;
+                _currentPage = value;
                 RaisePropertyChanged(() => CurrentPage);
             }
         }
 
-        FrameworkElement _currnetInvoicePage;
+        FrameworkElement _currentInvoicePage;
         public FrameworkElement CurrentInvoicePage
         {
-            get => _currnetInvoicePage;
+            get => _currentInvoicePage;
             set
             {
-                _currnetInvoicePage = value;
+                _currentInvoicePage = value;
                 RaisePropertyChanged(() => CurrentInvoicePage);
             }
         }
 
-        FrameworkElement _currnetSettingPage;
+        FrameworkElement _currentSettingPage;
         public FrameworkElement CurrentSettingPage
         {
-            get => _currnetSettingPage;
+            get => _currentSettingPage;
             set
             {
-                _currnetSettingPage = value;
+                _currentSettingPage = value;
                 RaisePropertyChanged(() => CurrentSettingPage);
             }
         }
 
-        FrameworkElement _currnetAuthPage;
+        FrameworkElement _currentAuthPage;
         public FrameworkElement CurrentAuthPage
         {
-            get => _currnetAuthPage;
+            get => _currentAuthPage;
             set
             {
-                _currnetAuthPage = value;
+                _currentAuthPage = value;
                 RaisePropertyChanged(() => CurrentAuthPage);
             }
         }
@@ -192,7 +192,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         {
             if (type == "Auth")
             {
-                CurrentAuthPage = authcaView;
+                CurrentAuthPage = authenticationView;
             }
             // Any type other than "Auth" keeps the current page but still rebinds its DataContext
             // to cardSetting.
@@ -213,7 +213,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     CurrentInvoicePage = stockView;
                     break;
                 case "PrintLog":
-                    CurrentInvoicePage = PrintLog;
+                    CurrentInvoicePage = printLogView;
                     return;
             }
             //修复框架bug,延长绑定时间
@@ -378,8 +378,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     ProgressVis = true;
                     // The value must parse as a number in the current culture, otherwise
                     // double.Parse throws on the UI thread.
-                    var newpercent = double.Parse(percent) ;
-                    ProgressValue = newpercent;
+                    ProgressValue = double.Parse(percent);
                 }));
             }
         }
@@ -440,7 +439,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         private void InitTbi(Window window)
         {
             //最小化状态双击打开旧窗口
-            var icon_cmd = new RelayCommand(() =>
+            var showWindowCommand = new RelayCommand(() =>
             {
                 window.WindowState = WindowState.Normal;
                 window.Show();
@@ -499,8 +498,8 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 ToolTipText = $"云帆开票助手",
                 Icon = Properties.Resources.LOGO,
                 ContextMenu = contextMenu,
-                LeftClickCommand = icon_cmd,
-                DoubleClickCommand = icon_cmd
+                LeftClickCommand = showWindowCommand,
+                DoubleClickCommand = showWindowCommand
             };
             // Subscribing here, rather than in the constructor, means pop-up messages raised
             // before the tray exists reach no handler in this class.
@@ -605,8 +604,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
                 try
                 {
-                    // This reads the tray icon's visibility, but the value is not used.
-                    var show = _tbi.Visibility;
                     _tbi.ShowBalloonTip(title, msg, BalloonIcon.Info);
                 }
                 catch (Exception ex)
@@ -643,7 +640,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             // user is notified instead of being queued.
             Messenger.Default.Register<peldavik.windows.dzfp.Contract.Models.InvoiceApply>(this, "PrintList", (apply) =>
             {
-                var test = apply;
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     object lockedObj = ReceiveMsgFactory.lockPrintjob;//此类在业务类库中
@@ -656,19 +652,19 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
                             BatchPrintView batchPrintView = new BatchPrintView();
 
-                            (batchPrintView.DataContext as BatchPrintViewModel).PrintPaperList(test);
+                            (batchPrintView.DataContext as BatchPrintViewModel).PrintPaperList(apply);
 
                             DialogHost.ShowHost(batchPrintView, "Root");
                         }
                         else
                         {
                             var tipMsg = "存在其他打印任务，本次打印取消";
-                            logger.Info(test.Fpqqlsh + ":" + tipMsg);
+                            logger.Info(apply.Fpqqlsh + ":" + tipMsg);
                             NoticeEventClass.ShowPopMsg(tipMsg, "提示");
                         }
                         // This log line is written even when the print was skipped because the
                         // lock was busy.
-                        logger.Info("发票批量完成。流水号：{0}", test.Fpqqlsh);
+                        logger.Info("发票批量完成。流水号：{0}", apply.Fpqqlsh);
                     }
                     catch (Exception ex)
                     {
@@ -750,7 +746,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             CurrentInvoicePage.DataContext = cardSetting;
             CurrentSettingPage = invoiceGroup;
             CurrentSettingPage.DataContext = cardSetting;
-            CurrentAuthPage = authcaView;
+            CurrentAuthPage = authenticationView;
             CurrentAuthPage.DataContext = cardSetting;
         }
 
@@ -912,8 +908,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
         public ICommand CloseCommand => new RelayCommand<Object>((obj) =>
         {
             HomeView window = obj as HomeView;
-            var opts = new string[] { "退出", "隐藏" };
-
             // When the question returns false the window is only hidden and the application keeps
             // running in the tray.
             if (!DialogHelper.ShowQuestion("您确定要退出还是隐藏到任务栏？", "提示", true))
@@ -957,7 +951,6 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
             Window window = obj as Window;
 
 
-            var currentThreadId = Thread.CurrentThread.ManagedThreadId;
             // Loading runs on a worker thread so the window stays responsive. Tray setup is posted
             // to the dispatcher because it needs the window handle on the UI thread. Menus are
             // added through Dispatcher.Invoke inside InitMenu. StartService is reached only after
