@@ -10,7 +10,7 @@ namespace peldavik.windows.dzfp.Net.IM
         /// <summary>
         /// Fixed configuration returned by Default.
         /// </summary>
-        private static EnvironmentConfig _DEBUG_Config = new EnvironmentConfig { BaseUrl = "http://192.168.52.80/client", Path = "/bridge" };
+        private static EnvironmentConfig _defaultConfig = new EnvironmentConfig { BaseUrl = "http://192.168.52.80/client", Path = "/bridge" };
         public static EnvironmentConfig Create(string baseUrl)
         {
             string path = string.Empty;
@@ -66,7 +66,7 @@ namespace peldavik.windows.dzfp.Net.IM
 
         public static EnvironmentConfig Default()
         {
-            return _DEBUG_Config;
+            return _defaultConfig;
         }
     }
 }

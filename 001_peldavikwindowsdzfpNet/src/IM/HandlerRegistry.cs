@@ -12,11 +12,11 @@ namespace peldavik.windows.dzfp.Net.IM
     {
         private readonly Dictionary<string, Type> _handlers = new Dictionary<string, Type>();
         private readonly Dictionary<string, IMessageHandler> _handlerInstances = new Dictionary<string, IMessageHandler>();
-        public void Register<T, T2>() where T2 : IMessageHandler
+        public void Register<T, THandler>() where THandler : IMessageHandler
         {
             // Dictionary.Add throws if the same message type is registered twice, so remove it
             // first to replace it.
-            _handlers.Add(typeof(T).FullName, typeof(T2));
+            _handlers.Add(typeof(T).FullName, typeof(THandler));
         }
         public void RegisterInstance<T>(IMessageHandler handler)
         {

@@ -125,10 +125,10 @@ namespace peldavik.windows.dzfp.Net.IM
 
         private static void ProcessMsg(object[] args, RealtimeClient client)
         {
-            string cmdmsg;
+            string command;
             IAck ack;
-            GetRequestAndAck(args, out cmdmsg, out ack);
-            client.OnCommand(cmdmsg, ack);
+            GetRequestAndAck(args, out command, out ack);
+            client.OnCommand(command, ack);
         }
 
         public void Call(params object[] args)

@@ -38,26 +38,26 @@ namespace peldavik.windows.dzfp.Net.IM
             }
             string version = SharedContext.Instance.ClientVersion;
 
-            Quobject.SocketIoClientDotNet.Client.IO.Options op = new Quobject.SocketIoClientDotNet.Client.IO.Options();
-            op.Path = config.Path;
-            op.AutoConnect = false;
+            Quobject.SocketIoClientDotNet.Client.IO.Options options = new Quobject.SocketIoClientDotNet.Client.IO.Options();
+            options.Path = config.Path;
+            options.AutoConnect = false;
             // WebSocket only; a failure at that transport means no connection.
-            op.Transports = System.Collections.Immutable.ImmutableList.Create(Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME);
+            options.Transports = System.Collections.Immutable.ImmutableList.Create(Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME);
 
-            op.QueryString = querystring;
-            logger.Info("连接参数字符串:" + op.QueryString);
-            op.ReconnectionDelay = 2000;
-            op.ReconnectionAttempts = int.MaxValue - 10;
-            op.Timeout = 3000;
-            op.Reconnection = true;
+            options.QueryString = querystring;
+            logger.Info("连接参数字符串:" + options.QueryString);
+            options.ReconnectionDelay = 2000;
+            options.ReconnectionAttempts = int.MaxValue - 10;
+            options.Timeout = 3000;
+            options.Reconnection = true;
             logger.Info("开始创建实时通道");
             if (config.BaseUrl.ToLower().StartsWith("https"))
             {
                 logger.Trace("[HTTPS] 设置安全性连接.");
-                op.Secure = true;
+                options.Secure = true;
             }
 
-            this.InstantSocket = Quobject.SocketIoClientDotNet.Client.IO.Socket(config.BaseUrl, op);
+            this.InstantSocket = Quobject.SocketIoClientDotNet.Client.IO.Socket(config.BaseUrl, options);
             this.InstantSocket.On(Socket.EVENT_CONNECT, () =>
             {
                 logger.Trace(config.BaseUrl + "销项[EVENT_CONNECT] 消息通道已经连接成功" + querystring);
@@ -115,8 +115,8 @@ namespace peldavik.windows.dzfp.Net.IM
                 
                 logger.Trace(string.Format("销项 {1} [EVENT_ERROR] 消息通道连接失败: {0}", data, config.BaseUrl));
             });
-            var l = new MessageListener(this, isCacheQueue);
-            this.InstantSocket.On(messageType, l);
+            var listener = new MessageListener(this, isCacheQueue);
+            this.InstantSocket.On(messageType, listener);
 
             this.InstantSocket.Connect();
 

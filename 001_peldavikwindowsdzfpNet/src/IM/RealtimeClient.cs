@@ -28,7 +28,7 @@ namespace peldavik.windows.dzfp.Net.IM
         /// A second, independent client. It shares no socket, handler or IsConnected state with
         /// Instance.
         /// </summary>
-        public static RealtimeClient OutPutInstance { get { return Nested.OutPutinstance; } }
+        public static RealtimeClient OutPutInstance { get { return Nested.outPutInstance; } }
 
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace peldavik.windows.dzfp.Net.IM
         class Nested
         {
             internal static readonly RealtimeClient instance = new RealtimeClient();
-            internal static readonly RealtimeClient OutPutinstance = new RealtimeClient();
+            internal static readonly RealtimeClient outPutInstance = new RealtimeClient();
         }
 
         /// <summary>
@@ -124,30 +124,30 @@ namespace peldavik.windows.dzfp.Net.IM
                 InstantSocket = null;
             }
 
-            var ClientVersion = com.peldavik.fp.BreakLib.Client.SharedContext.Instance.ClientVersion;
+            var clientVersion = com.peldavik.fp.BreakLib.Client.SharedContext.Instance.ClientVersion;
 
-            var op = new Quobject.SocketIoClientDotNet.Client.IO.Options();
+            var options = new Quobject.SocketIoClientDotNet.Client.IO.Options();
 
-            op.Path = config.Path;
+            options.Path = config.Path;
 
             //手动连接，方便重连
-            op.AutoConnect = false;
+            options.AutoConnect = false;
             //websocket连接
-            op.Transports = System.Collections.Immutable.ImmutableList.Create(Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME);
-            op.QueryString = String.Format("token={0}&nsrsbh={1}&skpbh={2}&version={3}",token,nsrsbh,skpbh, ProgramHelper.GetPublishedVersion()?.ToString());
+            options.Transports = System.Collections.Immutable.ImmutableList.Create(Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME);
+            options.QueryString = String.Format("token={0}&nsrsbh={1}&skpbh={2}&version={3}",token,nsrsbh,skpbh, ProgramHelper.GetPublishedVersion()?.ToString());
             // Up to 10 reconnect attempts with a 3000 ms timeout. ReconnectionDelay is not set
             // here, unlike in OutPutConnect, so the library default applies.
-            op.ReconnectionAttempts = 10;
-            op.Timeout = 3000;
-            op.Reconnection = true;
+            options.ReconnectionAttempts = 10;
+            options.Timeout = 3000;
+            options.Reconnection = true;
             logger.Info("开始创建实时通道");
             if (config.BaseUrl.ToLower().StartsWith("https"))
             {
                 logger.Trace("[HTTPS] 设置安全性连接.");
-                op.Secure = true;
+                options.Secure = true;
             }
             //创建普通消息
-            InstantSocket = Quobject.SocketIoClientDotNet.Client.IO.Socket(config.BaseUrl, op);
+            InstantSocket = Quobject.SocketIoClientDotNet.Client.IO.Socket(config.BaseUrl, options);
 
             #region 消息通信事件监听
             /// <summary>
@@ -162,12 +162,12 @@ namespace peldavik.windows.dzfp.Net.IM
 
                 // OnConnected runs on a new thread so subscribers do not hold up the socket
                 // callback. Subscribers therefore run off the socket thread.
-                var th = new Thread(() =>
+                var thread = new Thread(() =>
                 {
                     if (OnConnected != null)
                         OnConnected();
                 });
-                th.Start();
+                thread.Start();
             });
 
 
@@ -191,12 +191,12 @@ namespace peldavik.windows.dzfp.Net.IM
                 logger.Trace(String.Format("{0}[EVENT_RECONNECT] 消息通道再次连接成功！", config.BaseUrl));
 
                 // OnReConnected also runs on its own thread, for the same reason as OnConnected.
-                var th = new Thread(() =>
+                var thread = new Thread(() =>
                 {
                     if (OnReConnected != null)
                         OnReConnected();
                 });
-                th.Start();
+                thread.Start();
             });
 
             /// <summary>
@@ -271,40 +271,40 @@ namespace peldavik.windows.dzfp.Net.IM
         {
             // Each call adds one more socket and closes none. Call StopAllSocket before connecting
             // again, or old sockets keep delivering output-message.
-            var ClientVersion = com.peldavik.fp.BreakLib.Client.SharedContext.Instance.ClientVersion;
+            var clientVersion = com.peldavik.fp.BreakLib.Client.SharedContext.Instance.ClientVersion;
 
-            var op = new Quobject.SocketIoClientDotNet.Client.IO.Options();
+            var options = new Quobject.SocketIoClientDotNet.Client.IO.Options();
 
-            op.Path = config.Path;
+            options.Path = config.Path;
 
             //手动连接，方便重连
-            op.AutoConnect = false;
+            options.AutoConnect = false;
             //websocket连接
-            op.Transports = System.Collections.Immutable.ImmutableList.Create(Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME);
-            op.QueryString = String.Format("token={0}&nsrsbh={1}&skpbh={2}&version={3}", token, nsrsbh, skpbh, ProgramHelper.GetPublishedVersion()?.ToString());
+            options.Transports = System.Collections.Immutable.ImmutableList.Create(Quobject.EngineIoClientDotNet.Client.Transports.WebSocket.NAME);
+            options.QueryString = String.Format("token={0}&nsrsbh={1}&skpbh={2}&version={3}", token, nsrsbh, skpbh, ProgramHelper.GetPublishedVersion()?.ToString());
             // 2000 ms between attempts, at most 10 attempts.
-            op.ReconnectionDelay = 2000;
-            op.ReconnectionAttempts = 10;
-            op.Timeout = 3000;
-            op.Reconnection = true;
+            options.ReconnectionDelay = 2000;
+            options.ReconnectionAttempts = 10;
+            options.Timeout = 3000;
+            options.Reconnection = true;
 
             logger.Info("开始创建实时通道");
             if (config.BaseUrl.ToLower().StartsWith("https"))
             {
                 logger.Trace("[HTTPS] 设置安全性连接.");
-                op.Secure = true;
+                options.Secure = true;
             }
             // This socket is kept out of InstantSocket, so Send never uses it.
-            var OutPutInstantSocket = Quobject.SocketIoClientDotNet.Client.IO.Socket(config.BaseUrl, op);
+            var outPutSocket = Quobject.SocketIoClientDotNet.Client.IO.Socket(config.BaseUrl, options);
 
             // Kept here so StopAllSocket can close it later.
-            OutPutSocketsList.Add(OutPutInstantSocket);
+            OutPutSocketsList.Add(outPutSocket);
 
             #region 消息通信事件监听
             /// <summary>
             /// 连接成功
             /// </summary>
-            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT, () =>
+            outPutSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT, () =>
             {
                 var message = InstantSocket;
                 // Output-socket events only log. IsConnected, OnConnected and OnReConnected
@@ -316,7 +316,7 @@ namespace peldavik.windows.dzfp.Net.IM
             /// <summary>
             ///  连接断开
             /// </summary>
-            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_DISCONNECT, () =>
+            outPutSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_DISCONNECT, () =>
             {
                 logger.Trace(String.Format("{0}[EVENT_DISCONNECT] 消息通道已经断开！", config.BaseUrl));
             });
@@ -324,7 +324,7 @@ namespace peldavik.windows.dzfp.Net.IM
             /// <summary>
             ///  连接再次成功时
             /// </summary>
-            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECT, (attemptNumber) =>
+            outPutSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECT, (attemptNumber) =>
             {
                 logger.Trace(String.Format("{0}[EVENT_RECONNECT] 消息通道再次连接成功！", config.BaseUrl));
             });
@@ -332,7 +332,7 @@ namespace peldavik.windows.dzfp.Net.IM
             /// <summary>
             ///  连接重连中
             /// </summary>
-            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECTING, (attemptNumber) =>
+            outPutSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECTING, (attemptNumber) =>
             {
                 logger.Info("[EVENT_RECONNECTING] 消息通道正在重新连接...");
 
@@ -340,7 +340,7 @@ namespace peldavik.windows.dzfp.Net.IM
             /// <summary>
             ///  连接重连试图时
             /// </summary>
-            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECT_ATTEMPT, (attemptNumber) =>
+            outPutSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_RECONNECT_ATTEMPT, (attemptNumber) =>
             {
                 logger.Trace("[EVENT_RECONNECT_ATTEMPT] 消息通道尝试重新连接");
             });
@@ -348,14 +348,14 @@ namespace peldavik.windows.dzfp.Net.IM
             /// <summary>
             ///  处理失败时
             /// </summary>
-            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT_ERROR, (data) =>
+            outPutSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT_ERROR, (data) =>
             {
                 logger.Trace(String.Format("销项[EVENT_CONNECT_ERROR] 消息通道连接失败: {0}", data));
             });
             /// <summary>
             ///  处理出错时OnErrorHappen
             /// </summary>
-            OutPutInstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_ERROR, (data) =>
+            outPutSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_ERROR, (data) =>
             {
                 logger.Trace(String.Format("销项 {1} [EVENT_ERROR] 消息通道连接失败: {0}", data, config.BaseUrl));
             });
@@ -363,10 +363,10 @@ namespace peldavik.windows.dzfp.Net.IM
             /// <summary>
             /// 处理MQ过来的消息
             /// </summary>
-            OutPutInstantSocket.On("output-message", new MessageListener(this));
+            outPutSocket.On("output-message", new MessageListener(this));
             #endregion
 
-            OutPutInstantSocket.Connect();
+            outPutSocket.Connect();
         }
 
         /// <summary>
@@ -414,16 +414,16 @@ namespace peldavik.windows.dzfp.Net.IM
                 _OnCommandReceived.BeginInvoke(cmdMsg, ack, this.EndAsyncEvent, this);
             }
         }
-        private void EndAsyncEvent(IAsyncResult iar)
+        private void EndAsyncEvent(IAsyncResult asyncResult)
         {
             // A delegate's BeginInvoke returns a Remoting AsyncResult, so this cast holds for
             // results from OnCommand.
-            var ar = (System.Runtime.Remoting.Messaging.AsyncResult)iar;
-            var invokedMethod = (MessageReceivedHandler)ar.AsyncDelegate;
+            var remotingResult = (System.Runtime.Remoting.Messaging.AsyncResult)asyncResult;
+            var invokedMethod = (MessageReceivedHandler)remotingResult.AsyncDelegate;
             try
             {
                 // EndInvoke rethrows any handler exception. Only its stack trace is logged.
-                invokedMethod.EndInvoke(iar);
+                invokedMethod.EndInvoke(asyncResult);
             }
             catch(Exception ex)
             {

@@ -104,7 +104,7 @@ namespace peldavik.windows.dzfp.Net.MQ
         /// </summary>
         private List<string> GetUris(string uristring)
         {
-            var list = new List<string>();
+            var hosts = new List<string>();
 
             var userInfo = string.Empty;
             var virtualhost = string.Empty;
@@ -116,24 +116,24 @@ namespace peldavik.windows.dzfp.Net.MQ
             var hostaddresses = uri.Substring(0, index).Split(',');
 
             var hostinfo = hostaddresses[0].Split('@');
-            list.Add(hostinfo[1]);
+            hosts.Add(hostinfo[1]);
             userInfo = hostinfo[0];
 
             if (hostaddresses.Length > 1)
             {
                 for (var i = 1; i < hostaddresses.Length; i++)
                 {
-                    list.Add(hostaddresses[i]);
+                    hosts.Add(hostaddresses[i]);
                 }
             }
 
-            var temp = new List<string>();
-            foreach (var host in list)
+            var uris = new List<string>();
+            foreach (var host in hosts)
             {
-                temp.Add($"{userInfo}@{host}/{virtualhost}");
+                uris.Add($"{userInfo}@{host}/{virtualhost}");
             }
 
-            return temp;
+            return uris;
         }
 
         #region Public Members
@@ -262,9 +262,9 @@ namespace peldavik.windows.dzfp.Net.MQ
                     throw new WhenConsumerExistExcepiotn("队列消费者重复");
                 }
             }
-            catch (WhenConsumerExistExcepiotn ex1)
+            catch (WhenConsumerExistExcepiotn ex)
             {
-                throw ex1;
+                throw ex;
             }
             catch (Exception ex)
             {

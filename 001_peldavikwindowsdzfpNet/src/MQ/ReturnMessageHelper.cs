@@ -104,9 +104,9 @@ namespace peldavik.windows.dzfp.Net.MQ
                     headers?.TryGetValue("fpqqlsh", out fpqqlsh);
                     returnMsg.Fpqqlsh = fpqqlsh?.ToString();
 
-                    var retutHttpMsg = JsonConvert.SerializeObject(this.ConvertToBase64MqMessage(mqMessage));
+                    var returnHttpMsg = JsonConvert.SerializeObject(this.ConvertToBase64MqMessage(mqMessage));
                     
-                    returnMsg.MqMessage = retutHttpMsg;
+                    returnMsg.MqMessage = returnHttpMsg;
                     returnMsg.Status = "待回传";
                     returnMsg.Ts = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
@@ -119,7 +119,7 @@ namespace peldavik.windows.dzfp.Net.MQ
                     
                     // Re-encodes the body through Encoding.Default and back through GBK. The text
                     // only comes through unchanged when the system code page matches GBK.
-                    byte[] bytes = Encoding.Default.GetBytes(retutHttpMsg);
+                    byte[] bytes = Encoding.Default.GetBytes(returnHttpMsg);
                     string str = Encoding.GetEncoding("GBK").GetString(bytes);
                     httpReq.AddParameter("application/json", str, ParameterType.RequestBody);
                     // Up to 3 attempts. A nonzero result is treated as failure.
@@ -149,8 +149,8 @@ namespace peldavik.windows.dzfp.Net.MQ
                     _channel.QueueDeclare(_invoiceClientQueue, true, false, false, null);
 
                     // The routing key is "{Nsrsbh}_KEY", bound to the shared invoice-client-queue.
-                    var routKey = AppConfigHelper.GetInstance().Setting.Nsrsbh + "_KEY";
-                    _channel.QueueBind(_invoiceClientQueue, AppConfigHelper.GetInstance().Exchange, routKey, null);
+                    var routingKey = AppConfigHelper.GetInstance().Setting.Nsrsbh + "_KEY";
+                    _channel.QueueBind(_invoiceClientQueue, AppConfigHelper.GetInstance().Exchange, routingKey, null);
 
                     var body = Encoding.GetEncoding("GBK").GetBytes(JsonConvert.SerializeObject(mqMessage));
                     var properties = _channel.CreateBasicProperties();
@@ -179,7 +179,7 @@ namespace peldavik.windows.dzfp.Net.MQ
 
                     _channel.BasicPublish(
                     AppConfigHelper.GetInstance().Exchange,
-                    routKey,
+                    routingKey,
                     properties,
                     body);
                 }

@@ -41,10 +41,10 @@ namespace peldavik.windows.dzfp.Net.PipeLine
         }
 
 
-        public string SendMsg(string sedmessage)
+        public string SendMsg(string text)
         {
-            var message = encoding.GetBytes(sedmessage);
-            _pipe.Write(message, 0, message.Length);
+            var bytes = encoding.GetBytes(text);
+            _pipe.Write(bytes, 0, bytes.Length);
             _pipe.Flush();
             _pipe.WaitForPipeDrain();
 

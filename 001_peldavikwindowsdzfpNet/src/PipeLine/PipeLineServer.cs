@@ -11,7 +11,7 @@ namespace peldavik.windows.dzfp.Net.PipeLine
     /// </summary>
     public class PipeLineServer
     {
-        public delegate void Receivedmsg(string s);
+        public delegate void Receivedmsg(string message);
 
         public event Receivedmsg ReceivedMsg;
 
@@ -58,7 +58,7 @@ namespace peldavik.windows.dzfp.Net.PipeLine
         {
             while (true)
             {
-                var Buffer = new byte[PipeInBufferSize];
+                var buffer = new byte[PipeInBufferSize];
                 var received = new MemoryStream();
                 int count;
 
@@ -66,16 +66,16 @@ namespace peldavik.windows.dzfp.Net.PipeLine
                 // until it is complete, and decoded whole.
                 do
                 {
-                    count = pipeServer.Read(Buffer, 0, PipeInBufferSize); // waits for context
-                    received.Write(Buffer, 0, count);
+                    count = pipeServer.Read(buffer, 0, PipeInBufferSize); // waits for context
+                    received.Write(buffer, 0, count);
                 } while (count > 0 && !pipeServer.IsMessageComplete);
 
                 if (received.Length > 0)
                 {
-                    var revMsg = encoding.GetString(received.ToArray());
+                    var text = encoding.GetString(received.ToArray());
                     // Raised on the reading thread. A null event with no subscribers throws here
                     // and ends the loop.
-                    ReceivedMsg(revMsg);
+                    ReceivedMsg(text);
                 }
                 else if (!pipeServer.IsConnected)
                 {

@@ -28,13 +28,13 @@ namespace peldavik.windows.dzfp.Net.Rest
         {
             ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate);
             string domainUrl;
-            string text = urlhost;
-            if (string.IsNullOrEmpty(text))
+            string baseUrl = urlhost;
+            if (string.IsNullOrEmpty(baseUrl))
             {
                 NetHelper.GetDomainPort(request.Resource, out domainUrl);
-                text = domainUrl;
+                baseUrl = domainUrl;
             }
-            IRestResponse restResponse = new RestClient(text).Execute(request);
+            IRestResponse restResponse = new RestClient(baseUrl).Execute(request);
             if (restResponse == null || NetHelper.IsBadResponse(restResponse))
             {
                 NetHelper.logger.Info("IsBadResponse完整日志:" + JsonConvert.SerializeObject(restResponse));
@@ -242,10 +242,10 @@ namespace peldavik.windows.dzfp.Net.Rest
 
         private static void LogResponseError(IRestResponse response)
         {
-            string text = string.Format("StatusCode: {0}, StatusDescription:{1}", response.StatusCode, response.StatusDescription);
-            text = text + Environment.NewLine + string.Format("URL: {0}", response.ResponseUri);
-            text = text + Environment.NewLine + "错误内容: " + response.Content;
-            NetHelper.logger.Error(text);
+            string message = string.Format("StatusCode: {0}, StatusDescription:{1}", response.StatusCode, response.StatusDescription);
+            message = message + Environment.NewLine + string.Format("URL: {0}", response.ResponseUri);
+            message = message + Environment.NewLine + "错误内容: " + response.Content;
+            NetHelper.logger.Error(message);
         }
         static bool RemoteCertificateValidate(
                object sender, X509Certificate cert,
@@ -285,29 +285,29 @@ namespace peldavik.windows.dzfp.Net.Rest
             {
                 if (request.Resource.Contains("privateApi") || request.Resource.Contains("privateapi"))
                 {
-                    bool flag = false;
+                    bool hasTenantId = false;
                     foreach (Parameter parameter in request.Parameters)
                     {
                         if (parameter.Name == "tenantId")
                         {
-                            flag = true;
+                            hasTenantId = true;
                         }
                     }
-                    if (!flag)
+                    if (!hasTenantId)
                     {
                         request.AddHeader("tenantId", AppConfigHelper.GetInstance().Corpid);
                     }
                 }
             }
             string domainUrl;
-            string text = urlhost;
-            if (string.IsNullOrEmpty(text))
+            string baseUrl = urlhost;
+            if (string.IsNullOrEmpty(baseUrl))
             {
                 NetHelper.GetDomainPort(request.Resource, out domainUrl);
-                text = domainUrl;
+                baseUrl = domainUrl;
             }
-            NetHelper.logger.Info("请求调用" + text + request.Resource);
-            IRestResponse restResponse = new RestClient(text).Execute(request);
+            NetHelper.logger.Info("请求调用" + baseUrl + request.Resource);
+            IRestResponse restResponse = new RestClient(baseUrl).Execute(request);
             NetHelper.logger.Info("开票服务器返回数据" + restResponse.Content);
             if (restResponse == null || NetHelper.IsBadResponse(restResponse))
             {
@@ -348,14 +348,14 @@ namespace peldavik.windows.dzfp.Net.Rest
             ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(NetHelper.RemoteCertificateValidate);
             TLSVersionHelper.SetTlsVersion();
             string domainUrl;
-            string text = urlhost;
-            if (string.IsNullOrEmpty(text))
+            string baseUrl = urlhost;
+            if (string.IsNullOrEmpty(baseUrl))
             {
                 NetHelper.GetDomainPort(request.Resource, out domainUrl);
-                text = domainUrl;
+                baseUrl = domainUrl;
             }
-            NetHelper.logger.Info("请求调用" + text + request.Resource);
-            IRestResponse restResponse = new RestClient(text).Execute(request);
+            NetHelper.logger.Info("请求调用" + baseUrl + request.Resource);
+            IRestResponse restResponse = new RestClient(baseUrl).Execute(request);
             NetHelper.logger.Info("开票服务器返回数据" + restResponse.Content);
             if (restResponse == null || NetHelper.IsBadResponse(restResponse))
             {
@@ -540,16 +540,16 @@ namespace peldavik.windows.dzfp.Net.Rest
             return NetHelper.Request<T>("https://invoice.example", port, request, out returnStruct);
         }
 
-        public static int Request<T>(RestRequest request, out T obj, int nTryCount)
+        public static int Request<T>(RestRequest request, out T returnStruct, int nTryCount)
         {
-            obj = default(T);
+            returnStruct = default(T);
             int i = 0;
             while (i < nTryCount)
             {
-                int num = NetHelper.Request<T>(request, out obj);
-                if (num == 0)
+                int code = NetHelper.Request<T>(request, out returnStruct);
+                if (code == 0)
                 {
-                    return num;
+                    return code;
                 }
                 i++;
             }

@@ -25,29 +25,29 @@ namespace peldavik.windows.dzfp.Net.Rest
         }
         private static bool VersionCheck(out string path)
         {
-            var devicename = Hxzt.YYDeviceInfo.GetDeviceName();
-            string dllversion;
+            var deviceName = Hxzt.YYDeviceInfo.GetDeviceName();
+            string dllVersion;
             var type = equipmentType.航信;
             RequestBody requestBody = new RequestBody();
-            if (devicename.Equals("HX", StringComparison.InvariantCultureIgnoreCase))
+            if (deviceName.Equals("HX", StringComparison.InvariantCultureIgnoreCase))
             {
                 type = equipmentType.航信;
-                dllversion = FileHelper.GetFileVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "YYTC.dll");
+                dllVersion = FileHelper.GetFileVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "YYTC.dll");
                 requestBody.nsrsbh = Hxzt.HX.CreateInstance(null).TaxCode;
             }
             else
             {
                 type = equipmentType.博纳;
-                dllversion = FileHelper.GetFileVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "EVNOLIO.dll");
+                dllVersion = FileHelper.GetFileVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "EVNOLIO.dll");
                 requestBody.nsrsbh = Hxzt.BW.CreateInstance(null).Nsrsbh;
             }
 
-            if (string.IsNullOrEmpty(dllversion))
+            if (string.IsNullOrEmpty(dllVersion))
             {
-                dllversion = "0.0.0.0";
+                dllVersion = "0.0.0.0";
             }
             requestBody.clientVersion = ProgramHelper.GetPublishedVersion().ToString();
-            requestBody.dllVersion = dllversion;
+            requestBody.dllVersion = dllVersion;
             requestBody.type = ((int)type).ToString();
             var body = JsonConvert.SerializeObject(requestBody);
             //httpReq
@@ -63,8 +63,8 @@ namespace peldavik.windows.dzfp.Net.Rest
             }
             if (datas != null && datas != "")
             {
-                var dic = JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string,object>>(datas);
-                dic.TryGetValue("needUpdate",out object needUpdate);
+                var response = JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string,object>>(datas);
+                response.TryGetValue("needUpdate",out object needUpdate);
                 if (string.IsNullOrEmpty(needUpdate?.ToString()))
                 {
                     path = null;
@@ -74,10 +74,10 @@ namespace peldavik.windows.dzfp.Net.Rest
                 if (needUpdate.ToString() == "Y")
                 {
                     logger.Info("需要更新开票dll");
-                    dic.TryGetValue("path", out object pathget);
-                    if (!string.IsNullOrEmpty(pathget?.ToString()))
+                    response.TryGetValue("path", out object pathValue);
+                    if (!string.IsNullOrEmpty(pathValue?.ToString()))
                     {
-                        path = pathget.ToString();
+                        path = pathValue.ToString();
                         logger.Info("下载更新开票dll的地址为" + path);
                         return true;
                     }
@@ -89,7 +89,7 @@ namespace peldavik.windows.dzfp.Net.Rest
                 if (needUpdate.ToString() == "N")
                 {
                     logger.Info("服务器没有更新版本");
-                    if (dllversion == "0.0.0.0" && needUpdate.ToString() == "N")//354需求，兼容以前的版本
+                    if (dllVersion == "0.0.0.0" && needUpdate.ToString() == "N")//354需求，兼容以前的版本
                     {
                         DialogHelper.ShowOK("需要更新的dll未提交到服务器", "提示");
                         path = null;
@@ -134,22 +134,22 @@ namespace peldavik.windows.dzfp.Net.Rest
             return true;
         }
 
-        private static int DownloadDll(string dllName,string dwnpath)
+        private static int DownloadDll(string dllName,string downloadPath)
         {
             byte[] datas;
          
-            int num = NetHelper.RepeatExecute(new RestRequest(dwnpath, Method.GET), out datas, 3);
-            if (num != 0)
+            int result = NetHelper.RepeatExecute(new RestRequest(downloadPath, Method.GET), out datas, 3);
+            if (result != 0)
             {
                 DialogHelper.ShowOK("下载新版本开票dll失败", "提示");
                 logger.Error("获取开票dll失败：DownloadDll ret != 0");
-                return num;
+                return result;
             }
-            if (num == 0 && datas != null)
+            if (result == 0 && datas != null)
             {
                 return FileHelper.Bytes2File(datas, dllName);
             }
-            return num;
+            return result;
         }
     }
 }

@@ -69,9 +69,9 @@ namespace peldavik.windows.dzfp.Net.MQ.Connector
                     headers?.TryGetValue("fpqqlsh", out fpqqlsh);
                     returnMsg.Fpqqlsh = fpqqlsh?.ToString();
 
-                    var retutHttpMsg = JsonConvert.SerializeObject(this.ConvertToBase64MqMessage(mqMessage));
+                    var returnHttpMsg = JsonConvert.SerializeObject(this.ConvertToBase64MqMessage(mqMessage));
 
-                    returnMsg.MqMessage = retutHttpMsg;
+                    returnMsg.MqMessage = returnHttpMsg;
                     returnMsg.Status = "待回传";
                     returnMsg.Ts = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
@@ -80,7 +80,7 @@ namespace peldavik.windows.dzfp.Net.MQ.Connector
                     var httpReq = new RestRequest("clientmessage/privateapi/clientapp/v2/message", Method.POST);
                     httpReq.AddHeader("sign", SignUtils.Sign(default(IDictionary<string, string>)));
                     // GBK round trip through the system code page, as in the reply path.
-                    byte[] bytes = Encoding.Default.GetBytes(retutHttpMsg);
+                    byte[] bytes = Encoding.Default.GetBytes(returnHttpMsg);
                     string str = Encoding.GetEncoding("GBK").GetString(bytes);
                     httpReq.AddParameter("application/json", str, ParameterType.RequestBody);
 
@@ -102,9 +102,9 @@ namespace peldavik.windows.dzfp.Net.MQ.Connector
 
                     _channel.QueueDeclare(_invoiceClientQueue, true, false, false, null);
 
-                    var routKey = AppConfigHelper.GetInstance().Setting.Nsrsbh + "_KEY";
+                    var routingKey = AppConfigHelper.GetInstance().Setting.Nsrsbh + "_KEY";
 
-                    _channel.QueueBind(_invoiceClientQueue, AppConfigHelper.GetInstance().Exchange, routKey, null);
+                    _channel.QueueBind(_invoiceClientQueue, AppConfigHelper.GetInstance().Exchange, routingKey, null);
                     var body = Encoding.GetEncoding("GBK").GetBytes(JsonConvert.SerializeObject(mqMessage));
 
                     var properties = _channel.CreateBasicProperties();
@@ -135,7 +135,7 @@ namespace peldavik.windows.dzfp.Net.MQ.Connector
 
                     _channel.BasicPublish(
                     AppConfigHelper.GetInstance().Exchange,
-                    routKey,
+                    routingKey,
                     properties,
                     body);
                 }
@@ -158,10 +158,10 @@ namespace peldavik.windows.dzfp.Net.MQ.Connector
                 logger.Info("SendReturnMessage Protocol:" + protocol);
                 if (!string.IsNullOrEmpty(protocol) && "http".Equals(protocol.ToLower()))
                 {
-                    var retutHttpMsg = JsonConvert.SerializeObject(this.ConvertToBase64MqMessage(mqMessage));
+                    var returnHttpMsg = JsonConvert.SerializeObject(this.ConvertToBase64MqMessage(mqMessage));
                     var httpReq = new RestRequest("clientmessage/privateapi/clientapp/tax/print", Method.POST);
                     httpReq.AddHeader("sign", SignUtils.Sign(default(IDictionary<string, string>)));
-                    byte[] bytes = Encoding.Default.GetBytes(retutHttpMsg);
+                    byte[] bytes = Encoding.Default.GetBytes(returnHttpMsg);
                     string str = Encoding.GetEncoding("GBK").GetString(bytes);
                     httpReq.AddParameter("application/json", str, ParameterType.RequestBody);
 
