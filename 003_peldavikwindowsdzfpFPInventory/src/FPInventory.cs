@@ -115,25 +115,25 @@ namespace peldavik.windows.dzfp.FPInventory
             // The stock is read once before the loop and filtered per invoice type inside it, so
             // the device is not queried five times.
             var allInvVolumeApps = AbstractTaxDevice.GetTaxDevice().GetFpStock();
-            foreach (FPLX o in fplxes)
+            foreach (FPLX fplx in fplxes)
             {
                 Inventories inventories = new Inventories();
-                List<string> fpdmList = getInvoiceInventoryFromDB.GetFPDMList(tsqsrq, tzzrq, o);
-                List<InvoiceRangeItem> invoiceRangeItemListZX = getInvoiceInventoryFromDB.GetFPHMDuans(tsqsrq, tzzrq, false, o, fpdmList);
-                List<InvoiceRangeItem> invoiceRangeItemListZF = getInvoiceInventoryFromDB.GetFPHMDuans(tsqsrq, tzzrq, true, o, fpdmList);
+                List<string> fpdmList = getInvoiceInventoryFromDB.GetFPDMList(tsqsrq, tzzrq, fplx);
+                List<InvoiceRangeItem> invoiceRangeItemListZX = getInvoiceInventoryFromDB.GetFPHMDuans(tsqsrq, tzzrq, false, fplx, fpdmList);
+                List<InvoiceRangeItem> invoiceRangeItemListZF = getInvoiceInventoryFromDB.GetFPHMDuans(tsqsrq, tzzrq, true, fplx, fpdmList);
                 inventories.details = new List<InvoiceRangeItem>();
                 inventories.details.AddRange(invoiceRangeItemListZX);
                 inventories.details.AddRange(invoiceRangeItemListZF);
                 // Unused stock is added only when the invoice type has a stock name and the device
                 // reported at least one stock batch. Otherwise the details contain just the issued
                 // ranges.
-                if (GetInvoiceInventoryFromDB.FpstockInoiceType.TryGetValue((int)o, out string invoiceTypeName)&&allInvVolumeApps!=null&& allInvVolumeApps.Count>0) {
+                if (GetInvoiceInventoryFromDB.FpstockInoiceType.TryGetValue((int)fplx, out string invoiceTypeName)&&allInvVolumeApps!=null&& allInvVolumeApps.Count>0) {
 
                     var stockList = GetInvoiceInventoryFromDB.GetBQSY(allInvVolumeApps, invoiceTypeName);
                     inventories.details.AddRange(stockList);
                 }
                 inventories.pdr = context.pdr;
-                inventories.invoiceType = ((int)o).ToString();
+                inventories.invoiceType = ((int)fplx).ToString();
                 inventories.nsrsbh = context.nsrsbh;
                 inventories.taxMechCode = context.taxMechCode;
                 inventories.inventoryDateBegin = context.inventoryDateBegin;
@@ -152,12 +152,12 @@ namespace peldavik.windows.dzfp.FPInventory
             try
             {
                 YYDeviceInfo.GetDeviceName();
-                string strNSRSBH = AbstractTaxDevice.GetTaxDevice().Nsrsbh;
+                string deviceNsrsbh = AbstractTaxDevice.GetTaxDevice().Nsrsbh;
                 // The device must belong to the requested taxpayer. On a mismatch, a 9999 body is
                 // posted and nothing is read from the database.
-                if (strNSRSBH != context.nsrsbh)
+                if (deviceNsrsbh != context.nsrsbh)
                 {
-                    logger.Info("GetFPInventory 请求的纳税人识别号与插入的税盘不一致,当前税号为:" + strNSRSBH + ",请求税号为" + context.nsrsbh);
+                    logger.Info("GetFPInventory 请求的纳税人识别号与插入的税盘不一致,当前税号为:" + deviceNsrsbh + ",请求税号为" + context.nsrsbh);
                     returnBody.code = "9999";
                     returnBody.msg = "请求的纳税人识别号与插入的税盘不一致";
                     strbody = JsonConvert.SerializeObject(returnBody);
@@ -197,16 +197,16 @@ namespace peldavik.windows.dzfp.FPInventory
     {
         protected string DBFileName { get; set; }
         protected string Nsrsbh { get; set; }
-        protected string Spbm { get; set; }
+        protected string Skpbh { get; set; }
         protected NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
         protected GetInvoiceInventoryFromDB()
         {
-            string foldername = AppConfigHelper.GetInstance().Setting.SoftFolder;
-            DBFileName = DBHelper.FindDBFile(foldername);
+            string softFolder = AppConfigHelper.GetInstance().Setting.SoftFolder;
+            DBFileName = DBHelper.FindDBFile(softFolder);
 
             Nsrsbh = AbstractTaxDevice.GetTaxDevice().Nsrsbh;
-            Spbm = AbstractTaxDevice.GetTaxDevice().TaxDeviceID;
+            Skpbh = AbstractTaxDevice.GetTaxDevice().TaxDeviceID;
         }
 
         /// <summary>
@@ -300,15 +300,15 @@ namespace peldavik.windows.dzfp.FPInventory
 
         public static List<FPInventory.InvoiceRangeItem> GetBQSY(List<InvVolumeApp> invVolumeApps, string fplx)
         {
-            var cur = invVolumeApps.Where(p => p.FPLX == fplx);//取发票批次
+            var volumes = invVolumeApps.Where(p => p.FPLX == fplx);//取发票批次
             List<FPInventory.InvoiceRangeItem> invList = new List<FPInventory.InvoiceRangeItem>();
-            foreach (var app in cur)
+            foreach (var volume in volumes)
             {
 
                 FPInventory.InvoiceRangeItem invoiceRange = new FPInventory.InvoiceRangeItem();
-                invoiceRange.startNo = app.FPHMStart.PadLeft(8, '0');
-                invoiceRange.endNo = app.FPHMEnd.PadLeft(8, '0');
-                invoiceRange.amount = app.RemainNums;
+                invoiceRange.startNo = volume.FPHMStart.PadLeft(8, '0');
+                invoiceRange.endNo = volume.FPHMEnd.PadLeft(8, '0');
+                invoiceRange.amount = volume.RemainNums;
                 // Type 4 marks unused stock from the device, whereas issued ranges are 2 (normal)
                 // and 3 (voided). The amount is taken from RemainNums and not computed from the
                 // bounds, so getAmount must not be called on these items.
@@ -352,7 +352,7 @@ namespace peldavik.windows.dzfp.FPInventory
 
     public class GetInvoiceInventoryHX : GetInvoiceInventoryFromDB
     {
-        private DataTable GetDatatable(string sql, string nsrsbh, string spbh)
+        private DataTable GetDatatable(string sql, string nsrsbh, string skpbh)
         {
             // Returns null when the database file is missing. The callers then fail on dt.Rows
             // inside their try block and return what they have collected so far.
@@ -361,7 +361,7 @@ namespace peldavik.windows.dzfp.FPInventory
                 logger.Error("JDCTB.GetHX.DB NotExist: " + DBFileName);
                 return null;
             }
-            return ModelData.GetHxDatatable(sql, DBFileName, nsrsbh, spbh);
+            return ModelData.GetHxDatatable(sql, DBFileName, nsrsbh, skpbh);
         }
 
         public override List<string> GetFPDMList(string qsrq, string zzrq, peldavik.windows.dzfp.Contract.Models.FPLX fplx)
@@ -381,7 +381,7 @@ namespace peldavik.windows.dzfp.FPInventory
                 string selectSQL = string.Format(" select distinct(fpdm) from  xxfp where {0} kprq<='{1}' and fpzl like '{2}'  ;", new object[] { strqsrq, EscapeSqlText(zzrq), hxInvoiceType });
                 logger.Info("HXGetFPDMList selectSQL:" + selectSQL);
                 DataTable dt;
-                dt = GetDatatable(selectSQL, Nsrsbh, Spbm);
+                dt = GetDatatable(selectSQL, Nsrsbh, Skpbh);
                 foreach (DataRow item in dt.Rows)
                 {
 
@@ -425,7 +425,7 @@ namespace peldavik.windows.dzfp.FPInventory
                     // zfbz column in the filter.
                     string selectSQL = string.Format(" select fphm from  xxfp where {0} kprq<='{1}' and fpzl like '{2}' and fpdm like'{3}' and zfbz={4} order by fphm;", new object[] { strqsrq, EscapeSqlText(zzrq), hxInvoiceType, EscapeSqlText(fpdm), zfbz.GetHashCode() });
                     logger.Info("HXGetFPHMDuans selectSQL:" + selectSQL);
-                    DataTable dt = GetDatatable(selectSQL, Nsrsbh, Spbm);
+                    DataTable dt = GetDatatable(selectSQL, Nsrsbh, Skpbh);
                     List<string> fphmList = new List<string>();
                     foreach (DataRow item in dt.Rows)
                     {
@@ -459,28 +459,28 @@ namespace peldavik.windows.dzfp.FPInventory
             try
             {
                 string strqsrq = string.Empty;
-                string zzrqtmp = string.Empty;
+                string zzrqstr = string.Empty;
                 if (BWSoftVersion == BWVersion.Ordinary)
                 {
                     // For the Ordinary version, kprq is compared as a day number. The bound is
                     // converted with SQLite's julianday minus 2415018.5 so both sides use the same
                     // scale. Other versions compare the date text directly.
                     strqsrq = string.IsNullOrEmpty(qsrq) ? "" : (" kprq>=(julianday( '" + EscapeSqlText(qsrq) + "' )-2415018.5) and ");
-                    zzrqtmp = " (julianday('" + EscapeSqlText(zzrq) + "')-2415018.5 ) ";
+                    zzrqstr = " (julianday('" + EscapeSqlText(zzrq) + "')-2415018.5 ) ";
                 }
                 else
                 {
                     strqsrq = string.IsNullOrEmpty(qsrq) ? "" : " kprq>='" + EscapeSqlText(qsrq) + "' and ";
-                    zzrqtmp = " '" + EscapeSqlText(zzrq) + "' ";
+                    zzrqstr = " '" + EscapeSqlText(zzrq) + "' ";
                 }
 
-                string selectSQL = " select distinct(fpdm) from  zzs_fpkj  where " + strqsrq + "  kprq<=" + zzrqtmp + " and  fpzl_dm like '" + bwInvoiceType + "' ;";
+                string selectSQL = " select distinct(fpdm) from  zzs_fpkj  where " + strqsrq + "  kprq<=" + zzrqstr + " and  fpzl_dm like '" + bwInvoiceType + "' ;";
                 logger.Info("BWGetFPDMList selectSQL:" + selectSQL);
                 DataTable dt;
-                string foldername = AppConfigHelper.GetInstance().Setting.SoftFolder;
+                string softFolder = AppConfigHelper.GetInstance().Setting.SoftFolder;
                 string nsrsbh = AbstractTaxDevice.GetTaxDevice().Nsrsbh;
-                string spbm = AbstractTaxDevice.GetTaxDevice().TaxDeviceID;
-                dt = GetDatatable(selectSQL, foldername, nsrsbh, spbm);
+                string skpbh = AbstractTaxDevice.GetTaxDevice().TaxDeviceID;
+                dt = GetDatatable(selectSQL, softFolder, nsrsbh, skpbh);
                 if (dt == null)
                 {
                     return fpdmList;
@@ -544,10 +544,10 @@ namespace peldavik.windows.dzfp.FPInventory
                     }
                     logger.Info("BWGetFPHMDuans selectSQL:" + selectSQL);
                     DataTable dt;
-                    string foldername = AppConfigHelper.GetInstance().Setting.SoftFolder;
+                    string softFolder = AppConfigHelper.GetInstance().Setting.SoftFolder;
                     string nsrsbh = AbstractTaxDevice.GetTaxDevice().Nsrsbh;
-                    string spbm = AbstractTaxDevice.GetTaxDevice().TaxDeviceID;
-                    dt = GetDatatable(selectSQL, foldername, nsrsbh, spbm);
+                    string skpbh = AbstractTaxDevice.GetTaxDevice().TaxDeviceID;
+                    dt = GetDatatable(selectSQL, softFolder, nsrsbh, skpbh);
                     // A failed query ends the method and returns only the ranges already built for
                     // the earlier codes in listFpdm.
                     if (dt == null)
@@ -572,9 +572,9 @@ namespace peldavik.windows.dzfp.FPInventory
             return invoiceRanges;
         }
 
-        private DataTable GetDatatable(string sql, string dir, string nsrsbh, string spbh)
+        private DataTable GetDatatable(string sql, string dir, string nsrsbh, string skpbh)
         {
-            if (!peldavik.windows.dzfp.BWDBReader.BWDBHelper.QueryTable(sql, dir, nsrsbh, spbh, out DataTable datatable))
+            if (!peldavik.windows.dzfp.BWDBReader.BWDBHelper.QueryTable(sql, dir, nsrsbh, skpbh, out DataTable datatable))
             {
                 logger.Info("QueryTable false");
                 return null;

@@ -18,10 +18,10 @@ namespace peldavik.windows.dzfp.BWDBReader
         /// <summary>
         /// false, with no table, when there is no such file or the query fails.
         /// </summary>
-        public static bool QueryTable(string sql, string softFolder, string nsrsbh, string spbh, out DataTable table)
+        public static bool QueryTable(string sql, string softFolder, string nsrsbh, string skpbh, out DataTable table)
         {
             table = null;
-            string dbFile = DBHelper.FindBwDbFileBySkpbh(softFolder, nsrsbh, spbh);
+            string dbFile = DBHelper.FindBwDbFileBySkpbh(softFolder, nsrsbh, skpbh);
             if (string.IsNullOrEmpty(dbFile))
             {
                 logger.Info("未找到百旺数据库文件：" + softFolder);

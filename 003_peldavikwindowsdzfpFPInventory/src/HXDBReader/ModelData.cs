@@ -14,14 +14,14 @@ namespace peldavik.windows.dzfp.HXDBReader
         /// <summary>
         /// The rows the query gives on the database of this taxpayer and device.
         /// </summary>
-        public static DataTable GetHxDatatable(string sql, string dbFile, string nsrsbh, string spbh)
+        public static DataTable GetHxDatatable(string sql, string dbFile, string nsrsbh, string skpbh)
         {
             lock (locker)
             {
                 if (helper == null || helper.DbFile != dbFile)
                 {
                     CloseDatabase();
-                    NLog.LogManager.GetCurrentClassLogger().Info("打开航信数据库 " + nsrsbh + "." + spbh + ": " + dbFile);
+                    NLog.LogManager.GetCurrentClassLogger().Info("打开航信数据库 " + nsrsbh + "." + skpbh + ": " + dbFile);
                     helper = new SQLiteHelper(dbFile);
                 }
                 return helper.Select(sql);
