@@ -21,13 +21,6 @@ namespace peldavik.windows.dzfp.Net.IM
     {
         private RealtimeClient client;
 
-        /// <summary>
-        /// Sends each event straight to the client.
-        /// </summary>
-        public MessageListener(RealtimeClient client) : this(client, false)
-        {
-        }
-
         public MessageListener(RealtimeClient client, bool isCacheQueue)
         {
             this.client = client;

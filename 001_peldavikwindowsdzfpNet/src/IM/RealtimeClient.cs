@@ -236,9 +236,9 @@ namespace peldavik.windows.dzfp.Net.IM
             /// <summary>
             /// 处理MQ过来的消息
             /// </summary>
-            InstantSocket.On("vat-message", new MessageListener(this));
+            InstantSocket.On("vat-message", new MessageListener(this, false));
             // Both events go through the same OnCommand path, and each gets its own listener.
-            InstantSocket.On("output-message", new MessageListener(this));
+            InstantSocket.On("output-message", new MessageListener(this, false));
             #endregion
 
             // AutoConnect is false, so every handler above is registered before the connection
@@ -363,7 +363,7 @@ namespace peldavik.windows.dzfp.Net.IM
             /// <summary>
             /// 处理MQ过来的消息
             /// </summary>
-            outPutSocket.On("output-message", new MessageListener(this));
+            outPutSocket.On("output-message", new MessageListener(this, false));
             #endregion
 
             outPutSocket.Connect();
