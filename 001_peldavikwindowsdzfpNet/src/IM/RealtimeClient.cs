@@ -155,7 +155,6 @@ namespace peldavik.windows.dzfp.Net.IM
             /// </summary>
             InstantSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT, () =>
             {
-                var message = InstantSocket;
                 IsConnected = true;
 
                 logger.Trace(String.Format("{0}[EVENT_CONNECT] 消息通道已经连接成功", config.BaseUrl));
@@ -306,7 +305,6 @@ namespace peldavik.windows.dzfp.Net.IM
             /// </summary>
             outPutSocket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT, () =>
             {
-                var message = InstantSocket;
                 // Output-socket events only log. IsConnected, OnConnected and OnReConnected
                 // reflect InstantSocket alone.
                 logger.Trace(String.Format("{0}[EVENT_CONNECT] 消息通道已经连接成功{1}", config.BaseUrl, skpbh));

@@ -109,11 +109,10 @@ namespace peldavik.windows.dzfp.Net.MQ
             var userInfo = string.Empty;
             var virtualhost = string.Empty;
 
-            var uri = uristring;
-            var index = uri.IndexOf('/');
-            virtualhost = uri.Substring(index + 1, uri.Length - index - 1);
+            var index = uristring.IndexOf('/');
+            virtualhost = uristring.Substring(index + 1, uristring.Length - index - 1);
 
-            var hostaddresses = uri.Substring(0, index).Split(',');
+            var hostaddresses = uristring.Substring(0, index).Split(',');
 
             var hostinfo = hostaddresses[0].Split('@');
             hosts.Add(hostinfo[1]);
@@ -173,8 +172,6 @@ namespace peldavik.windows.dzfp.Net.MQ
                     return false;
                 }
 
-                var equipmentCode = _equipmentCode;
-
                 // Tries the last working node first. Otherwise it tries each host in turn and
                 // remembers the first one that connects.
                 if (!string.IsNullOrEmpty(_connectedUristring))
@@ -205,7 +202,7 @@ namespace peldavik.windows.dzfp.Net.MQ
                 // If every host failed, _connection is null here, and the exception is caught
                 // below, so Start returns false.
                 _channel = _connection.CreateModel();
-                var queue = "INVOICE-" + setting.Nsrsbh + "-" + equipmentCode;
+                var queue = "INVOICE-" + setting.Nsrsbh + "-" + _equipmentCode;
                 // A queue that already has a consumer throws WhenConsumerExistExcepiotn, and Start
                 // then fails, so two helpers never share a queue.
                 if (!IsQueueExists(queue))

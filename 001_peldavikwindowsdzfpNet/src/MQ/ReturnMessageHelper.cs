@@ -212,7 +212,7 @@ namespace peldavik.windows.dzfp.Net.MQ
 
         private Context GetContext()
         {
-            var ctx = new Context()
+            return new Context()
             {
                 Id = Guid.NewGuid().ToString(),
                 Corpid = AppConfigHelper.GetInstance().Corpid,
@@ -220,8 +220,6 @@ namespace peldavik.windows.dzfp.Net.MQ
                 EquipmentCode = AppConfigHelper.GetInstance().Setting.EquipmentCode,
                 Type = ContextEnum.TaxEquipmentResult.ToString(),
             };
-
-            return ctx;
         }
     }
 }

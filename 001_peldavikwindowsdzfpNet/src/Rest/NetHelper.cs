@@ -198,9 +198,7 @@ namespace peldavik.windows.dzfp.Net.Rest
 
         private static JObject ParseResponseBody(IRestResponse response)
         {
-            string content = response.Content;
-            byte[] rawBytes = response.RawBytes;
-            JObject result = JsonConvert.DeserializeObject<JObject>(content);
+            JObject result = JsonConvert.DeserializeObject<JObject>(response.Content);
             if (result == null)
             {
                 logger.Error("ParseResponseBody failed:" + response.Content);
@@ -217,16 +215,14 @@ namespace peldavik.windows.dzfp.Net.Rest
             }
             else
             {
-                ResponseStatus responseStatus = response.ResponseStatus;
-                if (responseStatus != ResponseStatus.Completed)
+                if (response.ResponseStatus != ResponseStatus.Completed)
                 {
                     NetHelper.LogResponseError(response);
                     result = true;
                 }
                 else
                 {
-                    HttpStatusCode statusCode = response.StatusCode;
-                    if (statusCode != HttpStatusCode.OK)
+                    if (response.StatusCode != HttpStatusCode.OK)
                     {
                         NetHelper.LogResponseError(response);
                         result = true;
