@@ -280,7 +280,7 @@ namespace peldavik.windows.dzfp.Net.MQ
                 if (_channel != null && _channel.IsOpen)
                 {
                     _channel?.BasicCancel(_consumerTag);
-                    _channel?.Close(200, "Goodbye");
+                    _channel?.Close(Constants.ReplySuccess, "Goodbye");
                     _channel = null;
                     _connectedUristring = string.Empty;
                 }
