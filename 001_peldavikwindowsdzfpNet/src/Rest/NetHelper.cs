@@ -79,12 +79,12 @@ namespace peldavik.windows.dzfp.Net.Rest
                     Msg = "网络异常，请重试"
                 };
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 result = new CommonResponse<T>
                 {
                     Code = "9999",
-                    Msg = ex2.Message
+                    Msg = ex.Message
                 };
                 NetHelper.logger.Error(result.Msg + "请求接口：" + url);
             }
