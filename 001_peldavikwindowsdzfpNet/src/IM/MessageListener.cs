@@ -21,13 +21,6 @@ namespace peldavik.windows.dzfp.Net.IM
     {
         private RealtimeClient client;
 
-        /// <summary>
-        /// Sends each event straight to the client.
-        /// </summary>
-        public MessageListener(RealtimeClient client) : this(client, false)
-        {
-        }
-
         public MessageListener(RealtimeClient client, bool isCacheQueue)
         {
             this.client = client;
@@ -125,10 +118,10 @@ namespace peldavik.windows.dzfp.Net.IM
 
         private static void ProcessMsg(object[] args, RealtimeClient client)
         {
-            string cmdmsg;
+            string command;
             IAck ack;
-            GetRequestAndAck(args, out cmdmsg, out ack);
-            client.OnCommand(cmdmsg, ack);
+            GetRequestAndAck(args, out command, out ack);
+            client.OnCommand(command, ack);
         }
 
         public void Call(params object[] args)

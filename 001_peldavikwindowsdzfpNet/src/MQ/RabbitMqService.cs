@@ -104,36 +104,35 @@ namespace peldavik.windows.dzfp.Net.MQ
         /// </summary>
         private List<string> GetUris(string uristring)
         {
-            var list = new List<string>();
+            var hosts = new List<string>();
 
             var userInfo = string.Empty;
             var virtualhost = string.Empty;
 
-            var uri = uristring;
-            var index = uri.IndexOf('/');
-            virtualhost = uri.Substring(index + 1, uri.Length - index - 1);
+            var index = uristring.IndexOf('/');
+            virtualhost = uristring.Substring(index + 1, uristring.Length - index - 1);
 
-            var hostaddresses = uri.Substring(0, index).Split(',');
+            var hostaddresses = uristring.Substring(0, index).Split(',');
 
             var hostinfo = hostaddresses[0].Split('@');
-            list.Add(hostinfo[1]);
+            hosts.Add(hostinfo[1]);
             userInfo = hostinfo[0];
 
             if (hostaddresses.Length > 1)
             {
                 for (var i = 1; i < hostaddresses.Length; i++)
                 {
-                    list.Add(hostaddresses[i]);
+                    hosts.Add(hostaddresses[i]);
                 }
             }
 
-            var temp = new List<string>();
-            foreach (var host in list)
+            var uris = new List<string>();
+            foreach (var host in hosts)
             {
-                temp.Add($"{userInfo}@{host}/{virtualhost}");
+                uris.Add($"{userInfo}@{host}/{virtualhost}");
             }
 
-            return temp;
+            return uris;
         }
 
         #region Public Members
@@ -173,8 +172,6 @@ namespace peldavik.windows.dzfp.Net.MQ
                     return false;
                 }
 
-                var equipmentCode = _equipmentCode;
-
                 // Tries the last working node first. Otherwise it tries each host in turn and
                 // remembers the first one that connects.
                 if (!string.IsNullOrEmpty(_connectedUristring))
@@ -205,7 +202,7 @@ namespace peldavik.windows.dzfp.Net.MQ
                 // If every host failed, _connection is null here, and the exception is caught
                 // below, so Start returns false.
                 _channel = _connection.CreateModel();
-                var queue = "INVOICE-" + setting.Nsrsbh + "-" + equipmentCode;
+                var queue = "INVOICE-" + setting.Nsrsbh + "-" + _equipmentCode;
                 // A queue that already has a consumer throws WhenConsumerExistExcepiotn, and Start
                 // then fails, so two helpers never share a queue.
                 if (!IsQueueExists(queue))
@@ -262,9 +259,9 @@ namespace peldavik.windows.dzfp.Net.MQ
                     throw new WhenConsumerExistExcepiotn("队列消费者重复");
                 }
             }
-            catch (WhenConsumerExistExcepiotn ex1)
+            catch (WhenConsumerExistExcepiotn ex)
             {
-                throw ex1;
+                throw ex;
             }
             catch (Exception ex)
             {
@@ -283,7 +280,7 @@ namespace peldavik.windows.dzfp.Net.MQ
                 if (_channel != null && _channel.IsOpen)
                 {
                     _channel?.BasicCancel(_consumerTag);
-                    _channel?.Close(200, "Goodbye");
+                    _channel?.Close(Constants.ReplySuccess, "Goodbye");
                     _channel = null;
                     _connectedUristring = string.Empty;
                 }
