@@ -34,15 +34,15 @@ namespace UAFW
 
 		static void log(string text)
         {
-			string x = string.Format("{0}----{1}\r\n", DateTime.Now.ToString("yyyyMMdd HH:mm:ss.fff"), text);
-			string x2 = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "YYEinvoiceClientV2", "log");
-			string x3 = string.Format("UAFWLog_{0}.txt", DateTime.Now.ToString("yyyyMMdd"));
-			if (!Directory.Exists(x2))
+			string line = string.Format("{0}----{1}\r\n", DateTime.Now.ToString("yyyyMMdd HH:mm:ss.fff"), text);
+			string logFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "YYEinvoiceClientV2", "log");
+			string fileName = string.Format("UAFWLog_{0}.txt", DateTime.Now.ToString("yyyyMMdd"));
+			if (!Directory.Exists(logFolder))
 			{
-				Directory.CreateDirectory(x2);
+				Directory.CreateDirectory(logFolder);
 			}
-			string x4 = Path.Combine(x2, x3);
-			File.AppendAllText(x4, x);
+			string logFile = Path.Combine(logFolder, fileName);
+			File.AppendAllText(logFile, line);
 		}
 
 
@@ -66,15 +66,15 @@ namespace UAFW
                 {
                     realTaxName = "AddedRealTax303.dll";
                 }
-                var num = LoadLibrary(realTaxName);
+                var module = LoadLibrary(realTaxName);
                 
-                if (num == 0)
+                if (module == 0)
 				{
 					byte[] bytes = Encoding.GetEncoding("GBK").GetBytes("加载库" + realTaxName + "失败");
 					Array.Copy(bytes, error, bytes.Length);
 					return -1;
 				}
-				IntPtr procAddress = GetProcAddress(num, "OpenTax");
+				IntPtr procAddress = GetProcAddress(module, "OpenTax");
 				if (procAddress == IntPtr.Zero)
 				{
 					byte[] bytes = Encoding.GetEncoding("GBK").GetBytes("获取函数OpenTax的地址失败");
@@ -89,22 +89,22 @@ namespace UAFW
 					return -1;
 				}
                 log("OpenTax...");
-				int num3 = delegateOpenTax(7, taxcode, machineNumber, 0);
-				log("OpenTax returns:" + num3.ToString());
-				if (num3 != 0)
+				int openTaxResult = delegateOpenTax(7, taxcode, machineNumber, 0);
+				log("OpenTax returns:" + openTaxResult.ToString());
+				if (openTaxResult != 0)
 				{
-					byte[] bytes = Encoding.GetEncoding("GBK").GetBytes("OpenTax返回值:" + num3.ToString());
+					byte[] bytes = Encoding.GetEncoding("GBK").GetBytes("OpenTax返回值:" + openTaxResult.ToString());
 					Array.Copy(bytes, error, bytes.Length);
 					return -1;
 				}
-				num = LoadLibrary(name);
-				if (num == 0)
+				module = LoadLibrary(name);
+				if (module == 0)
 				{
 					byte[] bytes = Encoding.GetEncoding("GBK").GetBytes("加载库" + name + "失败");
 					Array.Copy(bytes, error, bytes.Length);
 					return -1;
 				}
-				procAddress = GetProcAddress(num, "aisino_communityFramework_call_new");
+				procAddress = GetProcAddress(module, "aisino_communityFramework_call_new");
 				if (procAddress == IntPtr.Zero)
 				{
 					byte[] bytes = Encoding.GetEncoding("GBK").GetBytes("获取函数aisino_communityFramework_call_new的地址失败");
@@ -119,9 +119,9 @@ namespace UAFW
 					return -1;
 				}
                 log("aisino_communityFramework_call_new...");
-				int num2 = delegateCall(input, inputLength, param, paramLength, output, ref outputLength, error);
-                log("aisino_communityFramework_call_new returns:" + num2.ToString());
-				return num2;
+				int callResult = delegateCall(input, inputLength, param, paramLength, output, ref outputLength, error);
+                log("aisino_communityFramework_call_new returns:" + callResult.ToString());
+				return callResult;
 			}
 			catch (Exception ex)
 			{
@@ -183,9 +183,9 @@ namespace UAFW
 
 				var uploadInputArgs = JsonConvert.DeserializeObject<UploadInputArgs>(json);
 
-				var num2 = 1024 * 1024 * 5;
-				byte[] array = new byte[num2];
-				byte[] array2 = new byte[1024];
+				var outputLength = 1024 * 1024 * 5;
+				byte[] output = new byte[outputLength];
+				byte[] error = new byte[1024];
 
 				log("创建Mutex");
 				var hMutex = CreateMutex(IntPtr.Zero, false, MUTEX_NAME);
@@ -193,7 +193,7 @@ namespace UAFW
                 {
 					throw new Exception("CreateMutex failed");
 				}
-				int num = 0;
+				int result = 0;
 				try
 				{
 					log("等待Mutex");
@@ -206,10 +206,10 @@ namespace UAFW
 
 
 					log("调用跟税局通信的函数");
-					num = CallFramework(uploadInputArgs.name, uploadInputArgs.taxcode, uploadInputArgs.machineNumber,
+					result = CallFramework(uploadInputArgs.name, uploadInputArgs.taxcode, uploadInputArgs.machineNumber,
 						uploadInputArgs.byte_0, uploadInputArgs.int_0, uploadInputArgs.byte_1, uploadInputArgs.int_1,
-						array, ref num2, array2);
-					log($"返回值:{num}");
+						output, ref outputLength, error);
+					log($"返回值:{result}");
 				}
 				finally
                 {
@@ -217,16 +217,16 @@ namespace UAFW
 				}
 
 				var uploadOutputArgs = new UploadOutputArgs();
-				uploadOutputArgs.ret = num;
-				if (num == 0)
+				uploadOutputArgs.ret = result;
+				if (result == 0)
 				{
-					uploadOutputArgs.int_2 = num2;
-					uploadOutputArgs.byte_2 = new byte[num2];
-					Array.Copy(array, uploadOutputArgs.byte_2, num2);
+					uploadOutputArgs.int_2 = outputLength;
+					uploadOutputArgs.byte_2 = new byte[outputLength];
+					Array.Copy(output, uploadOutputArgs.byte_2, outputLength);
 				}
 				else
 				{
-					uploadOutputArgs.byte_3 = array2;
+					uploadOutputArgs.byte_3 = error;
 				}
 				string outputJson = JsonConvert.SerializeObject(uploadOutputArgs);
 				log("输出到管道的json:" + outputJson);
