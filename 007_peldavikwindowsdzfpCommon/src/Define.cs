@@ -10,11 +10,7 @@ namespace peldavik.windows.dzfp.Common
 		NONE,
 		HX,
 		UKEY,
-		BW,
-		none = NONE,
-		None = NONE,
-		航信 = HX,
-		博纳 = BW
+		BW
 	}
 
 	public enum Mode

@@ -27,17 +27,17 @@ namespace peldavik.windows.dzfp.Net.Rest
         {
             var devicename = Hxzt.YYDeviceInfo.GetDeviceName();
             string dllversion;
-            var type = equipmentType.航信;
+            var type = equipmentType.HX;
             RequestBody requestBody = new RequestBody();
             if (devicename.Equals("HX", StringComparison.InvariantCultureIgnoreCase))
             {
-                type = equipmentType.航信;
+                type = equipmentType.HX;
                 dllversion = FileHelper.GetFileVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "YYTC.dll");
                 requestBody.nsrsbh = Hxzt.HX.CreateInstance(null).TaxCode;
             }
             else
             {
-                type = equipmentType.博纳;
+                type = equipmentType.BW;
                 dllversion = FileHelper.GetFileVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "EVNOLIO.dll");
                 requestBody.nsrsbh = Hxzt.BW.CreateInstance(null).Nsrsbh;
             }

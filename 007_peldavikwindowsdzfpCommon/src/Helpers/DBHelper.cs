@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using NLog;
 using peldavik.windows.dzfp.Contract.Enums;
 using peldavik.windows.dzfp.Helpers;
-using SoftFolderType = peldavik.windows.dzfp.Common.equipmentType;
 using peldavik.windows.dzfp.TaxDevice;
 
 namespace peldavik.windows.dzfp.Common.Helpers
@@ -113,7 +112,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
         /// <param name="path">Path.</param>
         public static string FindDBFile(string strPath)
         {
-            if (AppConfigHelper.GetInstance().SoftFolderType(strPath) == SoftFolderType.None)
+            if (AppConfigHelper.GetInstance().SoftFolderType(strPath) == equipmentType.NONE)
             {
                 logger.Info("目录不是航信盘和百旺盘或已损坏，未找到对应的主程序文件");
                 return "";

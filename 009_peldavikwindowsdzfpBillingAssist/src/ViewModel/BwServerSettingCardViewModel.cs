@@ -92,7 +92,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                     var dialog = new Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog { IsFolderPicker = true, EnsurePathExists = true, InitialDirectory = SoftFolderPath };
                     if (dialog.ShowDialog() != Microsoft.WindowsAPICodePack.Dialogs.CommonFileDialogResult.Ok) { return; }
                     string path = dialog.FileName;
-                    if (AppConfigHelper.GetInstance().SoftFolderType(path) == equipmentType.none)
+                    if (AppConfigHelper.GetInstance().SoftFolderType(path) == equipmentType.NONE)
                     {
                         DialogHelper.ShowOK("税控软件目录不合法", "提示");
                         return;

@@ -73,7 +73,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
                 {
                     var dialog = new CommonOpenFileDialog { IsFolderPicker = true, EnsurePathExists = true, InitialDirectory = SoftFolderPath };
                     if (dialog.ShowDialog() != CommonFileDialogResult.Ok) { return; }
-                    if (AppConfigHelper.GetInstance().SoftFolderType(dialog.FileName) == equipmentType.none)
+                    if (AppConfigHelper.GetInstance().SoftFolderType(dialog.FileName) == equipmentType.NONE)
                     {
                         DialogHelper.ShowOK("税控软件目录不合法", "提示");
                         return;

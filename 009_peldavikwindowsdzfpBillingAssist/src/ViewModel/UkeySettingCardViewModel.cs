@@ -81,7 +81,7 @@ namespace peldavik.windows.dzfp.BillingAssistant.ViewModel
 
                    // A folder whose software type cannot be recognised is rejected before any
                    // background work starts.
-                   if (AppConfigHelper.GetInstance().SoftFolderType(path) == equipmentType.none)
+                   if (AppConfigHelper.GetInstance().SoftFolderType(path) == equipmentType.NONE)
                    {
                        logger.Info("foldertype null");
                        DialogHelper.ShowOK("税控软件目录不合法", "提示");
