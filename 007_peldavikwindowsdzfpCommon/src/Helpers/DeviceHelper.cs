@@ -13,11 +13,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
             switch (devicename)
             {
                 case "HX":
-                    return DeviceType.YYKP;
+                    return DeviceType.HX;
                 case "BW":
-                    return DeviceType.BWKP;
+                    return DeviceType.BW;
                 case "UKEY":
-                    return DeviceType.USBKEY;
+                    return DeviceType.UKey;
                 default:
                     return DeviceType.UnKnown;
             }
