@@ -460,9 +460,9 @@ namespace peldavik.windows.dzfp.FPInventory
             {
                 string strqsrq = string.Empty;
                 string zzrqtmp = string.Empty;
-                if (BWSoftVersion == BWVersion.Ordinary)
+                if (BWSoftVersion == BWVersion.V1)
                 {
-                    // For the Ordinary version, kprq is compared as a day number. The bound is
+                    // For the V1 version, kprq is compared as a day number. The bound is
                     // converted with SQLite's julianday minus 2415018.5 so both sides use the same
                     // scale. Other versions compare the date text directly.
                     strqsrq = string.IsNullOrEmpty(qsrq) ? "" : (" kprq>=(julianday( '" + EscapeSqlText(qsrq) + "' )-2415018.5) and ");
@@ -516,7 +516,7 @@ namespace peldavik.windows.dzfp.FPInventory
             {
                 string qsrqstr = string.Empty;
                 string zzrqstr = string.Empty;
-                if (BWSoftVersion == BWVersion.Ordinary)
+                if (BWSoftVersion == BWVersion.V1)
                 {
                     qsrqstr = string.IsNullOrEmpty(qsrq) ? "" : " kprq>=(julianday( '" + EscapeSqlText(qsrq) + "' )-2415018.5) and";
                     zzrqstr = " (julianday('" + EscapeSqlText(zzrq) + "')-2415018.5 ) ";

@@ -1,8 +1,7 @@
 namespace peldavik.windows.dzfp.Common
 {
 	/// <summary>
-	/// Enum order sets the values; V5 is 3, not 5. Ordinary is V1 (the data file with no suffix),
-	/// under the name other versions give it.
+	/// Enum order sets the values; V5 is 3, not 5. V1 is the data file with no suffix.
 	/// </summary>
 	public enum BWVersion
 	{
@@ -10,7 +9,6 @@ namespace peldavik.windows.dzfp.Common
 		V2,
 		V3,
 		V5,
-		UKey,
-		Ordinary = V1
+		UKey
 	}
 }
