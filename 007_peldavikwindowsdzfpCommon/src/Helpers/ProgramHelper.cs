@@ -78,32 +78,32 @@ namespace peldavik.windows.dzfp.Common.Helpers
 		/// </summary>
 		public static void RefreshTrayIcon()
 		{
-			IntPtr intPtr = TrayToolbarWindow32();
-			IntPtr intPtr2 = IntPtr.Zero;
-			Win32API.GetWindowThreadProcessId(intPtr, ref intPtr2);
+			IntPtr toolbar = TrayToolbarWindow32();
+			IntPtr processId = IntPtr.Zero;
+			Win32API.GetWindowThreadProcessId(toolbar, ref processId);
 			// 56 requests VM operation, read and write access; the handle must reach CloseHandle
 			// in the finally block.
-			IntPtr intPtr3 = Win32API.OpenProcess(56, IntPtr.Zero, intPtr2);
+			IntPtr process = Win32API.OpenProcess(56, IntPtr.Zero, processId);
 			// Reserves and commits (12288) one 4096-byte read/write page in the shell process; it
 			// is freed with MEM_RELEASE (32768), which requires size 0.
-			IntPtr intPtr4 = Win32API.VirtualAllocEx(intPtr3, (int)IntPtr.Zero, 4096, 12288, 4);
+			IntPtr buffer = Win32API.VirtualAllocEx(process, (int)IntPtr.Zero, 4096, 12288, 4);
 			try
 			{
 				Rect lpRect;
-				Win32API.GetWindowRect(intPtr, out lpRect);
-				int num = lpRect.Right - lpRect.Left;
-				int num2 = lpRect.Bottom - lpRect.Top;
+				Win32API.GetWindowRect(toolbar, out lpRect);
+				int width = lpRect.Right - lpRect.Left;
+				int height = lpRect.Bottom - lpRect.Top;
 				// One move per pixel column; a toolbar 400 pixels wide gets 399 messages, all at y
 				// = height / 2.
-				for (int i = 1; i < num; i++)
+				for (int i = 1; i < width; i++)
 				{
-					Win32API.SendMessage(intPtr, 512, 0, MakeLParam(i, num2 / 2));
+					Win32API.SendMessage(toolbar, 512, 0, MakeLParam(i, height / 2));
 				}
 			}
 			finally
 			{
-				Win32API.VirtualFreeEx(intPtr3, intPtr4, 0, 32768);
-				Win32API.CloseHandle(intPtr3);
+				Win32API.VirtualFreeEx(process, buffer, 0, 32768);
+				Win32API.CloseHandle(process);
 			}
 		}
 
@@ -113,29 +113,29 @@ namespace peldavik.windows.dzfp.Common.Helpers
 		/// </summary>
 		public static void RefreshNotifyIcon()
 		{
-			IntPtr intPtr = NotifyIconOverflowWindow();
-			IntPtr intPtr2 = IntPtr.Zero;
-			Win32API.GetWindowThreadProcessId(intPtr, ref intPtr2);
-			IntPtr intPtr3 = Win32API.OpenProcess(56, IntPtr.Zero, intPtr2);
-			IntPtr intPtr4 = Win32API.VirtualAllocEx(intPtr3, (int)IntPtr.Zero, 4096, 12288, 4);
+			IntPtr toolbar = NotifyIconOverflowWindow();
+			IntPtr processId = IntPtr.Zero;
+			Win32API.GetWindowThreadProcessId(toolbar, ref processId);
+			IntPtr process = Win32API.OpenProcess(56, IntPtr.Zero, processId);
+			IntPtr buffer = Win32API.VirtualAllocEx(process, (int)IntPtr.Zero, 4096, 12288, 4);
 			try
 			{
 				Rect lpRect;
-				Win32API.GetWindowRect(intPtr, out lpRect);
-				int num = lpRect.Right - lpRect.Left;
-				int num2 = lpRect.Bottom - lpRect.Top;
-				for (int i = 1; i < num; i++)
+				Win32API.GetWindowRect(toolbar, out lpRect);
+				int width = lpRect.Right - lpRect.Left;
+				int height = lpRect.Bottom - lpRect.Top;
+				for (int i = 1; i < width; i++)
 				{
-					for (int j = 0; j < num2; j += 4)
+					for (int j = 0; j < height; j += 4)
 					{
-						Win32API.SendMessage(intPtr, 512, 0, MakeLParam(i, j));
+						Win32API.SendMessage(toolbar, 512, 0, MakeLParam(i, j));
 					}
 				}
 			}
 			finally
 			{
-				Win32API.VirtualFreeEx(intPtr3, intPtr4, 0, 32768);
-				Win32API.CloseHandle(intPtr3);
+				Win32API.VirtualFreeEx(process, buffer, 0, 32768);
+				Win32API.CloseHandle(process);
 			}
 		}
 
@@ -187,11 +187,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
 		{
 			try
 			{
-				IEnumerable<object> enumerable = from x in new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>()
+				IEnumerable<object> captions = from x in new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>()
 				select x.GetPropertyValue("Caption");
 				// Gives "Unknown" when the query returns no rows or a null caption, and also on
 				// any exception.
-				return enumerable.FirstOrDefault()?.ToString() ?? "Unknown";
+				return captions.FirstOrDefault()?.ToString() ?? "Unknown";
 			}
 			catch (Exception ex)
 			{
@@ -229,11 +229,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
 			args.IsVisiable = IsVisiable;
 			args.IsActive = IsActive;
 			args.ws = ws;
-			string text = JsonConvert.SerializeObject(args);
+			string argsJson = JsonConvert.SerializeObject(args);
 			// Escapes backslashes and quotes so the JSON arrives through the command line as one
 			// argument with its quotes intact.
-			text = text.Replace("\\", "\\\\").Replace("\"", "\\\"");
-			processStartInfo.Arguments = text;
+			argsJson = argsJson.Replace("\\", "\\\\").Replace("\"", "\\\"");
+			processStartInfo.Arguments = argsJson;
 			processStartInfo.UseShellExecute = true;
 			// Major version 6 and later supports UAC, so "runas" asks for elevation there. If the
 			// user declines, Process.Start throws to the caller.
@@ -299,18 +299,18 @@ namespace peldavik.windows.dzfp.Common.Helpers
 			try
 			{
 				string result = string.Empty;
-				long num = -1L;
+				long maxSpeed = -1L;
 				System.Net.NetworkInformation.NetworkInterface[] allNetworkInterfaces = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
 				foreach (System.Net.NetworkInformation.NetworkInterface networkInterface in allNetworkInterfaces)
 				{
-					string text = networkInterface.GetPhysicalAddress().ToString();
+					string macAddress = networkInterface.GetPhysicalAddress().ToString();
 					// Picks the fastest interface whose address has at least 12 hex digits, which
 					// skips the empty addresses of loopback and tunnel interfaces. On a speed tie
 					// the first interface wins.
-					if (networkInterface.Speed > num && !string.IsNullOrEmpty(text) && text.Length >= 12)
+					if (networkInterface.Speed > maxSpeed && !string.IsNullOrEmpty(macAddress) && macAddress.Length >= 12)
 					{
-						num = networkInterface.Speed;
-						result = text;
+						maxSpeed = networkInterface.Speed;
+						result = macAddress;
 					}
 				}
 				return result;
