@@ -61,21 +61,21 @@ namespace peldavik.windows.dzfp.Common.Helpers
 
             if (string.IsNullOrEmpty(swjgdm) || swjgdm.Length < 6)
                 return null;
-            var tempdata = swjgdm.Substring(0, 5);
-            var t =
-                   mapdata.Where(x => x.Value == tempdata)
+            var prefix = swjgdm.Substring(0, 5);
+            var match =
+                   mapdata.Where(x => x.Value == prefix)
                        .FirstOrDefault();
-            if (!string.IsNullOrEmpty(t.Key))
+            if (!string.IsNullOrEmpty(match.Key))
             {
-                return t.Key;
+                return match.Key;
             }
-            tempdata = swjgdm.Substring(0, 3);
-            t =
-                   mapdata.Where(x => x.Value == tempdata)
+            prefix = swjgdm.Substring(0, 3);
+            match =
+                   mapdata.Where(x => x.Value == prefix)
                        .FirstOrDefault();
-            if (!string.IsNullOrEmpty(t.Key))
+            if (!string.IsNullOrEmpty(match.Key))
             {
-                return t.Key;
+                return match.Key;
             }
             return "北京";
         }
@@ -139,7 +139,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 return "11";
             }
             var len = nsrsbh.Length;
-            var bootCode = "";
+            var areaCode = "";
             //特殊税号的企业找不到对应的地区，放在这个暂存区直接对应。
             if (SPECIAL_NSRSBH.ContainsKey(nsrsbh))
             {
@@ -154,31 +154,31 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 if (len == 15)
                 {
                     //15位默认按照前4位处理
-                    bootCode = nsrsbh.Substring(0, 4);
-                    AreaCodeEnum.getNameByCode(bootCode);
+                    areaCode = nsrsbh.Substring(0, 4);
+                    AreaCodeEnum.getNameByCode(areaCode);
                 }
                 else if (len == 18)
                 {
                     //18位先取第3位起的4位，找不到再取前4位
-                    bootCode = nsrsbh.Substring(2, 4);
-                    if (string.IsNullOrEmpty(AreaCodeEnum.getNameByCode(bootCode)))
+                    areaCode = nsrsbh.Substring(2, 4);
+                    if (string.IsNullOrEmpty(AreaCodeEnum.getNameByCode(areaCode)))
                     {
-                        bootCode = nsrsbh.Substring(0, 4);
-                        AreaCodeEnum.getNameByCode(bootCode);
+                        areaCode = nsrsbh.Substring(0, 4);
+                        AreaCodeEnum.getNameByCode(areaCode);
                     }
                 }
                 else if (len == 20)
                 {
                     //20位默认按照前4位处理
-                    bootCode = nsrsbh.Substring(0, 4);
-                    AreaCodeEnum.getNameByCode(bootCode);
+                    areaCode = nsrsbh.Substring(0, 4);
+                    AreaCodeEnum.getNameByCode(areaCode);
                 }
-                if (string.IsNullOrEmpty(bootCode) || string.IsNullOrEmpty(AreaCodeEnum.getNameByCode(bootCode)))
+                if (string.IsNullOrEmpty(areaCode) || string.IsNullOrEmpty(AreaCodeEnum.getNameByCode(areaCode)))
                 {
                     return "11";
                 }
             }
-            return bootCode;
+            return areaCode;
         }
     }
 }

@@ -87,16 +87,16 @@ public static class NetConfigHelper
     /// <param name="strDomain"> 当前系统 域名</param>
     public static void GetDomainPort(string url,out string strDomain)
     {
-        string ss= AppConfigHelper.GetInstance().RealDomainUrl;
+        string realDomainUrl= AppConfigHelper.GetInstance().RealDomainUrl;
 
         foreach (var item in netConfigs)//遍历外密方 配置
         {
-           var cs= item.UrlConfigList?.Where(x => x.Url == url).FirstOrDefault();
-            if (cs!=null)
+           var urlConfig= item.UrlConfigList?.Where(x => x.Url == url).FirstOrDefault();
+            if (urlConfig!=null)
             {
                 if (string.IsNullOrEmpty(item.Domain))//外密方 未配置域名
                 {
-                    strDomain = ss;
+                    strDomain = realDomainUrl;
                 }
                 else
                 {
@@ -106,18 +106,18 @@ public static class NetConfigHelper
             }
            
         }
-        strDomain = ss;//未查到 继承融合
+        strDomain = realDomainUrl;//未查到 继承融合
         
     }
 
-    public static Dictionary<string, ConfigDto> GetMapFile(string confiname)
+    public static Dictionary<string, ConfigDto> GetMapFile(string configName)
     {
 
-        netConfigs = NetConfigHelper.ReadConfig<List<NetConfig>>(confiname) ?? new List<NetConfig>();//读取全部配置
+        netConfigs = NetConfigHelper.ReadConfig<List<NetConfig>>(configName) ?? new List<NetConfig>();//读取全部配置
 
-        Dictionary<string, ConfigDto> dic = new Dictionary<string, ConfigDto>();
+        Dictionary<string, ConfigDto> map = new Dictionary<string, ConfigDto>();
 
-        var doamin = AppConfigHelper.GetInstance().GetSettings();
+        var settings = AppConfigHelper.GetInstance().GetSettings();
 
         //整合配置
         foreach (var item in netConfigs)//遍历外密方配置
@@ -126,21 +126,21 @@ public static class NetConfigHelper
             {
                 item.UrlConfigList.ForEach(x =>{
 
-                    if (!dic.ContainsKey(x.Name))//子店管理 权限管理 secopen 涉及外密方
+                    if (!map.ContainsKey(x.Name))//子店管理 权限管理 secopen 涉及外密方
                     {
-                            dic.Add(x.Name, new ConfigDto(){ Domain = item.Domain, Prot = item.DomainProt, Url = x.Url, Name = x.Name });
+                            map.Add(x.Name, new ConfigDto(){ Domain = item.Domain, Prot = item.DomainProt, Url = x.Url, Name = x.Name });
                     }
                 });
             }
             else
             {
-                if (!dic.ContainsKey(item.DomainName))//key=qyurl 继承服务
+                if (!map.ContainsKey(item.DomainName))//key=qyurl 继承服务
                 {
-                        dic.Add(item.DomainName, new ConfigDto() { Domain = item.Domain, Prot = item.DomainProt, Name = item.DomainName });
+                        map.Add(item.DomainName, new ConfigDto() { Domain = item.Domain, Prot = item.DomainProt, Name = item.DomainName });
                 }
             }
         }
-        return dic;
+        return map;
     }
 
     /// <summary>
@@ -176,9 +176,9 @@ public static class NetConfigHelper
         if (File.Exists(path))
         {
             JsonSerializer serializer = new JsonSerializer();
-            using (StreamReader sw = new StreamReader(path))
+            using (StreamReader streamReader = new StreamReader(path))
             {
-                using (JsonReader reader = new JsonTextReader(sw))
+                using (JsonReader reader = new JsonTextReader(streamReader))
                 {
                     T t = serializer.Deserialize<T>(reader);
                     logger.Info("读取" + fileName + "数据为" + reader.ToString());
