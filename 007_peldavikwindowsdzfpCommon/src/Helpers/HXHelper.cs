@@ -54,11 +54,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
         }
         static string GetHXKpNo()
         {
-            byte[] taxernumber = new byte[5];
-            int result = GetKpNo(taxernumber, Encoding.GetEncoding("GB18030").GetBytes("JSDiskDLL.dll"));
-            var taxnumber = Encoding.GetEncoding("GB18030").GetString(taxernumber).Trim('\0');
+            byte[] kpNoBytes = new byte[5];
+            int result = GetKpNo(kpNoBytes, Encoding.GetEncoding("GB18030").GetBytes("JSDiskDLL.dll"));
+            var kpNo = Encoding.GetEncoding("GB18030").GetString(kpNoBytes).Trim('\0');
             if (result == 0)
-                return taxnumber;
+                return kpNo;
             else
             {
                 logger.Info(string.Format("获取税号出错：返回值{0}", result));
@@ -74,10 +74,10 @@ namespace peldavik.windows.dzfp.Common.Helpers
             string regkeyname = "";
             try
             {
-                var tempSh = HXNsrsbh;
-                var tempSb = HXKpNo;
+                var nsrsbh = HXNsrsbh;
+                var kpNo = HXKpNo;
 
-                if (!string.IsNullOrEmpty(tempSh) && !string.IsNullOrEmpty(HXKpNo))
+                if (!string.IsNullOrEmpty(nsrsbh) && !string.IsNullOrEmpty(HXKpNo))
                 {
                     regkeyname = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\fwkp.exe\\" + HXNsrsbh + "." + HXKpNo;
                 }
