@@ -62,7 +62,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
 
         public static bool ExistPrintJob(string printName, out PrinterStatus errorStatus)
         {
-            string str = "";
+            string message = "";
             try
             {
 
@@ -70,9 +70,9 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 queue.Refresh();
                 if (queue.GetPrintJobInfoCollection().Count() > 0)
                 {
-                    str += "批量打印任务启动失败，请查看打印机队列是否存在异常";
+                    message += "批量打印任务启动失败，请查看打印机队列是否存在异常";
                     logger.Info("ExistPrintJob true");
-                    errorStatus = new PrinterStatus { Status = "7", Msg = str };
+                    errorStatus = new PrinterStatus { Status = "7", Msg = message };
                     return true;
                 }
                 else
@@ -92,18 +92,18 @@ namespace peldavik.windows.dzfp.Common.Helpers
 
         }
 
-        public static bool ExistPrintProblem(string printName, out PrinterStatus ErrorMsg)
+        public static bool ExistPrintProblem(string printName, out PrinterStatus errorStatus)
         {
             try
             {
-                ErrorMsg = new PrinterStatus();
-                string str = string.Empty;
-                PrintQueue print = GetPrintQueue(printName);
-                SpotTroubleUsingQueueAttributes(ref str, print);
-                logger.Info("SpotTroubleUsingQueueAttributes:" + str);
-                ErrorMsg.Status = "4";
-                ErrorMsg.Msg = str;
-                if (string.IsNullOrEmpty(str))
+                errorStatus = new PrinterStatus();
+                string message = string.Empty;
+                PrintQueue queue = GetPrintQueue(printName);
+                SpotTroubleUsingQueueAttributes(ref message, queue);
+                logger.Info("SpotTroubleUsingQueueAttributes:" + message);
+                errorStatus.Status = "4";
+                errorStatus.Msg = message;
+                if (string.IsNullOrEmpty(message))
                     return false;
 
                 return true;
@@ -111,29 +111,29 @@ namespace peldavik.windows.dzfp.Common.Helpers
             catch (Exception ex)
             {
                 logger.Error("获取打印机状态异常，message:" + ex.Message+ Environment.NewLine + "stacktrace:" + ex.StackTrace);
-                ErrorMsg = new PrinterStatus { Msg = ex.Message, Status = "4" };
+                errorStatus = new PrinterStatus { Msg = ex.Message, Status = "4" };
                 return false;
             }
-        }//将值付给ErrorMsg
+        }//将值付给errorStatus
 
         private static PrintQueue GetPrintQueue(string printName)
         {
-            LocalPrintServer print = new LocalPrintServer();
-            PrintQueueCollection pqc = print.GetPrintQueues();
-            List<string> printlist = GetPrintersWinSever();
-            List<string> list = pqc.Select(a => a.FullName).ToList();
-            foreach (string item in printlist)
+            LocalPrintServer server = new LocalPrintServer();
+            PrintQueueCollection queues = server.GetPrintQueues();
+            List<string> printerNames = GetPrintersWinSever();
+            List<string> queueNames = queues.Select(a => a.FullName).ToList();
+            foreach (string item in printerNames)
             {
-                if (!list.Contains(item))
+                if (!queueNames.Contains(item))
                 {
                     // A network printer is named \\server\queue: its server is asked for that queue.
                     int split = item.LastIndexOf('\\');
-                    PrintServer print2 = new PrintServer(item.Substring(0, split));
-                    pqc.Add(print2.GetPrintQueue(item.Substring(split + 1)));
+                    PrintServer networkServer = new PrintServer(item.Substring(0, split));
+                    queues.Add(networkServer.GetPrintQueue(item.Substring(split + 1)));
                 }
             }
 
-            return pqc.FirstOrDefault(x => x.FullName == printName);
+            return queues.FirstOrDefault(x => x.FullName == printName);
         }
 
 
