@@ -47,11 +47,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
         private static void Writing<T>(string filename, T data)
         {
             var serializer = new JsonSerializer();
-            using (var fs = new StreamWriter(filename))
+            using (var streamWriter = new StreamWriter(filename))
             {
-                using (JsonWriter jsonW = new JsonTextWriter(fs))
+                using (JsonWriter jsonWriter = new JsonTextWriter(streamWriter))
                 {
-                    serializer.Serialize(jsonW, data);
+                    serializer.Serialize(jsonWriter, data);
                 }
             }
         }
@@ -135,10 +135,10 @@ namespace peldavik.windows.dzfp.Common.Helpers
             if (File.Exists(fullFileName))
             {
                 var serializer = new JsonSerializer();
-                using (JsonTextReader jsonText =
+                using (JsonTextReader jsonReader =
                     new JsonTextReader(new StreamReader(fullFileName)))
                 {
-                    return serializer.Deserialize<T>(jsonText);
+                    return serializer.Deserialize<T>(jsonReader);
                 }
             }
             return default(T);

@@ -157,9 +157,9 @@ namespace peldavik.windows.dzfp.Common.Helpers
             }
             if (devicetype == Contract.Enums.DeviceType.BWKP || devicetype == Contract.Enums.DeviceType.USBKEY || devicetype == Contract.Enums.DeviceType.SCGJ)
             {
-                string bwscbh;
-                AppConfigHelper.GetInstance().GetBWSoftVersionAndDBfilename(strPath, out bwscbh);
-                return bwscbh;
+                string dbFile;
+                AppConfigHelper.GetInstance().GetBWSoftVersionAndDBfilename(strPath, out dbFile);
+                return dbFile;
 
             }
             logger.Info("未知的税控设备类型：" + devicetype);

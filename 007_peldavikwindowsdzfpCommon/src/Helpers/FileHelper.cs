@@ -71,11 +71,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
             {
                 Directory.CreateDirectory(unZipDir);
             }
-            using (var s = new ZipInputStream(File.OpenRead(zipFilePath)))
+            using (var zipStream = new ZipInputStream(File.OpenRead(zipFilePath)))
             {
 
                 ZipEntry theEntry;
-                while ((theEntry = s.GetNextEntry()) != null)
+                while ((theEntry = zipStream.GetNextEntry()) != null)
                 {
 
                     if (!IsInsideFolder(unZipDir, unZipDir + theEntry.Name))
@@ -103,7 +103,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
                             byte[] data = new byte[size];
                             while (true)
                             {
-                                size = s.Read(data, 0, data.Length);
+                                size = zipStream.Read(data, 0, data.Length);
                                 if (size > 0)
                                 {
                                     streamWriter.Write(data, 0, size);
@@ -136,12 +136,12 @@ namespace peldavik.windows.dzfp.Common.Helpers
             try
             {
                 //使用BW 此函数只调用一次且与税号无关 
-                string defaultFilePath = TaxDevice.AbstractTaxDevice.GetTaxDevice().Nsrsbh;
-                string zipFilePath = AppDomain.CurrentDomain.BaseDirectory + defaultFilePath + ".zip";
+                string zipName = TaxDevice.AbstractTaxDevice.GetTaxDevice().Nsrsbh;
+                string zipFilePath = AppDomain.CurrentDomain.BaseDirectory + zipName + ".zip";
 
                 File.WriteAllBytes(zipFilePath, buff);
                 var dllPath = UnZip(zipFilePath, null);
-                string sourceFilePath = AppDomain.CurrentDomain.BaseDirectory + defaultFilePath + "\\" + dllPath + dllName;
+                string sourceFilePath = AppDomain.CurrentDomain.BaseDirectory + zipName + "\\" + dllPath + dllName;
                 if (File.Exists(sourceFilePath))
                 {
                     string destFilePath = AppDomain.CurrentDomain.BaseDirectory + dllName;
