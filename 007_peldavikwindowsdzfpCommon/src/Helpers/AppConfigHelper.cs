@@ -60,7 +60,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
         /// <summary>
         /// 打印设置屏蔽
         /// </summary>
-        private static string PrintsettingJson2 {
+        private static string DevicePrintsettingJson {
             // Power-series devices (POWEL and POWEL_UKEY) keep print offsets in
             // BWPrintSetting.json; every other device type uses HXPrintSetting.json, so each
             // family keeps its own file.
@@ -369,7 +369,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
             Contract.Enums.DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
             // The device-specific file name is chosen first, and the shared PrintSetting.json is
             // the fallback.
-            string pathName = PrintsettingJson2;
+            string pathName = DevicePrintsettingJson;
             var printSetting = new PrintSetting();
             if(ConfigFileHelper.IsConFileExist(pathName))
             {
@@ -421,14 +421,14 @@ namespace peldavik.windows.dzfp.Common.Helpers
         /// <summary>
         /// 初始化开票配置
         /// </summary>
-        /// <param name="Setting"></param>
-        private static void InitPrieviewConfig(PreviewInvoiceSetting Setting)
+        /// <param name="setting"></param>
+        private static void InitPrieviewConfig(PreviewInvoiceSetting setting)
         {
             // The three files are written first, and then Init reloads the singleton from them.
             // Keep this order, or Init would read stale files.
-            InitPrintSetting(Setting);
-            InitPwdConfig(Setting);
-            InitTaxConfig(Setting);
+            InitPrintSetting(setting);
+            InitPwdConfig(setting);
+            InitTaxConfig(setting);
             GetInstance().Init();
         }
 
@@ -492,7 +492,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
             printSetting.PrinterNamePTQD = setting.PrinterNamePTQD;
             printSetting.PrinterNameZPQD = setting.PrinterNameZPQD;
             // This writes to the device-family print file, not to the shared PrintSetting.json.
-            ConfigFileHelper.SaveConfig<PrintSetting>(PrintsettingJson2, printSetting);
+            ConfigFileHelper.SaveConfig<PrintSetting>(DevicePrintsettingJson, printSetting);
         }
         /// <summary>
         /// 获取设置
@@ -670,7 +670,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
             ConfigFileHelper.SaveConfig(AbstractTaxDevice.GetTaxDevice().TaxCardSettingId, TaxinfoSettingFilename, invoiceSetting);
             // The print part goes to the device-family print file, which is the same one
             // GetPrintSetting reads.
-            ConfigFileHelper.SaveConfig(PrintsettingJson2, invoiceSetting.PrintSetting);
+            ConfigFileHelper.SaveConfig(DevicePrintsettingJson, invoiceSetting.PrintSetting);
         }
         /// <summary>
         /// 获取当前开票机信息
@@ -768,18 +768,18 @@ namespace peldavik.windows.dzfp.Common.Helpers
         /// <returns></returns>
         public string AnalysisUrl(string url, string port)
         {
-            string strdo = "";
-            string strdir = "";
+            string domain = "";
+            string dir = "";
             Regex reg = new Regex(@"(?imn)(?<do>(https://|http://|)[^/]+)?(?<dir>/*([^/]+/)*([^/.]*$)?)");
             MatchCollection res = reg.Matches(url);
             if (res.Count > 0)
             {
-                strdo = res[0].Groups["do"].ToString();
-                strdir = res[0].Groups["dir"].ToString();
+                domain = res[0].Groups["do"].ToString();
+                dir = res[0].Groups["dir"].ToString();
             }
 
             // If the pattern does not match, only ":" plus the port is returned.
-            return strdo + ":" + port + strdir;
+            return domain + ":" + port + dir;
         }
         /// <summary>
         /// 获取服务器域名
@@ -902,14 +902,14 @@ namespace peldavik.windows.dzfp.Common.Helpers
         /// <returns></returns>
         public BWVersion GetBWSoftVersionAndDBfilename(string softfolder, out string dbfilename)
         {
-            string p = softfolder.TrimEnd(new[] { '\\' });
-            DirectoryInfo d = Directory.GetParent(p);
-            var newpath = Path.Combine(d.FullName, "userData");
+            string trimmedFolder = softfolder.TrimEnd(new[] { '\\' });
+            DirectoryInfo parent = Directory.GetParent(trimmedFolder);
+            var userDataFolder = Path.Combine(parent.FullName, "userData");
             string files_path;
             FileInfo fileinfo = null;
-            if (System.IO.Directory.Exists(newpath))
+            if (System.IO.Directory.Exists(userDataFolder))
             {
-                files_path = newpath;
+                files_path = userDataFolder;
                 var files = GetAllVersionfiles(files_path);
                 // Only FileNotFoundException triggers the fallback. Any other error from this
                 // lookup is passed to the caller.

@@ -41,10 +41,10 @@ namespace peldavik.windows.dzfp.Common.Helpers
 		/// Assigns through the properties, so the change notifications fire during construction
 		/// too.
 		/// </summary>
-		public FplxInfo(string _Name, string _Code)
+		public FplxInfo(string name, string code)
 		{
-			Name = _Name;
-			Code = _Code;
+			Name = name;
+			Code = code;
 		}
 	}
 }
