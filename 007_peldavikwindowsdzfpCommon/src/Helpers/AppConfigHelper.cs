@@ -790,8 +790,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
         {
 
             Regex reg = new Regex(@"(?imn)(?<do>(https://|http://|)[^/]+)(?<dir>/([^/]+))*");
-            var strDo = reg.Match(url).Groups["do"].Value;
-            return strDo;
+            return reg.Match(url).Groups["do"].Value;
         }
 
         public Point GetPrinterOffset(string strPrinter)

@@ -54,8 +54,6 @@ namespace peldavik.windows.dzfp.Common.Helpers
 
         public static string GetAreaNameBySWJGDM(string swjgdm)
         {
-            var mapdata = Taxmap;
-
             // Taxmap 中的KEY为地区，VALUE为其code 的对应数据。
             // 先用前5位进行一次匹配，匹配不到再用前3位进行匹配
 
@@ -63,7 +61,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 return null;
             var prefix = swjgdm.Substring(0, 5);
             var match =
-                   mapdata.Where(x => x.Value == prefix)
+                   Taxmap.Where(x => x.Value == prefix)
                        .FirstOrDefault();
             if (!string.IsNullOrEmpty(match.Key))
             {
@@ -71,7 +69,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
             }
             prefix = swjgdm.Substring(0, 3);
             match =
-                   mapdata.Where(x => x.Value == prefix)
+                   Taxmap.Where(x => x.Value == prefix)
                        .FirstOrDefault();
             if (!string.IsNullOrEmpty(match.Key))
             {

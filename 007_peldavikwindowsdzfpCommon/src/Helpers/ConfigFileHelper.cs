@@ -15,8 +15,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
         public static bool IsExistLocalHost()
         {
-            var result = Process.GetProcesses().Any(x => x.ProcessName == "CHINATAX");
-            return result;
+            return Process.GetProcesses().Any(x => x.ProcessName == "CHINATAX");
         }
 
         /// <summary>

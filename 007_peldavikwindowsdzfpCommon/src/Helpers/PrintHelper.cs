@@ -86,7 +86,6 @@ namespace peldavik.windows.dzfp.Common.Helpers
             {
                 logger.Error("ExistPrintJob:" + ex.Message + Environment.NewLine + ex.StackTrace);
                 errorStatus = new PrinterStatus();
-                ;
                 return false;
             }
 
@@ -175,7 +174,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 statusReport += "打印机的输出纸盒已满 " ;
 
             if ((pq.QueueStatus & PrintQueueStatus.PaperJam) == PrintQueueStatus.PaperJam)
-                statusReport += "打印机卡纸"; ;
+                statusReport += "打印机卡纸";
 
             if ((pq.QueueStatus & PrintQueueStatus.Paused) == PrintQueueStatus.Paused)
                 statusReport += "打印队列已暂停" ;

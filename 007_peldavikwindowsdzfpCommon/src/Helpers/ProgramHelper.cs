@@ -141,8 +141,6 @@ namespace peldavik.windows.dzfp.Common.Helpers
 
 		private static IntPtr TrayToolbarWindow32()
 		{
-			_ = IntPtr.Zero;
-			_ = IntPtr.Zero;
 			// The window chain Shell_TrayWnd > TrayNotifyWnd > SysPager > ToolbarWindow32; if any
 			// link is missing, the lookups return zero down the chain.
 			IntPtr hwndParent = Win32API.FindWindowEx(Win32API.FindWindowEx(Win32API.FindWindow("Shell_TrayWnd", null), IntPtr.Zero, "TrayNotifyWnd", null), IntPtr.Zero, "SysPager", null);
@@ -151,8 +149,6 @@ namespace peldavik.windows.dzfp.Common.Helpers
 
 		private static IntPtr NotifyIconOverflowWindow()
 		{
-			_ = IntPtr.Zero;
-			_ = IntPtr.Zero;
 			IntPtr hwndParent = Win32API.FindWindow("NotifyIconOverflowWindow", null);
 			return Win32API.FindWindowEx(hwndParent, IntPtr.Zero, "ToolbarWindow32", null);
 		}
