@@ -156,17 +156,17 @@ namespace UAFW
         {
 			pipe.ReadMode = PipeTransmissionMode.Message;
 			const int BUFFER_SIZE = 4096;
-			var tempb = new byte[BUFFER_SIZE];
-			byte[] b = null;
-			int nr;
+			var chunk = new byte[BUFFER_SIZE];
+			byte[] message = null;
+			int bytesRead;
 			do
 			{
-				nr = pipe.Read(tempb, 0, tempb.Length);
-				int newLen = b == null ? nr : b.Length + nr;
-				Array.Resize(ref b, newLen);
-				Array.Copy(tempb, 0, b, b.Length - nr, nr);
-			} while (nr > 0 && !pipe.IsMessageComplete);
-			return Encoding.GetEncoding("GBK").GetString(b);
+				bytesRead = pipe.Read(chunk, 0, chunk.Length);
+				int newLen = message == null ? bytesRead : message.Length + bytesRead;
+				Array.Resize(ref message, newLen);
+				Array.Copy(chunk, 0, message, message.Length - bytesRead, bytesRead);
+			} while (bytesRead > 0 && !pipe.IsMessageComplete);
+			return Encoding.GetEncoding("GBK").GetString(message);
 		}
 
 		static void Main(string[] args)
