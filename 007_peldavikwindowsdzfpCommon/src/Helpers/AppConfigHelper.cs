@@ -771,11 +771,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
             string domain = "";
             string dir = "";
             Regex reg = new Regex(@"(?imn)(?<do>(https://|http://|)[^/]+)?(?<dir>/*([^/]+/)*([^/.]*$)?)");
-            MatchCollection res = reg.Matches(url);
-            if (res.Count > 0)
+            MatchCollection matches = reg.Matches(url);
+            if (matches.Count > 0)
             {
-                domain = res[0].Groups["do"].ToString();
-                dir = res[0].Groups["dir"].ToString();
+                domain = matches[0].Groups["do"].ToString();
+                dir = matches[0].Groups["dir"].ToString();
             }
 
             // If the pattern does not match, only ":" plus the port is returned.

@@ -25,12 +25,12 @@ namespace peldavik.windows.dzfp.Common.Helpers
             {
                 return null;
             }
-            var di = new System.IO.DirectoryInfo(strPath);
+            var directory = new System.IO.DirectoryInfo(strPath);
             var reg = new Regex(strRegex);
             System.IO.FileSystemInfo[] fsinfos;
             try
             {
-                fsinfos = di.GetFileSystemInfos();
+                fsinfos = directory.GetFileSystemInfos();
             }
             catch (System.IO.DirectoryNotFoundException ex)
             {
