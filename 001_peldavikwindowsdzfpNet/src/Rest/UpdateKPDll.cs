@@ -27,17 +27,17 @@ namespace peldavik.windows.dzfp.Net.Rest
         {
             var deviceName = Hxzt.YYDeviceInfo.GetDeviceName();
             string dllVersion;
-            var type = equipmentType.航信;
+            var type = equipmentType.HX;
             RequestBody requestBody = new RequestBody();
             if (deviceName.Equals("HX", StringComparison.InvariantCultureIgnoreCase))
             {
-                type = equipmentType.航信;
+                type = equipmentType.HX;
                 dllVersion = FileHelper.GetFileVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "YYTC.dll");
                 requestBody.nsrsbh = Hxzt.HX.CreateInstance(null).TaxCode;
             }
             else
             {
-                type = equipmentType.博纳;
+                type = equipmentType.BW;
                 dllVersion = FileHelper.GetFileVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "EVNOLIO.dll");
                 requestBody.nsrsbh = Hxzt.BW.CreateInstance(null).Nsrsbh;
             }

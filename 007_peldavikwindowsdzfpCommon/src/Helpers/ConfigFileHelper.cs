@@ -15,8 +15,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
         public static bool IsExistLocalHost()
         {
-            var result = Process.GetProcesses().Any(x => x.ProcessName == "CHINATAX");
-            return result;
+            return Process.GetProcesses().Any(x => x.ProcessName == "CHINATAX");
         }
 
         /// <summary>
@@ -47,11 +46,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
         private static void Writing<T>(string filename, T data)
         {
             var serializer = new JsonSerializer();
-            using (var fs = new StreamWriter(filename))
+            using (var streamWriter = new StreamWriter(filename))
             {
-                using (JsonWriter jsonW = new JsonTextWriter(fs))
+                using (JsonWriter jsonWriter = new JsonTextWriter(streamWriter))
                 {
-                    serializer.Serialize(jsonW, data);
+                    serializer.Serialize(jsonWriter, data);
                 }
             }
         }
@@ -135,10 +134,10 @@ namespace peldavik.windows.dzfp.Common.Helpers
             if (File.Exists(fullFileName))
             {
                 var serializer = new JsonSerializer();
-                using (JsonTextReader jsonText =
+                using (JsonTextReader jsonReader =
                     new JsonTextReader(new StreamReader(fullFileName)))
                 {
-                    return serializer.Deserialize<T>(jsonText);
+                    return serializer.Deserialize<T>(jsonReader);
                 }
             }
             return default(T);

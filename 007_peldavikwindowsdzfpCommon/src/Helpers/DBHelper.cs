@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using NLog;
 using peldavik.windows.dzfp.Contract.Enums;
 using peldavik.windows.dzfp.Helpers;
-using SoftFolderType = peldavik.windows.dzfp.Common.equipmentType;
 using peldavik.windows.dzfp.TaxDevice;
 
 namespace peldavik.windows.dzfp.Common.Helpers
@@ -26,12 +25,12 @@ namespace peldavik.windows.dzfp.Common.Helpers
             {
                 return null;
             }
-            var di = new System.IO.DirectoryInfo(strPath);
+            var directory = new System.IO.DirectoryInfo(strPath);
             var reg = new Regex(strRegex);
             System.IO.FileSystemInfo[] fsinfos;
             try
             {
-                fsinfos = di.GetFileSystemInfos();
+                fsinfos = directory.GetFileSystemInfos();
             }
             catch (System.IO.DirectoryNotFoundException ex)
             {
@@ -113,7 +112,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
         /// <param name="path">Path.</param>
         public static string FindDBFile(string strPath)
         {
-            if (AppConfigHelper.GetInstance().SoftFolderType(strPath) == SoftFolderType.None)
+            if (AppConfigHelper.GetInstance().SoftFolderType(strPath) == equipmentType.NONE)
             {
                 logger.Info("目录不是航信盘和百旺盘或已损坏，未找到对应的主程序文件");
                 return "";
@@ -158,9 +157,9 @@ namespace peldavik.windows.dzfp.Common.Helpers
             }
             if (devicetype == Contract.Enums.DeviceType.BWKP || devicetype == Contract.Enums.DeviceType.USBKEY || devicetype == Contract.Enums.DeviceType.SCGJ)
             {
-                string bwscbh;
-                AppConfigHelper.GetInstance().GetBWSoftVersionAndDBfilename(strPath, out bwscbh);
-                return bwscbh;
+                string dbFile;
+                AppConfigHelper.GetInstance().GetBWSoftVersionAndDBfilename(strPath, out dbFile);
+                return dbFile;
 
             }
             logger.Info("未知的税控设备类型：" + devicetype);
