@@ -219,12 +219,12 @@ namespace peldavik.windows.dzfp.FPInventory
             Contract.Enums.DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
             switch (deviceType)
             {
-                case Contract.Enums.DeviceType.YYHX:
+                case Contract.Enums.DeviceType.航信金税卡接口:
                     {
                         return new GetInvoiceInventoryHX();
                     }
-                case Contract.Enums.DeviceType.YYDD:
-                case Contract.Enums.DeviceType.YYDP:
+                case Contract.Enums.DeviceType.百旺金税卡接口:
+                case Contract.Enums.DeviceType.百旺服务器模式接口:
                     {
                         return new GetInvoiceInventoryBW();
                     }

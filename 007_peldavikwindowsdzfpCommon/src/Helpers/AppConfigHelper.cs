@@ -66,7 +66,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
             // family keeps its own file.
             get {
                 Contract.Enums.DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
-                if (deviceType == Contract.Enums.DeviceType.POWEL || deviceType == Contract.Enums.DeviceType.POWEL_UKEY)
+                if (deviceType == Contract.Enums.DeviceType.百旺金税卡接口 || deviceType == Contract.Enums.DeviceType.航天UKEY接口)
                 {
                     return _bwPrintsettingJson;
                 } else
@@ -880,11 +880,11 @@ namespace peldavik.windows.dzfp.Common.Helpers
             string file_ukey = Path.Combine(softfolder, tax.Nsrsbh, tax.SKPBH + "_UKEY.dat");
             string file_v5 = Path.Combine(softfolder, tax.Nsrsbh, tax.SKPBH + "_V5.dat");
             var devicename = YYDeviceInfo.GetDeviceName();
-            if (deviceType == Contract.Enums.DeviceType.POWEL)
+            if (deviceType == Contract.Enums.DeviceType.百旺金税卡接口)
             {
                 files = new string[] { file_V2, file, file_V3, file_v5 };
             }
-            else if (deviceType == Contract.Enums.DeviceType.POWEL_UKEY)
+            else if (deviceType == Contract.Enums.DeviceType.航天UKEY接口)
             {
                 files = new string[] { file_ukey };
             }
@@ -933,7 +933,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
 
             Contract.Enums.DeviceType deviceType = AbstractTaxDevice.GetDeviceType();
             // For a UKEY device the version is always UKey, whatever the file name is.
-            if (deviceType == Contract.Enums.DeviceType.POWEL_UKEY)
+            if (deviceType == Contract.Enums.DeviceType.航天UKEY接口)
             {
                 dbfilename = fileinfo.FullName;
                 return BWVersion.UKey;

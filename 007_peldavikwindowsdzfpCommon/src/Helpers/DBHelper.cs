@@ -127,7 +127,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
             var taxdevice = AbstractTaxDevice.GetTaxDevice();
             var nsrsbh = taxdevice.Nsrsbh;
             var deviceid = taxdevice.TaxDeviceID;
-            if (devicetype == Contract.Enums.DeviceType.YYKP)
+            if (devicetype == Contract.Enums.DeviceType.航信金税卡接口)
             {
                 var hxdbname = HxConfigHelper.GetHXDBname();
                 if (HxConfigHelper.GetHxSoftFolder().Version == HxVersion.V3)
@@ -141,7 +141,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
                 }
                 return filepath;
             }
-            if (devicetype == Contract.Enums.DeviceType.SXY)
+            if (devicetype == Contract.Enums.DeviceType.航信服务器模式接口)
             {
                 var hxdbname = HxConfigHelper.GetHXDBname();
                 if (HxConfigHelper.GetHxSoftFolder().Version == HxVersion.V3)
@@ -155,7 +155,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
 
                 return filepath;
             }
-            if (devicetype == Contract.Enums.DeviceType.BWKP || devicetype == Contract.Enums.DeviceType.USBKEY || devicetype == Contract.Enums.DeviceType.SCGJ)
+            if (devicetype == Contract.Enums.DeviceType.百旺金税卡接口 || devicetype == Contract.Enums.DeviceType.航天UKEY接口 || devicetype == Contract.Enums.DeviceType.百旺服务器模式接口)
             {
                 string dbFile;
                 AppConfigHelper.GetInstance().GetBWSoftVersionAndDBfilename(strPath, out dbFile);
