@@ -111,7 +111,7 @@ namespace peldavik.windows.dzfp.FPInventory
 
             List<Inventories> inventoriesList = new List<Inventories>();
             // The FPLX order here sets the order of the inventories in the posted JSON.
-            FPLX[] fplxes = new FPLX[]{ FPLX.ElectroSpecialInv,FPLX.ElectroOrdinaryInv,FPLX.SpecialInv,FPLX.OrdinaryInv,FPLX.CarSales };
+            FPLX[] fplxes = new FPLX[]{ FPLX.DzfpZy,FPLX.Dzfp,FPLX.Zyfp,FPLX.Ptfp,FPLX.Jdc };
             // The stock is read once before the loop and filtered per invoice type inside it, so
             // the device is not queried five times.
             var allInvVolumeApps = AbstractTaxDevice.GetTaxDevice().GetFpStock();

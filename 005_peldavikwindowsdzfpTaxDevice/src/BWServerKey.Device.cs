@@ -121,10 +121,10 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                case FPLX.增值税普通发票:
+                case FPLX.Ptfp:
                     yytaxCard.PrintPTQD(fpdm, fphm);
                     break;
-                case FPLX.机动车销售统一发票:
+                case FPLX.Zyfp:
                     yytaxCard.PrintZYQD(fpdm, fphm);
                     break;
                 default:
@@ -170,15 +170,15 @@ namespace peldavik.windows.dzfp.TaxDevice
             {
                 switch (fplx)
                 {
-                    case FPLX.增值税普通发票:
-                    case FPLX.增值税电子普通发票:
+                    case FPLX.Ptfp:
+                    case FPLX.Cpy:
                         return yytaxCard.WastePT(fpdm, fphm, zfr);
-                    case FPLX.机动车销售统一发票:
+                    case FPLX.Zyfp:
                         return yytaxCard.WasteZY(fpdm, fphm, zfr);
-                    case FPLX.成品油发票_机动车:
-                    case FPLX.成品油发票_电子:
+                    case FPLX.Cpy_Js:
+                    case FPLX.JsFp:
                         return yytaxCard.WasteJS(fpdm, fphm, zfr);
-                    case FPLX.机动车销售统一发票电子:
+                    case FPLX.Cpy_ZY:
                         throw new Exception("成品油专用发票不能作废");
                     default:
                         throw new Exception("暂不支持此票种开票：" + fplx.ToString());

@@ -83,15 +83,15 @@ namespace peldavik.windows.dzfp.TaxDevice
             EVNOLIOSvr.InvCodeNum invCodeNum;
             // Special invoices use the DZ query, normal and electronic normal invoices share the
             // PT query, and both motor-vehicle kinds use ZY.
-            if (FPLX.增值税专用发票 == fplx)
+            if (FPLX.Dzfp == fplx)
             {
                 invCodeNum = yytaxCard.GetCurFpInfoDZ();
             }
-            else if (FPLX.增值税普通发票 == fplx || FPLX.增值税电子普通发票 == fplx)
+            else if (FPLX.Ptfp == fplx || FPLX.Cpy == fplx)
             {
                 invCodeNum = yytaxCard.GetCurFpInfoPT();
             }
-            else if (FPLX.机动车销售统一发票 == fplx || FPLX.机动车销售统一发票电子 == fplx)
+            else if (FPLX.Zyfp == fplx || FPLX.Cpy_ZY == fplx)
             {
                 invCodeNum = yytaxCard.GetCurFpInfoZY();
             }
@@ -121,28 +121,28 @@ namespace peldavik.windows.dzfp.TaxDevice
                 EVNOLIOSvr.Fpxx bwfp = new EVNOLIOSvr.Fpxx();
                 switch (fplx)
                 {
-                    case FPLX.增值税专用发票:
+                    case FPLX.Dzfp:
                         bwfp = yytaxCard.InvoiceDZ(xml);
                         break;
-                    case FPLX.增值税普通发票:
+                    case FPLX.Ptfp:
                         bwfp = yytaxCard.InvoicePT(xml, false);
                         break;
-                    case FPLX.机动车销售统一发票:
+                    case FPLX.Zyfp:
                         bwfp = yytaxCard.InvoiceZY(xml, false);
                         break;
-                    case FPLX.增值税普通发票电票:
+                    case FPLX.Cpy_Dz:
                         bwfp = yytaxCard.InvoiceCPY_DZ(xml);
                         break;
-                    case FPLX.成品油发票_机动车:
+                    case FPLX.Cpy_Js:
                         bwfp = yytaxCard.InvoiceCPY_JS(xml);
                         break;
-                    case FPLX.机动车销售统一发票电子:
+                    case FPLX.Cpy_ZY:
                         bwfp = yytaxCard.InvoiceCPY_ZY(xml);
                         break;
-                    case FPLX.成品油发票_电子:
+                    case FPLX.JsFp:
                         bwfp = yytaxCard.InvoiceJS(xml);
                         break;
-                    case FPLX.增值税电子普通发票:
+                    case FPLX.Cpy:
                         bwfp = yytaxCard.InvoiceCPY_PT(xml);
                         break;
                     default:
@@ -168,23 +168,23 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                // Special invoices (增值税专用发票) have no case here and reach the default throw.
-                case FPLX.增值税普通发票:
+                // Electronic invoices (Dzfp) have no case here and reach the default throw.
+                case FPLX.Ptfp:
                     yytaxCard.PrintPTFP(fpdm, fphm);
                     break;
-                case FPLX.机动车销售统一发票:
+                case FPLX.Zyfp:
                     yytaxCard.PrintZYFP(fpdm, fphm);
                     break;
-                case FPLX.成品油发票_机动车:
+                case FPLX.Cpy_Js:
                     yytaxCard.PrintCPY_JSFP(fpdm, fphm);
                     break;
-                case FPLX.机动车销售统一发票电子:
+                case FPLX.Cpy_ZY:
                     yytaxCard.PrintCPY_ZYFP(fpdm, fphm);
                     break;
-                case FPLX.成品油发票_电子:
+                case FPLX.JsFp:
                     yytaxCard.PrintJSFP(fpdm, fphm);
                     break;
-                case FPLX.增值税电子普通发票:
+                case FPLX.Cpy:
                     yytaxCard.PrintCPY_PTFP(fpdm, fphm);
                     break;
                 default:
@@ -204,16 +204,16 @@ namespace peldavik.windows.dzfp.TaxDevice
             {
             switch (fplx)
             {
-                case FPLX.增值税普通发票:
-                case FPLX.增值税电子普通发票:
+                case FPLX.Ptfp:
+                case FPLX.Cpy:
                     // An empty string is passed as the third argument on every branch.
                     return yytaxCard.WastePT(fpdm, fphm, "");
-                case FPLX.机动车销售统一发票:
+                case FPLX.Zyfp:
                     return yytaxCard.WasteZY(fpdm, fphm, "");
-                case FPLX.成品油发票_机动车:
-                case FPLX.成品油发票_电子:
+                case FPLX.Cpy_Js:
+                case FPLX.JsFp:
                     return yytaxCard.WasteJS(fpdm, fphm, "");
-                case FPLX.机动车销售统一发票电子:
+                case FPLX.Cpy_ZY:
                     // The electronic motor-vehicle kind always throws here; voiding it is never
                     // attempted.
                     throw new Exception("成品油专用发票不能作废");

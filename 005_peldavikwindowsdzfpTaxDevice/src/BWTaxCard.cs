@@ -115,32 +115,32 @@ namespace peldavik.windows.dzfp.TaxDevice
         public override CurrentFPDMHM GetCurFpInfo(peldavik.windows.dzfp.Contract.Models.FPLX fplx)
         {
             InvCodeNum fpinfo;
-            // Paper and listed variants of a kind share one query, e.g. FPLX_DZFPCY_ZZSPTFP reads
-            // the same counter as FPLX_ZZSPTFP.
+            // Paper and listed variants of a kind share one query, e.g. Cpy reads
+            // the same counter as Ptfp.
             switch (fplx)
             {
-                case FPLX.FPLX_ZZSDZZP:
-                case FPLX.FPLX_DZFPCY_ZZSDZZP:
+                case FPLX.Dzfp:
+                case FPLX.Cpy_Dz:
                     fpinfo = yytaxCard.GetCurFpInfoDZ();
                     break;
-                case FPLX.FPLX_ZZSPTFP:
-                case FPLX.FPLX_DZFPCY_ZZSPTFP:
+                case FPLX.Ptfp:
+                case FPLX.Cpy:
                     fpinfo = yytaxCard.GetCurFpInfoPT();
                     break;
-                case FPLX.FPLX_ZZSZYFP:
-                case FPLX.FPLX_CZFPCY_ZZSZYFP:
+                case FPLX.Zyfp:
+                case FPLX.Cpy_ZY:
                     fpinfo = yytaxCard.GetCurFpInfoZY();
                     break;
-                case FPLX.FPLX_ZZSJDC:
+                case FPLX.Jdc:
                     fpinfo = yytaxCard.GetCurFpInfoJDC();
                     break;
-                case FPLX.FPLX_E_ZZSPTFP:
+                case FPLX.Esc:
                     fpinfo = yytaxCard.GetCurFpInfoESC();
                     break;
-                case FPLX.FPLX_DZFPZY:
+                case FPLX.DzfpZy:
                     fpinfo = yytaxCard.GetCurFpInfoDZZY();
                     break;
-                case FPLX.FPLX_ZZSJS:
+                case FPLX.JsFp:
                     fpinfo = yytaxCard.GetCurFpInfoJS();
                     break;
                 default:
@@ -279,37 +279,37 @@ namespace peldavik.windows.dzfp.TaxDevice
             {
                 switch (fplx)
                 {
-                    case FPLX.FPLX_ZZSDZZP:
+                    case FPLX.Dzfp:
                         fp = yytaxCard.InvoiceDZ(xml);
                         break;
-                    case FPLX.FPLX_DZFPZY:
+                    case FPLX.DzfpZy:
                         fp = yytaxCard.InvoiceDZZY(xml);
                         break;
-                    case FPLX.FPLX_ZZSPTFP:
+                    case FPLX.Ptfp:
                         fp = yytaxCard.InvoicePT(xml,false);
                         break;
-                    case FPLX.FPLX_ZZSZYFP:
+                    case FPLX.Zyfp:
                         fp = yytaxCard.InvoiceZY(xml,false);
                         break;
-                    case FPLX.FPLX_ZZSJDC:
+                    case FPLX.Jdc:
                         fp = yytaxCard.InvoiceJDC(xml);
                         break;
-                    case FPLX.FPLX_DZFPCY_ZZSDZZP:
+                    case FPLX.Cpy_Dz:
                         fp = yytaxCard.InvoiceCPY_DZ(xml);
                         break;
-                    case FPLX.FPLX_CZFPCY_ZZSJS:
+                    case FPLX.Cpy_Js:
                         fp = yytaxCard.InvoiceCPY_JS(xml);
                         break;
-                    case FPLX.FPLX_CZFPCY_ZZSZYFP:
+                    case FPLX.Cpy_ZY:
                         fp = yytaxCard.InvoiceCPY_ZY(xml);
                         break;
-                    case FPLX.FPLX_ZZSJS:
+                    case FPLX.JsFp:
                         fp = yytaxCard.InvoiceJS(xml);
                         break;
-                    case FPLX.FPLX_DZFPCY_ZZSPTFP:
+                    case FPLX.Cpy:
                         fp= yytaxCard.InvoiceCPY_PT(xml);
                         break;
-                    case FPLX.FPLX_E_ZZSPTFP:
+                    case FPLX.Esc:
                         fp = yytaxCard.InvoiceESC(xml);
                         break;
                     default:
@@ -345,28 +345,28 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                case FPLX.FPLX_ZZSPTFP:
+                case FPLX.Ptfp:
                     yytaxCard.PrintPTFP(fpdm, fphm);
                     break;
-                case FPLX.FPLX_ZZSZYFP:
+                case FPLX.Zyfp:
                     yytaxCard.PrintZYFP(fpdm, fphm);
                     break;
-                case FPLX.FPLX_ZZSJDC:
+                case FPLX.Jdc:
                     yytaxCard.PrintJDCFP(fpdm, fphm);
                     break;
-                case FPLX.FPLX_CZFPCY_ZZSJS:
+                case FPLX.Cpy_Js:
                     yytaxCard.PrintCPY_JSFP(fpdm, fphm);
                     break;
-                case FPLX.FPLX_CZFPCY_ZZSZYFP:
+                case FPLX.Cpy_ZY:
                     yytaxCard.PrintCPY_ZYFP(fpdm, fphm);
                     break;
-                case FPLX.FPLX_ZZSJS:
+                case FPLX.JsFp:
                     yytaxCard.PrintJSFP(fpdm, fphm);
                     break;
-                case FPLX.FPLX_DZFPCY_ZZSPTFP:
+                case FPLX.Cpy:
                      yytaxCard.PrintCPY_PTFP(fpdm, fphm);
                     break;
-                case FPLX.FPLX_E_ZZSPTFP:
+                case FPLX.Esc:
                     yytaxCard.PrintESCFP(fpdm, fphm);
                     break;
                 default:
@@ -418,24 +418,24 @@ namespace peldavik.windows.dzfp.TaxDevice
         /// <param name="fphm">发票号码</param>
         public override bool WasteInvioce(FPLX fplx, string fpdm, string fphm)
         {
-            // FPLX_DZFPZY and FPLX_ZZSDZZP have no case here and fall to the default throw.
+            // DzfpZy and Dzfp have no case here and fall to the default throw.
             try
             {
                 switch (fplx)
                 {
-                    case FPLX.FPLX_ZZSPTFP:
-                    case FPLX.FPLX_DZFPCY_ZZSPTFP:
+                    case FPLX.Ptfp:
+                    case FPLX.Cpy:
                         return yytaxCard.WastePT(fpdm, fphm);
-                    case FPLX.FPLX_ZZSZYFP:
+                    case FPLX.Zyfp:
                         return yytaxCard.WasteZY(fpdm, fphm);
-                    case FPLX.FPLX_ZZSJDC:
+                    case FPLX.Jdc:
                         return yytaxCard.WasteJDC(fpdm, fphm);
-                    case FPLX.FPLX_CZFPCY_ZZSJS:
-                    case FPLX.FPLX_ZZSJS:
+                    case FPLX.Cpy_Js:
+                    case FPLX.JsFp:
                         return yytaxCard.WasteJS(fpdm, fphm);
-                    case FPLX.FPLX_E_ZZSPTFP:
+                    case FPLX.Esc:
                         return yytaxCard.WasteESC(fpdm, fphm);
-                    case FPLX.FPLX_CZFPCY_ZZSZYFP:
+                    case FPLX.Cpy_ZY:
                         throw new Exception("成品油专用发票不能作废");
                     default:
                         throw new Exception("暂不支持此票种开票：" + fplx.ToString());
@@ -783,10 +783,10 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                case FPLX.FPLX_ZZSPTFP:
+                case FPLX.Ptfp:
                     yytaxCard.PrintPTQD(fpdm, fphm);
                     break;
-                case FPLX.FPLX_ZZSZYFP:
+                case FPLX.Zyfp:
                     yytaxCard.PrintZYQD(fpdm, fphm);
                     break;
                 default:
@@ -801,16 +801,16 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                case FPLX.FPLX_ZZSDZZP:
-                case FPLX.FPLX_DZFPCY_ZZSDZZP:
+                case FPLX.Dzfp:
+                case FPLX.Cpy_Dz:
                     return "026";
-                case FPLX.FPLX_ZZSPTFP:
-                case FPLX.FPLX_DZFPCY_ZZSPTFP:
+                case FPLX.Ptfp:
+                case FPLX.Cpy:
                     return "007";
-                case FPLX.FPLX_ZZSZYFP:
-                case FPLX.FPLX_CZFPCY_ZZSZYFP:
+                case FPLX.Zyfp:
+                case FPLX.Cpy_ZY:
                     return "004";
-                case FPLX.FPLX_ZZSJDC:
+                case FPLX.Jdc:
                     return "005";
                 default: return string.Empty;
 
@@ -843,25 +843,25 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                case FPLX.FPLX_ZZSDZZP:
-                case FPLX.FPLX_DZFPCY_ZZSDZZP:
+                case FPLX.Dzfp:
+                case FPLX.Cpy_Dz:
                     return "026";
-                case FPLX.FPLX_DZFPZY:
+                case FPLX.DzfpZy:
                     return "028";
-                case FPLX.FPLX_ZZSPTFP:
-                case FPLX.FPLX_DZFPCY_ZZSPTFP:
+                case FPLX.Ptfp:
+                case FPLX.Cpy:
                     return "007";
-                case FPLX.FPLX_ZZSZYFP:
-                case FPLX.FPLX_CZFPCY_ZZSZYFP:
+                case FPLX.Zyfp:
+                case FPLX.Cpy_ZY:
                     return "004";
-                case FPLX.FPLX_ZZSJDC:
+                case FPLX.Jdc:
                     return "005";
                 default:
                     throw new Exception(String.Format("不支持此票种：{0}", fplx));
             }
         }
         /// <summary>
-        /// Unlike the overload without zfr, this one has no case for FPLX_E_ZZSPTFP, so that kind
+        /// Unlike the overload without zfr, this one has no case for Esc, so that kind
         /// throws here.
         /// </summary>
         public override bool WasteInvioce(FPLX fplx, string fpdm, string fphm, string zfr)
@@ -870,17 +870,17 @@ namespace peldavik.windows.dzfp.TaxDevice
             {
                 switch (fplx)
                 {
-                    case FPLX.FPLX_ZZSPTFP:
-                    case FPLX.FPLX_DZFPCY_ZZSPTFP:
+                    case FPLX.Ptfp:
+                    case FPLX.Cpy:
                         return yytaxCard.WastePT(fpdm, fphm, zfr);
-                    case FPLX.FPLX_ZZSZYFP:
+                    case FPLX.Zyfp:
                         return yytaxCard.WasteZY(fpdm, fphm, zfr);
-                    case FPLX.FPLX_ZZSJDC:
+                    case FPLX.Jdc:
                         return yytaxCard.WasteJDC(fpdm, fphm, zfr);
-                    case FPLX.FPLX_CZFPCY_ZZSJS:
-                    case FPLX.FPLX_ZZSJS:
+                    case FPLX.Cpy_Js:
+                    case FPLX.JsFp:
                         return yytaxCard.WasteJS(fpdm, fphm, zfr);
-                    case FPLX.FPLX_CZFPCY_ZZSZYFP:
+                    case FPLX.Cpy_ZY:
                         throw new Exception("成品油专用发票不能作废");
                     default:
                         throw new Exception("暂不支持此票种开票：" + fplx.ToString());

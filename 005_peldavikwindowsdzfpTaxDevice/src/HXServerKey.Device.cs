@@ -121,10 +121,10 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                case FPLX.PTFPY:
+                case FPLX.Ptfp:
                     yytaxCard.PrintPTQD(fpdm, fphm);
                     break;
-                case FPLX.ZYFPY:
+                case FPLX.Zyfp:
                     yytaxCard.PrintZYQD(fpdm, fphm);
                     break;
                 default:
@@ -170,12 +170,12 @@ namespace peldavik.windows.dzfp.TaxDevice
             {
                 switch (fplx)
                 {
-                    case FPLX.PTFPY:
-                    case FPLX.PTZZS:
+                    case FPLX.Ptfp:
+                    case FPLX.Cpy:
                         return yytaxCard.WastePT(fpdm, fphm);
-                    case FPLX.ZYFPY:
+                    case FPLX.Zyfp:
                         return yytaxCard.WasteZY(fpdm, fphm);
-                    case FPLX.ZYZZS:
+                    case FPLX.Cpy_ZY:
                         throw new Exception("成品油专用发票不能作废");
                     default:
                         throw new Exception("暂不支持此票种开票：" + fplx.ToString());

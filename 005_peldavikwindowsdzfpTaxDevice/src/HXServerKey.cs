@@ -61,16 +61,16 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             YYTCSvr.InvCodeNum invCodeNum = new YYTCSvr.InvCodeNum();
             // Electronic, ordinary and special types each have their own device query, and the
-            // PTZZS and ZYZZS variants share the ordinary and special queries.
-            if (FPLX.DZFPY == fplx)
+            // Cpy and Cpy_ZY variants share the ordinary and special queries.
+            if (FPLX.Dzfp == fplx)
             {
                 invCodeNum = yytaxCard.GetCurFpInfoDZ();
             }
-            else if (FPLX.PTFPY == fplx || FPLX.PTZZS == fplx)
+            else if (FPLX.Ptfp == fplx || FPLX.Cpy == fplx)
             {
                 invCodeNum = yytaxCard.GetCurFpInfoPT();
             }
-            else if (FPLX.ZYFPY == fplx || FPLX.ZYZZS == fplx)
+            else if (FPLX.Zyfp == fplx || FPLX.Cpy_ZY == fplx)
             {
                 invCodeNum = yytaxCard.GetCurFpInfoZY();
             }
@@ -99,19 +99,19 @@ namespace peldavik.windows.dzfp.TaxDevice
             YYTCSvr.Fpxx iFpxx = new YYTCSvr.Fpxx();
             try
             {
-                // Only DZFPY, PTFPY and ZYFPY can be issued; PTZZS and ZYZZS fall to the default
+                // Only Dzfp, Ptfp and Zyfp can be issued; Cpy and Cpy_ZY fall to the default
                 // and throw, even though GetCurFpInfo accepts them.
                 switch (fplx)
                 {
-                    case FPLX.DZFPY:
+                    case FPLX.Dzfp:
                         iFpxx = yytaxCard.InvoiceDZ(xml);
                         break;
 
-                    case FPLX.PTFPY:
+                    case FPLX.Ptfp:
                         iFpxx = yytaxCard.InvoicePT(xml, false);
                         break;
 
-                    case FPLX.ZYFPY:
+                    case FPLX.Zyfp:
                         iFpxx = yytaxCard.InvoiceZY(xml, false);
                         break;
 
@@ -138,11 +138,11 @@ namespace peldavik.windows.dzfp.TaxDevice
             // here.
             switch (fplx)
             {
-                case FPLX.PTFPY:
+                case FPLX.Ptfp:
                     yytaxCard.PrintPTFP(fpdm, fphm);
                     break;
 
-                case FPLX.ZYFPY:
+                case FPLX.Zyfp:
                     yytaxCard.PrintZYFP(fpdm, fphm);
                     break;
 
@@ -157,8 +157,8 @@ namespace peldavik.windows.dzfp.TaxDevice
         }
 
         /// <summary>
-        /// Returns the device's success flag for PTFPY, PTZZS and ZYFPY, and true when the device
-        /// answers with its DataBaseException; ZYZZS always throws with its own message, and every
+        /// Returns the device's success flag for Ptfp, Cpy and Zyfp, and true when the device
+        /// answers with its DataBaseException; Cpy_ZY always throws with its own message, and every
         /// other type throws as unsupported.
         /// </summary>
         public override bool WasteInvioce(FPLX fplx, string fpdm, string fphm)
@@ -167,14 +167,14 @@ namespace peldavik.windows.dzfp.TaxDevice
             {
             switch (fplx)
             {
-                case FPLX.PTFPY:
-                case FPLX.PTZZS:
+                case FPLX.Ptfp:
+                case FPLX.Cpy:
                     return yytaxCard.WastePT(fpdm, fphm);
 
-                case FPLX.ZYFPY:
+                case FPLX.Zyfp:
                     return yytaxCard.WasteZY(fpdm, fphm);
 
-                case FPLX.ZYZZS:
+                case FPLX.Cpy_ZY:
                     throw new Exception("成品油专用发票不能作废");
 
                 default:

@@ -210,12 +210,12 @@ namespace peldavik.windows.dzfp.TaxDevice
         public override CurrentFPDMHM GetCurFpInfo(FPLX fplx)
         {
             YYTK.InvCodeNum inv;
-            if (FPLX.ZZSZYFP == fplx || FPLX.DZSZYFP == fplx) { inv = yytaxCard.GetCurFpInfoDZ(); }
-            else if (FPLX.ZZSPTFP == fplx || FPLX.CPYPTFP == fplx) { inv = yytaxCard.GetCurFpInfoPT(); }
-            else if (FPLX.YDZYFP == fplx || FPLX.CPYZYFP == fplx) { inv = yytaxCard.GetCurFpInfoZY(); }
-            else if (FPLX.JDCZYFP == fplx) { inv = yytaxCard.GetCurFpInfoJDC(); }
-            else if (FPLX.JDCPTFP == fplx) { inv = yytaxCard.GetCurFpInfoDZZY(); }
-            else if (FPLX.JSZYFP == fplx) { inv = yytaxCard.GetCurFpInfoJS(); }
+            if (FPLX.Dzfp == fplx || FPLX.Cpy_Dz == fplx) { inv = yytaxCard.GetCurFpInfoDZ(); }
+            else if (FPLX.Ptfp == fplx || FPLX.Cpy == fplx) { inv = yytaxCard.GetCurFpInfoPT(); }
+            else if (FPLX.Zyfp == fplx || FPLX.Cpy_ZY == fplx) { inv = yytaxCard.GetCurFpInfoZY(); }
+            else if (FPLX.Jdc == fplx) { inv = yytaxCard.GetCurFpInfoJDC(); }
+            else if (FPLX.DzfpZy == fplx) { inv = yytaxCard.GetCurFpInfoDZZY(); }
+            else if (FPLX.JsFp == fplx) { inv = yytaxCard.GetCurFpInfoJS(); }
             else
             {
                 inv = new InvCodeNum();
@@ -325,20 +325,20 @@ namespace peldavik.windows.dzfp.TaxDevice
             {
                 switch (fplx)
                 {
-                    case FPLX.ZZSZYFP:
+                    case FPLX.Dzfp:
                         fp = yytaxCard.InvoiceDZ(xml);
                         break;
-                    case FPLX.JDCPTFP:
+                    case FPLX.DzfpZy:
                         fp = yytaxCard.InvoiceDZZY(xml);
                         break;
-                    case FPLX.ZZSPTFP:
+                    case FPLX.Ptfp:
                         fp = yytaxCard.InvoicePT(xml);
                         break;
 
-                    case FPLX.YDZYFP:
+                    case FPLX.Zyfp:
                         fp = yytaxCard.InvoiceZY(xml);
                         break;
-                    case FPLX.JSZYFP:
+                    case FPLX.JsFp:
                         fp = this.yytaxCard.InvoiceJS(xml);
                         break;
                     default:
@@ -364,25 +364,25 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                case FPLX.ZZSPTFP:
+                case FPLX.Ptfp:
                     yytaxCard.PrintPTFP(fpdm, fphm);
                     break;
-                case FPLX.YDZYFP:
+                case FPLX.Zyfp:
                     yytaxCard.PrintZYFP(fpdm, fphm);
                     break;
-                case FPLX.JDCZYFP:
+                case FPLX.Jdc:
                     yytaxCard.PrintJDCFP(fpdm, fphm);
                     break;
-                case FPLX.ESC:
+                case FPLX.Cpy_Js:
                     yytaxCard.PrintCPY_JSFP(fpdm, fphm);
                     break;
-                case FPLX.CPYZYFP:
+                case FPLX.Cpy_ZY:
                     yytaxCard.PrintCPY_ZYFP(fpdm, fphm);
                     break;
-                case FPLX.JSZYFP:
+                case FPLX.JsFp:
                     yytaxCard.PrintJSFP(fpdm, fphm);
                     break;
-                case FPLX.CPYPTFP:
+                case FPLX.Cpy:
                     yytaxCard.PrintCPY_PTFP(fpdm, fphm);
                     break;
                 default:
@@ -428,8 +428,8 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                case FPLX.ZZSPTFP:
-                case FPLX.CPYPTFP:
+                case FPLX.Ptfp:
+                case FPLX.Cpy:
                     try
                     {
                         // A database error from the key after voiding is logged and counted as a
@@ -441,7 +441,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                         logger.Info("发票作废databaseex:" + err.Message);
                         return true;
                     }
-                case FPLX.YDZYFP:
+                case FPLX.Zyfp:
                     try
                     {
                         return yytaxCard.WasteZY(fpdm, fphm);
@@ -451,7 +451,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                         logger.Info("发票作废databaseex:" + err.Message);
                         return true;
                     }
-                case FPLX.JDCZYFP:
+                case FPLX.Jdc:
                     try
                     {
                         return yytaxCard.WasteJDC(fpdm, fphm);
@@ -461,8 +461,8 @@ namespace peldavik.windows.dzfp.TaxDevice
                         logger.Info("发票作废databaseex:" + err.Message);
                         return true;
                     }
-                case FPLX.ESC:
-                case FPLX.JSZYFP:
+                case FPLX.Cpy_Js:
+                case FPLX.JsFp:
                     try
                     {
                         return yytaxCard.WasteJS(fpdm, fphm);
@@ -472,7 +472,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                         logger.Info("发票作废databaseex:" + err.Message);
                         return true;
                     }
-                case FPLX.CPYZYFP:
+                case FPLX.Cpy_ZY:
                     // This type is always refused for voiding.
                     throw new Exception("成品油专用发票不能作废");
                 default:
@@ -673,10 +673,10 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                case FPLX.ZZSPTFP:
+                case FPLX.Ptfp:
                     this.yytaxCard.PrintPTQD(fpdm, fphm);
                     break;
-                case FPLX.YDZYFP:
+                case FPLX.Zyfp:
                     this.yytaxCard.PrintZYQD(fpdm, fphm);
                     break;
                 default:
@@ -715,8 +715,8 @@ namespace peldavik.windows.dzfp.TaxDevice
         {
             switch (fplx)
             {
-                case FPLX.ZZSPTFP:
-                case FPLX.CPYPTFP:
+                case FPLX.Ptfp:
+                case FPLX.Cpy:
                      {
                          try
                          {
@@ -728,7 +728,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                              return true;
                          }
                      }
-                case FPLX.YDZYFP:
+                case FPLX.Zyfp:
                     try
                     {
                         return yytaxCard.WasteZY(fpdm, fphm, zfr);
@@ -738,7 +738,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                         logger.Info("发票作废databaseex:" + err.Message);
                         return true;
                     }
-                case FPLX.JDCZYFP:
+                case FPLX.Jdc:
                     try
                     {
                         return yytaxCard.WasteJDC(fpdm, fphm,zfr);
@@ -748,8 +748,8 @@ namespace peldavik.windows.dzfp.TaxDevice
                         logger.Info("发票作废databaseex:" + err.Message);
                         return true;
                     }
-                case FPLX.ESC:
-                case FPLX.JSZYFP:
+                case FPLX.Cpy_Js:
+                case FPLX.JsFp:
                     try
                     {
                         return yytaxCard.WasteJS(fpdm, fphm,zfr);
@@ -759,7 +759,7 @@ namespace peldavik.windows.dzfp.TaxDevice
                         logger.Info("发票作废databaseex:" + err.Message);
                         return true;
                     }
-                case FPLX.CPYZYFP:
+                case FPLX.Cpy_ZY:
                     throw new Exception("成品油专用发票不能作废");
                 default:
                     throw new Exception("暂不支持此票种开票：" + fplx.ToString());

@@ -22,21 +22,21 @@ namespace peldavik.windows.dzfp.Common.Helpers
             {
                 switch (fplx)
                 {
-                    case FPLX.电子发票:
-                    case FPLX.卷式电子发票:
+                    case FPLX.Ptfp:
+                    case FPLX.JsFp:
                         return settings.PrinterName;
-                    case FPLX.电子纸质发票:
-                    case FPLX.卷式纸质发票:
+                    case FPLX.Zyfp:
+                    case FPLX.Cpy_ZY:
                         return settings.PrinterNameZP;
-                    case FPLX.电子机动车发票:
+                    case FPLX.Jdc:
                         return settings.PrinterNameJDC;
-                    case FPLX.销售单据:
-                    case FPLX.农产品纸质发票:
-                    case FPLX.汽车发票:
-                    case FPLX.机动车发票:
+                    case FPLX.Cpy:
+                    case FPLX.Cpy_Js:
+                    case FPLX.Cpy_Dz:
+                    case FPLX.DzfpZy:
                     default:
                         {
-                            if (fplx == FPLX.ESC发票)
+                            if (fplx == FPLX.Esc)
                             {
                                 return settings.PrinterNameESC;
                             }
@@ -49,9 +49,9 @@ namespace peldavik.windows.dzfp.Common.Helpers
             {
                 switch (fplx)
                 {
-                    case FPLX.电子发票:
+                    case FPLX.Ptfp:
                         return settings.PrinterNamePTQD;
-                    case FPLX.电子纸质发票:
+                    case FPLX.Zyfp:
                         return settings.PrinterNameZPQD;
                     default:
                         throw new Exception("不支持该类型发票的打印");
