@@ -258,17 +258,8 @@ namespace peldavik.windows.dzfp.Net.Rest
             }
             catch (Exception ex)
             {
-                NetHelper.logger.Error(string.Concat(new string[]
-                {
-                        "Message: ",
-                        ex.Message,
-                        Environment.NewLine,
-                        "StackTrace: ",
-                        ex.StackTrace,
-                        Environment.NewLine,
-                        "InnerException: ",
-                        ex.InnerException?.ToString()
-                }));
+                NetHelper.logger.Error("Message: " + ex.Message + Environment.NewLine + "StackTrace: " + ex.StackTrace
+                    + Environment.NewLine + "InnerException: " + ex.InnerException?.ToString());
                 strDomain = null;
             }
         }
@@ -483,15 +474,8 @@ namespace peldavik.windows.dzfp.Net.Rest
             }
             catch (Exception ex)
             {
-                NetHelper.logger.Error(string.Concat(new string[]
-                {
-                    "Message: ",
-                    ex.Message,
-                    " StackTrace: ",
-                    ex.StackTrace,
-                    " InnerException: ",
-                    ex.InnerException?.ToString()
-                }));
+                NetHelper.logger.Error("Message: " + ex.Message + " StackTrace: " + ex.StackTrace
+                    + " InnerException: " + ex.InnerException?.ToString());
             }
             datas = null;
             return -1;
@@ -515,17 +499,8 @@ namespace peldavik.windows.dzfp.Net.Rest
             }
             catch (Exception ex)
             {
-                NetHelper.logger.Error(string.Concat(new string[]
-                {
-                    "Message: ",
-                    ex.Message,
-                    Environment.NewLine,
-                    "StackTrace: ",
-                    ex.StackTrace,
-                    Environment.NewLine,
-                    "InnerException: ",
-                    ex.InnerException?.ToString()
-                }));
+                NetHelper.logger.Error("Message: " + ex.Message + Environment.NewLine + "StackTrace: " + ex.StackTrace
+                    + Environment.NewLine + "InnerException: " + ex.InnerException?.ToString());
                 return -1;
             }
         }
