@@ -22,7 +22,7 @@ namespace peldavik.windows.dzfp.Tests.BillingAssistant
     /// <summary>
     /// The login against the cloud stand-in. LoginViewModel is a WPF view model and does not load
     /// under Mono, so the test makes the calls its worker makes, in its order, through the classes
-    /// it uses (AbstractLogin, NetHelper and the 001/006 models), with the password raw-RSA
+    /// it uses (AbstractLogin, NetHelper and the Net and Contract models), with the password raw-RSA
     /// encrypted and the MqUri DES-decrypted as it does.
     /// </summary>
     public class LoginTests : IClassFixture<Cloud>, IDisposable
