@@ -61,7 +61,7 @@ namespace peldavik.windows.dzfp.Common.Helpers
         /// 打印设置屏蔽
         /// </summary>
         private static string DevicePrintsettingJson {
-            // Power-series devices (POWEL and POWEL_UKEY) keep print offsets in
+            // The BW tax card and the UKey (百旺金税卡接口, 航天UKEY接口) keep print offsets in
             // BWPrintSetting.json; every other device type uses HXPrintSetting.json, so each
             // family keeps its own file.
             get {
